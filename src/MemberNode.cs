@@ -1,0 +1,87 @@
+using System.Reflection;
+using System.Windows.Forms;
+
+using Reflector.ComponentModel;
+using Reflector.Library;
+using Reflector.Reflection;
+
+internal class MemberNode : TreeNodeBase
+{
+    public MemberInfo Member
+    {
+        get
+        {
+            return (MemberInfo) this.Value;
+        }
+        set
+        {
+            this.Value = value;
+        }
+    }
+
+    public MemberNode FindNode(MemberInfo member)
+    {
+        if (MemberInformation.CompareMembers(this.Member, member))
+        {
+            return this;
+        }
+
+        this.Populate();
+        for(int i = 0; i < this.Nodes.Count; i++)
+        {
+            MemberNode node = this.Nodes[i] as MemberNode;
+            if (node != null)
+            {
+                MemberNode temp = node.FindNode(member);
+                if (temp != null)
+                {
+                    return temp;
+                }
+            }
+        }
+        return null;
+    }
+
+    public new void GetServiceProvider()
+    {
+        if (this.Member != null)
+        {
+            this.Text = MemberInformation.GetText(this.Member);
+        }
+    }
+}
+
+internal class MethodNodeBase : MemberNode
+{
+    public MethodNodeBase(MethodBase methodBase)
+    {
+        this.Method = methodBase;
+
+        this.SelectedImageIndex = this.ImageIndex = MemberInformation.GetImageIndex(methodBase);
+        this.Text = MethodInformation.GetText(methodBase);
+        this.ForeColor = MemberInformation.GetForeColor(methodBase);
+    }
+
+    protected MethodBase Method
+    {
+        set
+        {
+            base.Member = value;
+        }
+    }
+
+    protected new MethodBase Member
+    {
+        get
+        {
+            return (MethodBase) base.Member;
+        }
+    }
+
+    public override void Activate()
+    {
+        ICommandManager commandManager = (ICommandManager) (((TreeNodeBase) this).GetServiceProvider().GetService(typeof(ICommandManager)));
+        ICommand command = commandManager.FindCommand(typeof(DefaultNodeCommand));
+        command.Execute();
+    }
+}

@@ -1,0 +1,9 @@
+using System.Collections;
+
+namespace Reflector.ComponentModel
+{
+	public interface IPackageCollection : ICollection, IEnumerable
+	{
+		IPackage this[int index] { get; }
+	}
+}

@@ -1,0 +1,9 @@
+using System.Collections;
+
+namespace Reflector.Configuration
+{
+	public interface IConfigurationCollection : ICollection, IEnumerable
+	{
+		IConfiguration this[int index] { get; }
+	}
+}

@@ -1,0 +1,8 @@
+namespace Reflector.Configuration
+{
+	public interface IConfigurationProperty
+	{
+		string Name { get;}
+		string Value { get; }
+	}
+}

@@ -1,0 +1,10 @@
+using System.Reflection;
+
+namespace Reflector.Disassembler
+{
+	public interface IAssemblyProvider
+	{
+		Assembly Load(string assemblyName);
+		Assembly[] GetAssemblies();
+	}
+}

@@ -1,0 +1,4 @@
+namespace Reflector.Html
+{
+	public delegate void HtmlBrowserNavigatedEventHandler(object sender, HtmlBrowserNavigatedEventArgs e);
+}

@@ -1,0 +1,4 @@
+namespace Reflector.Html
+{
+	public delegate void HtmlBrowserNavigatingEventHandler(object sender, HtmlBrowserNavigatingEventArgs e);
+}

@@ -1,0 +1,4 @@
+namespace Reflector.Reflection
+{
+	public delegate void AssemblyEventHandler(object sender, AssemblyEventArgs e);
+}

@@ -1,0 +1,84 @@
+using System;
+using System.Reflection;
+using System.Collections;
+
+namespace Reflector.Search
+{
+	public sealed class TypeEnumerator : IMetaDataEnumerator
+	{
+		private IMetaDataEnumerator _assemblyEnumerator = null;
+		private IEnumerator _typeEnumerator = null;
+
+		public TypeEnumerator(Assembly[] assemblies)
+		{
+			this._assemblyEnumerator = new ModuleEnumerator(assemblies);
+			this.Reset();
+		}
+		
+		/// <summary>
+		/// Does not call Reset, since the module enumerator starts rewound and _typeEnumerator
+		/// starts null.
+		/// </summary>
+		public TypeEnumerator(Module rootModule)
+		{
+			Module[] modules = new Module[] { rootModule };
+			this._assemblyEnumerator = new ModuleEnumerator(modules);			
+		}
+
+		public void Reset()
+		{
+			this._assemblyEnumerator.Reset();
+			this._typeEnumerator = null;
+		}
+
+		public bool MoveNext()
+		{
+			// Modules with no types are skipped.
+			while (this._typeEnumerator == null || !this._typeEnumerator.MoveNext())
+			{
+				if (!this._assemblyEnumerator.MoveNext())
+				{
+					return false;
+				}
+				Module module = (Module) this._assemblyEnumerator.Current;
+
+				Type[] types = new Type[] {};
+				try
+				{
+					types = module.GetTypes();
+				}
+				catch (ReflectionTypeLoadException)
+				{
+				}
+				catch (System.Threading.ThreadAbortException)
+				{
+					return false;
+				}
+				catch (Exception exception)
+				{
+					ErrorReporter.ReportException(exception);
+				}
+
+
+				this._typeEnumerator = types.GetEnumerator();
+			}
+			return true;
+		}
+
+		public object Current
+		{
+			get
+			{
+				return this._typeEnumerator.Current;
+			}
+		}
+		
+		public int Progress
+		{
+			get 
+			{
+				return this._assemblyEnumerator.Progress;
+			}
+		}
+	}
+}

@@ -1,0 +1,4 @@
+namespace Reflector.UserInterface
+{
+	public delegate void MemberEventHandler(object sender, MemberEventArgs e);
+}

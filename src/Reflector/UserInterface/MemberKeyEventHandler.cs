@@ -1,0 +1,4 @@
+namespace Reflector.UserInterface
+{
+	public delegate void MemberKeyEventHandler(object sender, MemberKeyEventArgs e);
+}
