@@ -1,0 +1,61 @@
+using System;
+using System.Reflection;
+using Reflector.Reflection;
+using Xunit;
+
+namespace KeyFixtures
+{
+	public class Outer
+	{
+		public int Field;
+		public event EventHandler Changed;
+		public Outer() { }
+		public int this[string key] { get { return 0; } }
+		public void Method(ref int value, string text) { }
+		public class Inner { }
+	}
+}
+
+public class MemberKeyTests
+{
+	private static readonly Type outer = typeof(KeyFixtures.Outer);
+
+	[Fact]
+	public void KeysHaveTheirDocumentedForm()
+	{
+		Assert.Equal("T:KeyFixtures.Outer", MemberKey.GetMemberKey(outer));
+		Assert.Equal("M:KeyFixtures.Outer.Method(System.Int32@,System.String)", MemberKey.GetMemberKey(outer.GetMethod("Method")));
+		Assert.Equal("M:KeyFixtures.Outer.#ctor", MemberKey.GetMemberKey(outer.GetConstructor(Type.EmptyTypes)));
+		Assert.Equal("T:KeyFixtures.Outer.Inner", MemberKey.GetMemberKey(typeof(KeyFixtures.Outer.Inner)));
+	}
+
+	[Fact]
+	public void KeysResolveBackToTheirMembers()
+	{
+		Assembly[] assemblies = new Assembly[] { typeof(string).Assembly, outer.Assembly };
+		MemberInfo[] members = new MemberInfo[]
+		{
+			outer,
+			typeof(KeyFixtures.Outer.Inner),
+			outer.GetMethod("Method"),
+			outer.GetConstructor(Type.EmptyTypes),
+			outer.GetField("Field"),
+			outer.GetEvent("Changed"),
+			outer.GetProperty("Item"),
+			typeof(string).GetMethod("Format", new Type[] { typeof(string), typeof(object[]) }),
+		};
+		foreach (MemberInfo member in members)
+		{
+			Assert.Same(member, MemberKey.GetMemberInfo(MemberKey.GetMemberKey(member), assemblies));
+		}
+	}
+
+	[Fact]
+	public void NamesAreSplitFromKeys()
+	{
+		Assert.Equal("Method", MemberKey.GetName("M:KeyFixtures.Outer.Method(System.Int32@)"));
+		Assert.Equal("Outer", MemberKey.GetName("KeyFixtures.Outer"));
+		Assert.Equal("System.Collections", MemberKey.GetName("N:System.Collections"));
+		Assert.Null(MemberKey.GetMemberInfo("M:KeyFixtures.Outer.Method", new Assembly[] { outer.Assembly }));
+	}
+}
