@@ -1,6 +1,5 @@
 namespace Reflector.CodeModel
 {
-	using System;
 	using System.Collections;
 	
 	#region Class SwitchCaseCollection
