@@ -6,6 +6,7 @@ using System.Windows.Forms;
 using Reflector;
 using Reflector.Disassembler;
 using Reflector.Reflection;
+using MethodBody = Reflector.Disassembler.MethodBody;
 
 namespace Reflector.Search
 {
@@ -380,7 +381,7 @@ namespace Reflector.Search
 								{
 									// A match against any expanded target counts, so a setter call
 									// counts for its property.
-									if (MemberInformation.IsDefinition(operand as MemberInfo, _targets[i]))
+									if (MemberInformation.IsSameMember(operand as MemberInfo, _targets[i]))
 									{
 										return true;
 									}

@@ -1,0 +1,79 @@
+using System;
+using System.Runtime.InteropServices;
+
+namespace MethodFixtures
+{
+	/// <summary>
+	/// Methods whose IL the reader and decompiler tests read; the project builds them optimized,
+	/// so the IL stays stable.
+	/// </summary>
+	public abstract class Methods
+	{
+		private int count;
+
+		public abstract void Abstract();
+
+		[DllImport("libc")]
+		public static extern int getpid();
+
+		public int Branch(int value)
+		{
+			if (value > 0)
+			{
+				this.count = value;
+			}
+			else
+			{
+				this.count = -value;
+			}
+			return this.count;
+		}
+
+		public static int Parse(int a, int b, int c, int d, string text)
+		{
+			int result;
+			int.TryParse(text, out result);
+			return result + 100;
+		}
+
+		public static string Switch(int value)
+		{
+			switch (value)
+			{
+				case 0:
+					return "zero";
+				case 1:
+					return "one";
+				case 2:
+					return "two";
+			}
+			return "many";
+		}
+
+		public static int Sum(int[] values)
+		{
+			int sum = 0;
+			for (int i = 0; i < values.Length; i++)
+			{
+				sum += values[i];
+			}
+			return sum;
+		}
+
+		public string Guarded(string text)
+		{
+			try
+			{
+				return text.Trim();
+			}
+			catch (NullReferenceException exception)
+			{
+				return exception.Message;
+			}
+			finally
+			{
+				this.count++;
+			}
+		}
+	}
+}
