@@ -36,15 +36,18 @@ namespace MethodFixtures
 			return result + 100;
 		}
 
-		public static string Switch(int value)
+		public string Switch(int value)
 		{
 			switch (value)
 			{
 				case 0:
+					this.count = 10;
 					return "zero";
 				case 1:
+					this.count = 11;
 					return "one";
 				case 2:
+					this.count = 12;
 					return "two";
 			}
 			return "many";

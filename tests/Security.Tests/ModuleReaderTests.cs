@@ -52,8 +52,8 @@ public class ModuleReaderTests
 
 		body = Read("Switch");
 		Assert.Equal(OpCodes.Switch, At(body, 0x01).Code);
-		Assert.Equal(new int[] { 0x14, 0x1A, 0x20 }, (int[]) At(body, 0x01).Operand);
-		Assert.Equal(0x26, At(body, 0x12).Operand);
+		Assert.Equal(new int[] { 0x14, 0x22, 0x30 }, (int[]) At(body, 0x01).Operand);
+		Assert.Equal(0x3E, At(body, 0x12).Operand);
 	}
 
 	[Fact]
@@ -67,7 +67,7 @@ public class ModuleReaderTests
 		Assert.Equal(new Type[] { typeof(int) }, body.GetLocals());
 
 		Assert.Equal(methods.GetField("count", BindingFlags.NonPublic | BindingFlags.Instance), At(Read("Branch"), 0x06).Operand);
-		Assert.Equal("zero", At(Read("Switch"), 0x14).Operand);
+		Assert.Equal("zero", At(Read("Switch"), 0x1C).Operand);
 	}
 
 	[Fact]
