@@ -55,22 +55,22 @@ internal class WebBrowserSite : HostInterop.IClientSite, HostInterop.IHostWindow
             // the object can still call back into this site.
             this.embeddedControl.Close(1);
             this.embeddedControl.SetClientSite(null);
-            Marshal.ReleaseComObject(this.embeddedControl);
+            if (Marshal.IsComObject(this.embeddedControl)) Marshal.ReleaseComObject(this.embeddedControl);
             this.embeddedControl = null;
         }
         if (this.keyboardTranslator != null)
         {
-            Marshal.ReleaseComObject(this.keyboardTranslator);
+            if (Marshal.IsComObject(this.keyboardTranslator)) Marshal.ReleaseComObject(this.keyboardTranslator);
             this.keyboardTranslator = null;
         }
         if (this.inPlaceObject != null)
         {
-            Marshal.ReleaseComObject(this.inPlaceObject);
+            if (Marshal.IsComObject(this.inPlaceObject)) Marshal.ReleaseComObject(this.inPlaceObject);
             this.inPlaceObject = null;
         }
         if (this.embeddedObject != null)
         {
-            Marshal.ReleaseComObject(this.embeddedObject);
+            if (Marshal.IsComObject(this.embeddedObject)) Marshal.ReleaseComObject(this.embeddedObject);
             this.embeddedObject = null;
         }
     }
