@@ -1,0 +1,119 @@
+using System;
+using System.ComponentModel;
+using System.Reflection;
+using Reflector;
+using Reflector.CodeModel;
+using Reflector.Reflection;
+using Xunit;
+
+namespace DelphiFixtures
+{
+	public interface IThing
+	{
+	}
+
+	public class Base
+	{
+	}
+
+	public sealed class Derived : Base, IThing
+	{
+		public int Method(int count, ref string text, out bool done)
+		{
+			done = true;
+			return count;
+		}
+
+		public static double Halves(int count, double total)
+		{
+			return count / 2 + total / 2;
+		}
+	}
+}
+
+public class DelphiLanguageTests
+{
+	/// <summary>
+	/// Sites the language as the language manager does, with the program's own settings.
+	/// </summary>
+	private sealed class Services : Container
+	{
+		protected override object GetService(Type service)
+		{
+			return (service == typeof(ISettings)) ? new UserSettings(new ConfigurationManager()) : base.GetService(service);
+		}
+	}
+
+	private static DelphiLanguage Create()
+	{
+		DelphiLanguage language = new DelphiLanguage();
+		new Services().Add(language);
+		return language;
+	}
+
+	private static TextFormatter Formatter()
+	{
+		TextFormatter formatter = new TextFormatter();
+		formatter.AllowProperties = false;
+		return formatter;
+	}
+
+	[Fact]
+	public void TypeDeclarationNamesBaseAndInterfaces()
+	{
+		TextFormatter formatter = Formatter();
+		Create().TypeDeclaration(formatter, typeof(DelphiFixtures.Derived));
+		Assert.Equal("Derived = class sealed(Base, IThing)", formatter.ToString());
+	}
+
+	[Fact]
+	public void MethodDeclarationMarksByRefParameters()
+	{
+		MethodInfo method = typeof(DelphiFixtures.Derived).GetMethod("Method");
+		Assert.Equal("public function Method(count: Integer; var text: string; out done: Boolean): Integer;", MethodInformation.GetText(method, Create()));
+	}
+
+	[Fact]
+	public void BodyDeclaresLocalsAndLabelsAndNestsExceptInFinally()
+	{
+		VariableDeclarationStatement local = new VariableDeclarationStatement();
+		local.Name = "V_0";
+		local.Type = new TypeReference(typeof(string));
+		LabeledStatement label = new LabeledStatement("L_0010", new AssignStatement(new VariableReferenceExpression(local), new PrimitiveExpression("it's\r\n")));
+		CatchClause clause = new CatchClause();
+		clause.LocalName = "V_1";
+		clause.CatchExceptionType = new TypeReference(typeof(Exception));
+		clause.Statements.Add(new ThrowExceptionStatement());
+		TryCatchFinallyStatement tryStatement = new TryCatchFinallyStatement();
+		tryStatement.TryStatements.Add(new GotoStatement(label));
+		tryStatement.CatchClauses.Add(clause);
+		tryStatement.FinallyStatements.Add(new ExpressionStatement(new PrimitiveExpression(null)));
+		StatementCollection statements = new StatementCollection();
+		statements.Add(local);
+		statements.Add(tryStatement);
+		statements.Add(label);
+
+		TextFormatter formatter = Formatter();
+		Create().MethodDeclaration(formatter, typeof(DelphiFixtures.Derived).GetMethod("Method"), statements);
+		string text = formatter.ToString().Replace("    ", "");
+		Assert.Equal(string.Join("\n", new string[] {
+			"function Derived.Method(count: Integer; var text: string; out done: Boolean): Integer;",
+			"var V_0: string;",
+			"label L_0010;",
+			"begin",
+			"try",
+			"try",
+			"goto L_0010;",
+			"except",
+			"on V_1: Exception do begin",
+			"raise;",
+			"end;",
+			"end;",
+			"finally",
+			"nil;",
+			"end;",
+			"L_0010:",
+			"V_0 := 'it''s'#13#10;",
+			"end;" }), text);
+	}
+}
