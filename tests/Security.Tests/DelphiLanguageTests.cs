@@ -3,6 +3,7 @@ using System.ComponentModel;
 using System.Reflection;
 using Reflector;
 using Reflector.CodeModel;
+using Reflector.Disassembler;
 using Reflector.Reflection;
 using Xunit;
 
@@ -24,9 +25,22 @@ namespace DelphiFixtures
 			return count;
 		}
 
-		public static double Halves(int count, double total)
+		public static int Count(int limit, string text)
 		{
-			return count / 2 + total / 2;
+			int total = 0;
+			while (total < limit)
+			{
+				total = total + limit / 2 + 1;
+			}
+			if (text == null)
+			{
+				total = -total;
+			}
+			else
+			{
+				total = total + text.Length;
+			}
+			return total;
 		}
 	}
 }
@@ -58,6 +72,19 @@ public class DelphiLanguageTests
 		return formatter;
 	}
 
+	/// <summary>
+	/// The text without the indentation, which TextFormatter pads unevenly.
+	/// </summary>
+	private static string Lines(TextFormatter formatter)
+	{
+		string[] lines = formatter.ToString().Split('\n');
+		for (int i = 0; i < lines.Length; i++)
+		{
+			lines[i] = lines[i].Trim();
+		}
+		return string.Join("\n", lines);
+	}
+
 	[Fact]
 	public void TypeDeclarationNamesBaseAndInterfaces()
 	{
@@ -71,6 +98,32 @@ public class DelphiLanguageTests
 	{
 		MethodInfo method = typeof(DelphiFixtures.Derived).GetMethod("Method");
 		Assert.Equal("public function Method(count: Integer; var text: string; out done: Boolean): Integer;", MethodInformation.GetText(method, Create()));
+	}
+
+	[Fact]
+	public void DecompiledBodyIsWrittenInDelphi()
+	{
+		MethodInfo method = typeof(DelphiFixtures.Derived).GetMethod("Count");
+		MethodBodyTranslator translator = new MethodBodyTranslator(method, new ModuleReader(method.Module, null).GetMethodBody(method));
+		ControlFlowRestructurer restructurer = new ControlFlowRestructurer(method, translator.Statements, translator.FlowGraph);
+		TextFormatter formatter = Formatter();
+		Create().MethodDeclaration(formatter, method, restructurer.GetStatements());
+		Assert.Equal(string.Join("\n", new string[] {
+			"class function Derived.Count(limit: Integer; text: string): Integer;",
+			"var num1: Integer;",
+			"begin",
+			"num1 := 0;",
+			"while (num1 < limit) do begin",
+			"num1 := ((num1 + (limit div 2)) + 1);",
+			"end;",
+			"if (text = nil) then begin",
+			"num1 := -num1;",
+			"end else begin",
+			"num1 := (num1 + text.Length);",
+			"end;",
+			"Result := num1;",
+			"Exit;",
+			"end;" }), Lines(formatter));
 	}
 
 	[Fact]
@@ -95,7 +148,6 @@ public class DelphiLanguageTests
 
 		TextFormatter formatter = Formatter();
 		Create().MethodDeclaration(formatter, typeof(DelphiFixtures.Derived).GetMethod("Method"), statements);
-		string text = formatter.ToString().Replace("    ", "");
 		Assert.Equal(string.Join("\n", new string[] {
 			"function Derived.Method(count: Integer; var text: string; out done: Boolean): Integer;",
 			"var V_0: string;",
@@ -114,6 +166,6 @@ public class DelphiLanguageTests
 			"end;",
 			"L_0010:",
 			"V_0 := 'it''s'#13#10;",
-			"end;" }), text);
+			"end;" }), Lines(formatter));
 	}
 }
