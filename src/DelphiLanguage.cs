@@ -368,7 +368,7 @@ public class DelphiLanguage : Language
 	}
 
 	/// <summary>
-	/// The leading local declarations become "var n: T;" lines and every label a "label"
+	/// The leading local declarations become "var n: T;" lines and the labels a "label"
 	/// declaration, before the statements between begin and end.
 	/// </summary>
 	private void Body(IFormatter formatter, MethodBase methodBase, StatementCollection statements)
@@ -403,19 +403,26 @@ public class DelphiLanguage : Language
 		formatter.Write("end;");
 	}
 
+	/// <summary>
+	/// Gathers each label once, whether it marks a statement or is only the target of a goto.
+	/// </summary>
 	private void CollectLabels(StatementCollection statements, ArrayList labels)
 	{
 		foreach (Statement statement in statements)
 		{
-			LabeledStatement labeled = statement as LabeledStatement;
+			GotoStatement gotoStatement = statement as GotoStatement;
+			LabeledStatement labeled = (gotoStatement != null) ? gotoStatement.Label : statement as LabeledStatement;
 			ConditionStatement condition = statement as ConditionStatement;
 			IterationStatement iteration = statement as IterationStatement;
 			TryCatchFinallyStatement tryStatement = statement as TryCatchFinallyStatement;
 			SwitchStatement switchStatement = statement as SwitchStatement;
 			if (labeled != null)
 			{
-				labels.Add(labeled.Label);
-				if (labeled.Statement != null)
+				if (!labels.Contains(labeled.Label))
+				{
+					labels.Add(labeled.Label);
+				}
+				if ((gotoStatement == null) && (labeled.Statement != null))
 				{
 					StatementCollection inner = new StatementCollection();
 					inner.Add(labeled.Statement);
