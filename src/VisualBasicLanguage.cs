@@ -750,7 +750,8 @@ public class VisualBasicLanguage : Language
 	}
 
 	/// <summary>
-	/// "target.Member", the member as a link; without a target just the member.
+	/// "target.Member", the member as a link; without a target just the member. The tooltip can
+	/// quote a load error, and the HTML formatter does not escape tooltips.
 	/// </summary>
 	private void MemberAccess(IFormatter formatter, Expression target, MemberInfo member)
 	{
@@ -759,7 +760,7 @@ public class VisualBasicLanguage : Language
 			this.WriteTargetExpression(formatter, target);
 			formatter.Write(".");
 		}
-		formatter.WriteReference(member.Name, MemberInformation.GetQualifiedText(member), member);
+		formatter.WriteReference(member.Name, MemberInformation.GetQualifiedText(member).Replace("\"", "&quot;"), member);
 	}
 
 	protected override void WriteFieldReferenceExpression(IFormatter formatter, FieldReferenceExpression expression)

@@ -1,8 +1,10 @@
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
+using System.Linq;
 using System.Reflection;
 using Reflector;
+using Reflector.Disassembler;
 using Reflector.Reflection;
 using Xunit;
 
@@ -35,6 +37,23 @@ namespace VisualBasicFixtures
 		public override string ToString()
 		{
 			return string.Empty;
+		}
+
+		public static int Grow(int value, int limit)
+		{
+			while (value < limit)
+			{
+				value = value * 2;
+			}
+			if (value > 100)
+			{
+				value = limit;
+			}
+			else
+			{
+				value = -value;
+			}
+			return value;
 		}
 	}
 
@@ -99,5 +118,31 @@ public class VisualBasicLanguageTests
 		Assert.Equal("Public ReadOnly Property Radius As Integer", MemberInformation.GetText(circle.GetProperty("Radius"), language));
 		Assert.Equal("Public Const Sides As Integer = 0", MemberInformation.GetText(circle.GetField("Sides"), language));
 		Assert.Equal("Red = 1", MemberInformation.GetText(typeof(VisualBasicFixtures.Color).GetField("Red"), language));
+	}
+
+	[Fact]
+	public void DecompiledBodyIsWrittenInVisualBasic()
+	{
+		// Joined as the decompiler command joins them.
+		MethodInfo method = typeof(VisualBasicFixtures.Circle).GetMethod("Grow");
+		MethodBodyTranslator translator = new MethodBodyTranslator(method, new ModuleReader(method.Module, null).GetMethodBody(method));
+		ControlFlowRestructurer decompiler = new ControlFlowRestructurer(method, translator.Statements, translator.FlowGraph);
+		TextFormatter formatter = new TextFormatter();
+		Language().MethodDeclaration(formatter, method, decompiler.GetStatements());
+		string[] expected =
+		{
+			"Public Shared Function Grow(ByVal value As Integer, ByVal limit As Integer) As Integer",
+			"Do While (value < limit)",
+			"value = (value * 2)",
+			"Loop",
+			"If (value > 100) Then",
+			"value = limit",
+			"Else",
+			"value = -value",
+			"End If",
+			"Return value",
+			"End Function",
+		};
+		Assert.Equal(expected, formatter.ToString().Split('\n').Select(line => line.Trim()));
 	}
 }
