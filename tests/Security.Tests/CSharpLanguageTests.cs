@@ -1,0 +1,162 @@
+using System;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Reflection;
+using Reflector;
+using Reflector.CodeModel;
+using Reflector.Configuration;
+using Reflector.Library;
+using Reflector.Reflection;
+using Xunit;
+
+namespace CSharpFixtures
+{
+	public interface IShape
+	{
+		int Area();
+	}
+
+	public abstract class Shape
+	{
+		public abstract int Area();
+		public virtual void Draw() { }
+		public static int Count;
+	}
+
+	public class Square : Shape, IShape
+	{
+		public override int Area() { return 4; }
+		public sealed override void Draw() { }
+		public void Grow(ref int amount, out bool done) { done = amount > 0; }
+
+		public static int Sum(int[] values)
+		{
+			int total = 0;
+			for (int index = 0; index < values.Length; index++)
+			{
+				if (values[index] > 0)
+				{
+					total = total + values[index];
+				}
+				else
+				{
+					total = total - 1;
+				}
+			}
+			return total;
+		}
+	}
+
+	/// <summary>
+	/// Sites a language as LanguageManager does, with the settings and visibility services it
+	/// reads.
+	/// </summary>
+	internal sealed class Host : Container, IVisibility
+	{
+		private UserSettings settings = new UserSettings(new ConfigurationManager());
+
+		protected override object GetService(System.Type service)
+		{
+			if (service == typeof(ISettings)) return this.settings;
+			if (service == typeof(IVisibility)) return this;
+			return base.GetService(service);
+		}
+
+		public bool Type(System.Type type) { return true; }
+		public bool Method(MethodBase method) { return true; }
+		public bool Event(EventInfo eventInfo) { return true; }
+		public bool Property(PropertyInfo property) { return true; }
+		public bool Field(FieldInfo field) { return true; }
+	}
+}
+
+public class CSharpLanguageTests
+{
+	private readonly CSharpLanguage language = new CSharpLanguage();
+
+	public CSharpLanguageTests()
+	{
+		new CSharpFixtures.Host().Add(this.language);
+	}
+
+	private static TextFormatter NewText()
+	{
+		TextFormatter formatter = new TextFormatter();
+		formatter.AllowProperties = false;
+		return formatter;
+	}
+
+	[Fact]
+	public void TypeDeclarationNamesItsBaseAndInterfacesAsLinks()
+	{
+		TextFormatter text = NewText();
+		this.language.TypeDeclaration(text, typeof(CSharpFixtures.Square));
+		Assert.Equal("public class Square : Shape, IShape", text.ToString());
+
+		HtmlFormatter html = new HtmlFormatter();
+		this.language.TypeDeclaration(html, typeof(CSharpFixtures.Square));
+		Assert.Contains("class <b>Square</b> : <a href=\"urn:object:1\"", html.ToHtml());
+		Assert.Same(typeof(CSharpFixtures.Shape), html.GetObject("urn:object:1"));
+		Assert.Contains("CSharpFixtures.Square", html.ToHtml());
+	}
+
+	[Fact]
+	public void MethodDeclarationWritesRefAndOutParameters()
+	{
+		TextFormatter text = NewText();
+		this.language.MethodDeclaration(text, typeof(CSharpFixtures.Square).GetMethod("Grow"));
+		Assert.Equal("public void Grow(ref int amount, out bool done);", text.ToString());
+	}
+
+	[Fact]
+	public void ModifiersFollowTheVirtualSlots()
+	{
+		Assert.Equal("public abstract int Area();", MemberInformation.GetText(typeof(CSharpFixtures.Shape).GetMethod("Area"), this.language));
+		Assert.Equal("public virtual void Draw();", MemberInformation.GetText(typeof(CSharpFixtures.Shape).GetMethod("Draw"), this.language));
+		Assert.Equal("public override int Area();", MemberInformation.GetText(typeof(CSharpFixtures.Square).GetMethod("Area"), this.language));
+		Assert.Equal("public sealed override void Draw();", MemberInformation.GetText(typeof(CSharpFixtures.Square).GetMethod("Draw"), this.language));
+		Assert.Equal("int Area();", MemberInformation.GetText(typeof(CSharpFixtures.IShape).GetMethod("Area"), this.language));
+		Assert.Equal("public static int Count;", MemberInformation.GetText(typeof(CSharpFixtures.Shape).GetField("Count"), this.language));
+	}
+
+	[Fact]
+	public void TypeNamesUseTheirCSharpForms()
+	{
+		TextFormatter text = NewText();
+		foreach (Type type in new Type[] { typeof(int[,]), typeof(string[][]), typeof(byte).MakePointerType(), typeof(Dictionary<string, object>) })
+		{
+			this.language.Type(text, type);
+			text.Write(" ");
+		}
+		Assert.Equal("int[,] string[][] byte* Dictionary<string, object> ", text.ToString());
+	}
+
+	[Fact]
+	public void LiteralsAreEscaped()
+	{
+		StatementCollection statements = new StatementCollection();
+		statements.Add(new ExpressionStatement(new PrimitiveExpression("say \"hi\"\\\n")));
+		statements.Add(new ExpressionStatement(new PrimitiveExpression('\'')));
+		TextFormatter text = NewText();
+		this.language.MethodDeclaration(text, typeof(CSharpFixtures.Square).GetMethod("Draw"), statements);
+		Assert.Contains("\"say \\\"hi\\\"\\\\\\n\";", text.ToString());
+		Assert.Contains("'\\'';", text.ToString());
+	}
+
+	[Fact]
+	public void TypeViewOfNoTypesIsEmptyAndOfATypeListsItsMembers()
+	{
+		HtmlFormatter empty = new HtmlFormatter();
+		empty.AllowProperties = false;
+		HtmlFormatter html = new HtmlFormatter();
+		this.language.TypeView(html, new Type[0]);
+		Assert.Equal(empty.ToHtml(), html.ToHtml());
+
+		TextFormatter text = NewText();
+		this.language.TypeView(text, new Type[] { typeof(CSharpFixtures.Shape) });
+		string outline = text.ToString();
+		Assert.StartsWith("public abstract class Shape\n{\n", outline);
+		Assert.Contains("public virtual void Draw();\n", outline);
+		Assert.Contains("public static int Count;\n", outline);
+	}
+}
