@@ -2,9 +2,11 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Reflection;
+using System.Text.RegularExpressions;
 using Reflector;
 using Reflector.CodeModel;
 using Reflector.Configuration;
+using Reflector.Disassembler;
 using Reflector.Library;
 using Reflector.Reflection;
 using Xunit;
@@ -158,5 +160,22 @@ public class CSharpLanguageTests
 		Assert.StartsWith("public abstract class Shape\n{\n", outline);
 		Assert.Contains("public virtual void Draw();\n", outline);
 		Assert.Contains("public static int Count;\n", outline);
+	}
+
+	[Fact]
+	public void DecompiledBodyKeepsItsIfElseAndLoop()
+	{
+		// Joined as the decompiler command joins them.
+		MethodInfo method = typeof(CSharpFixtures.Square).GetMethod("Sum");
+		MethodBodyTranslator translator = new MethodBodyTranslator(method, new ModuleReader(method.Module, null).GetMethodBody(method));
+		ControlFlowRestructurer restructurer = new ControlFlowRestructurer(method, translator.Statements, translator.FlowGraph);
+		TextFormatter text = NewText();
+		this.language.MethodDeclaration(text, method, restructurer.GetStatements());
+		Assert.Equal(
+			"public static int Sum(int[] values) { int num1; int num2; num1 = 0; " +
+			"for (num2 = 0; (num2 < values.Length); num2 = (num2 + 1)) { " +
+			"if ((values[num2] > 0)) { num1 = (num1 + values[num2]); } else { num1 = (num1 - 1); } } " +
+			"return num1; }",
+			Regex.Replace(text.ToString(), @"\s+", " "));
 	}
 }
