@@ -31,7 +31,7 @@ internal class AddInsDialog : BaseForm
 		closeButton.DialogResult = DialogResult.OK;
 		this.Controls.Add(closeButton);
 		this.AcceptButton = closeButton;
-		// Close is both accept and cancel, so ShowForm always returns true here.
+		// Close is both accept and cancel, so Execute always returns true here.
 		this.CancelButton = closeButton;
 
 		this.addAssemblyButton.FlatStyle = FlatStyle.System;

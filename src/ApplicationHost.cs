@@ -113,20 +113,20 @@ internal class ApplicationHost : System.IServiceProvider {
             this.mainWindow.DocumentView.Navigate += new Reflector.UserInterface.MemberEventHandler(this.DocumentView_Navigate);
 
             this.viewCommandManager = new CommandManager(this);
-            this.viewCommandManager.AddCommand(new DocumentationCommand(), "&Documentation", CommandBarImages.Image15(), System.Windows.Forms.Keys.F1);
-            this.viewCommandManager.AddCommand(new BookmarksCommand(), "Book&marks", CommandBarImages.Image20(), System.Windows.Forms.Keys.F2);
-            this.viewCommandManager.AddCommand(new TypeSearchCommand(), "&Type Search", CommandBarImages.Image13(), System.Windows.Forms.Keys.F3);
-            this.viewCommandManager.AddCommand(new MemberSearchCommand(), "&Member Search", CommandBarImages.Image11(), System.Windows.Forms.Keys.F4);
+            this.viewCommandManager.AddCommand(new DocumentationCommand(), "&Documentation", CommandBarImages.Image15, System.Windows.Forms.Keys.F1);
+            this.viewCommandManager.AddCommand(new BookmarksCommand(), "Book&marks", CommandBarImages.Image20, System.Windows.Forms.Keys.F2);
+            this.viewCommandManager.AddCommand(new TypeSearchCommand(), "&Type Search", CommandBarImages.Image13, System.Windows.Forms.Keys.F3);
+            this.viewCommandManager.AddCommand(new MemberSearchCommand(), "&Member Search", CommandBarImages.Image11, System.Windows.Forms.Keys.F4);
             this.viewCommandManager.AddCommand(new TypeReferencesCommand(), "T&ype References", null, System.Windows.Forms.Keys.Shift | System.Windows.Forms.Keys.F3);
             this.viewCommandManager.AddCommand(new MemberReferencesCommand(), "M&ember References", null, System.Windows.Forms.Keys.Shift | System.Windows.Forms.Keys.F4);
 
             this.toolsCommandManager = new CommandManager(this);
-            this.toolsCommandManager.AddCommand(new DefaultNodeCommand(), "&Disassembler", CommandBarImages.Image30(), System.Windows.Forms.Keys.Control | System.Windows.Forms.Keys.D);
+            this.toolsCommandManager.AddCommand(new DefaultNodeCommand(), "&Disassembler", CommandBarImages.Image30, System.Windows.Forms.Keys.Control | System.Windows.Forms.Keys.D);
             this.toolsCommandManager.AddCommand(new DecompilerCommand(), "Decom&piler", null, System.Windows.Forms.Keys.Space);
             this.toolsCommandManager.AddCommand(new OutlineCommand(), "&Outline", null, System.Windows.Forms.Keys.Space);
             this.toolsCommandManager.AddCommand(new CallTreeCommand(), "Call &Tree", null, System.Windows.Forms.Keys.Control | System.Windows.Forms.Keys.T);
-            this.toolsCommandManager.AddCommand(new CopyCommand(), "&Copy", CommandBarImages.Image5(), System.Windows.Forms.Keys.Control | System.Windows.Forms.Keys.C);
-            this.toolsCommandManager.AddCommand(new MsdnHelpCommand(), "&MSDN Documentation", CommandBarImages.Image15(), System.Windows.Forms.Keys.Control | System.Windows.Forms.Keys.M);
+            this.toolsCommandManager.AddCommand(new CopyCommand(), "&Copy", CommandBarImages.Image5, System.Windows.Forms.Keys.Control | System.Windows.Forms.Keys.C);
+            this.toolsCommandManager.AddCommand(new MsdnHelpCommand(), "&MSDN Documentation", CommandBarImages.Image15, System.Windows.Forms.Keys.Control | System.Windows.Forms.Keys.M);
             // Only the tools manager is published as ICommandManager. The view commands stay
             // private to this class.
             this.serviceContainer.AddService(typeof(Reflector.ComponentModel.ICommandManager), this.toolsCommandManager);
@@ -354,7 +354,7 @@ internal class ApplicationHost : System.IServiceProvider {
             menu.Items.Clear();
             menu.Items.AddRange(this.languageManager.GetLanguageMenuItems(false));
             menu.Items.AddSeparator();
-            menu.Items.AddButton(CommandBarImages.Image8(), "&Add-Ins...", new System.EventHandler(this.AddIns_Click));
+            menu.Items.AddButton(CommandBarImages.Image8, "&Add-Ins...", new System.EventHandler(this.AddIns_Click));
         }
 
         private void Tools_DropDown(object sender, System.EventArgs e) {
@@ -362,7 +362,7 @@ internal class ApplicationHost : System.IServiceProvider {
             menu.Items.Clear();
             menu.Items.AddRange(this.toolsCommandManager.GetEnabledCommandItems(false));
             menu.Items.AddSeparator();
-            menu.Items.AddButton(CommandBarImages.Image8(), "&Add-Ins...", new System.EventHandler(this.AddIns_Click));
+            menu.Items.AddButton(CommandBarImages.Image8, "&Add-Ins...", new System.EventHandler(this.AddIns_Click));
         }
 
         private void DocumentView_Navigate(object sender, Reflector.UserInterface.MemberEventArgs e) {
@@ -420,8 +420,8 @@ internal class ApplicationHost : System.IServiceProvider {
                 }
             }
 
-            items.AddButton(CommandBarImages.Image18(), "&Back", new System.EventHandler(this.Back_Click), System.Windows.Forms.Keys.Alt | System.Windows.Forms.Keys.Left);
-            items.AddButton(CommandBarImages.Image19(), "&Forward", new System.EventHandler(this.Forward_Click), System.Windows.Forms.Keys.Alt | System.Windows.Forms.Keys.Right);
+            items.AddButton(CommandBarImages.Image18, "&Back", new System.EventHandler(this.Back_Click), System.Windows.Forms.Keys.Alt | System.Windows.Forms.Keys.Left);
+            items.AddButton(CommandBarImages.Image19, "&Forward", new System.EventHandler(this.Forward_Click), System.Windows.Forms.Keys.Alt | System.Windows.Forms.Keys.Right);
 
             if (node != null && node.Value != null && node.Value is System.Reflection.MemberInfo) {
                 System.Reflection.MemberInfo member = (System.Reflection.MemberInfo)node.Value;
@@ -432,7 +432,7 @@ internal class ApplicationHost : System.IServiceProvider {
                     items.AddButton("Remove Bookmark", new System.EventHandler(this.RemoveBookmark_Click), System.Windows.Forms.Keys.Delete);
                 }
                 else {
-                    items.AddButton(CommandBarImages.Image21(), "Add Bookmark", new System.EventHandler(this.AddBookmark_Click), System.Windows.Forms.Keys.Insert);
+                    items.AddButton(CommandBarImages.Image21, "Add Bookmark", new System.EventHandler(this.AddBookmark_Click), System.Windows.Forms.Keys.Insert);
                 }
             }
 
@@ -461,21 +461,21 @@ internal class ApplicationHost : System.IServiceProvider {
 
         private void BuildMenuBar(Reflector.UserInterface.CommandBar commandBar) {
             Reflector.UserInterface.CommandBarMenu fileMenu = commandBar.Items.AddMenu("&File");
-            fileMenu.Items.AddButton(CommandBarImages.Image2(), "&Open...", new System.EventHandler(this.Open_Click), System.Windows.Forms.Keys.Control | System.Windows.Forms.Keys.O);
+            fileMenu.Items.AddButton(CommandBarImages.Image2, "&Open...", new System.EventHandler(this.Open_Click), System.Windows.Forms.Keys.Control | System.Windows.Forms.Keys.O);
             fileMenu.Items.AddButton("Open &Name...", new System.EventHandler(this.OpenName_Click));
-            fileMenu.Items.AddButton(CommandBarImages.Image7(), "&Close", new System.EventHandler(this.Close_Click));
+            fileMenu.Items.AddButton(CommandBarImages.Image7, "&Close", new System.EventHandler(this.Close_Click));
             fileMenu.Items.AddSeparator();
             fileMenu.Items.AddButton("E&xit", new System.EventHandler(this.Exit_Click));
 
             Reflector.UserInterface.CommandBarMenu viewMenu = commandBar.Items.AddMenu("&View");
             viewMenu.Items.AddRange(this.viewCommandManager.GetEnabledCommandItems(false));
             viewMenu.Items.AddSeparator();
-            viewMenu.Items.AddButton(CommandBarImages.Image23(), "&Refresh", new System.EventHandler(this.Refresh_Click), System.Windows.Forms.Keys.F5);
+            viewMenu.Items.AddButton(CommandBarImages.Image23, "&Refresh", new System.EventHandler(this.Refresh_Click), System.Windows.Forms.Keys.F5);
             viewMenu.Items.AddSeparator();
-            viewMenu.Items.AddButton(CommandBarImages.Image18(), "&Back", new System.EventHandler(this.Back_Click), System.Windows.Forms.Keys.Alt | System.Windows.Forms.Keys.Left);
-            viewMenu.Items.AddButton(CommandBarImages.Image19(), "&Forward", new System.EventHandler(this.Forward_Click), System.Windows.Forms.Keys.Alt | System.Windows.Forms.Keys.Right);
+            viewMenu.Items.AddButton(CommandBarImages.Image18, "&Back", new System.EventHandler(this.Back_Click), System.Windows.Forms.Keys.Alt | System.Windows.Forms.Keys.Left);
+            viewMenu.Items.AddButton(CommandBarImages.Image19, "&Forward", new System.EventHandler(this.Forward_Click), System.Windows.Forms.Keys.Alt | System.Windows.Forms.Keys.Right);
             viewMenu.Items.AddSeparator();
-            viewMenu.Items.AddButton(CommandBarImages.Image8(), "&Options...", new System.EventHandler(this.Options_Click));
+            viewMenu.Items.AddButton(CommandBarImages.Image8, "&Options...", new System.EventHandler(this.Options_Click));
 
             Reflector.UserInterface.CommandBarMenu languagesMenu = commandBar.Items.AddMenu("&Languages");
             languagesMenu.Items.AddSeparator();
@@ -486,17 +486,17 @@ internal class ApplicationHost : System.IServiceProvider {
             toolsMenu.DropDown += new System.EventHandler(this.Tools_DropDown);
 
             Reflector.UserInterface.CommandBarMenu helpMenu = commandBar.Items.AddMenu("&Help");
-            helpMenu.Items.AddButton(CommandBarImages.Image35(), "&Your Feedback", new System.EventHandler(this.Feedback_Click));
+            helpMenu.Items.AddButton(CommandBarImages.Image35, "&Your Feedback", new System.EventHandler(this.Feedback_Click));
             helpMenu.Items.AddButton("Check for &Updates", new System.EventHandler(this.CheckForUpdates_Click));
             helpMenu.Items.AddSeparator();
             helpMenu.Items.AddButton("&About .NET Reflector...", new System.EventHandler(this.About_Click));
         }
 
         private void BuildToolBar(Reflector.UserInterface.CommandBar commandBar) {
-            commandBar.Items.AddButton(CommandBarImages.Image18(), "&Back", new System.EventHandler(this.Back_Click), System.Windows.Forms.Keys.Alt | System.Windows.Forms.Keys.Left);
-            commandBar.Items.AddButton(CommandBarImages.Image19(), "&Forward", new System.EventHandler(this.Forward_Click), System.Windows.Forms.Keys.Alt | System.Windows.Forms.Keys.Right);
+            commandBar.Items.AddButton(CommandBarImages.Image18, "&Back", new System.EventHandler(this.Back_Click), System.Windows.Forms.Keys.Alt | System.Windows.Forms.Keys.Left);
+            commandBar.Items.AddButton(CommandBarImages.Image19, "&Forward", new System.EventHandler(this.Forward_Click), System.Windows.Forms.Keys.Alt | System.Windows.Forms.Keys.Right);
             commandBar.Items.AddSeparator();
-            commandBar.Items.AddButton(CommandBarImages.Image2(), "&Open...", new System.EventHandler(this.Open_Click), System.Windows.Forms.Keys.Control | System.Windows.Forms.Keys.O);
+            commandBar.Items.AddButton(CommandBarImages.Image2, "&Open...", new System.EventHandler(this.Open_Click), System.Windows.Forms.Keys.Control | System.Windows.Forms.Keys.O);
 
             Reflector.UserInterface.CommandBarItem[] viewItems = this.viewCommandManager.GetEnabledCommandItems(false);
             // Takes the first four view commands in the order they were added: Documentation,
@@ -508,16 +508,16 @@ internal class ApplicationHost : System.IServiceProvider {
             commandBar.Items.Add(viewItems[3]);
 
             Reflector.UserInterface.CommandBarMenu languagesMenu = commandBar.Items.AddMenu("&Languages");
-            languagesMenu.Image = CommandBarImages.Image33();
+            languagesMenu.Image = CommandBarImages.Image33;
             languagesMenu.DropDown += new System.EventHandler(this.Languages_DropDown);
 
             Reflector.UserInterface.CommandBarMenu toolsMenu = commandBar.Items.AddMenu("&Tools");
-            toolsMenu.Image = CommandBarImages.Image26();
+            toolsMenu.Image = CommandBarImages.Image26;
             toolsMenu.Text = "&Tools";
             toolsMenu.DropDown += new System.EventHandler(this.Tools_DropDown);
 
             commandBar.Items.AddSeparator();
-            commandBar.Items.AddButton(CommandBarImages.Image35(), "&Your Feedback", new System.EventHandler(this.Feedback_Click));
+            commandBar.Items.AddButton(CommandBarImages.Image35, "&Your Feedback", new System.EventHandler(this.Feedback_Click));
         }
 
         private void CloseAllAssemblies() {

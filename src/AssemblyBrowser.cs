@@ -41,7 +41,7 @@ internal sealed class TypeNode : MemberNode
 		this.SelectedImageIndex = this.ImageIndex = 
 			MemberInformation.GetImageIndex(type);
 		
-		this.ForeColor =  MemberInformation.GetForeColor(type);
+		this.ForeColor =  MemberInformation.GetColor(type);
 	}
 	
 	public new Type Member
@@ -379,7 +379,7 @@ internal sealed class TypeReferenceNode : MemberNode
 		this.Text = type.Namespace == mama ? TypeInformation.GetSimpleName(type) : TypeInformation.GetFullName(type);
 		
 		this.SelectedImageIndex = this.ImageIndex = MemberInformation.GetImageIndex(type);
-		this.ForeColor = MemberInformation.GetForeColor(type);
+		this.ForeColor = MemberInformation.GetColor(type);
 	}
 	
 	/// <summary>

@@ -22,7 +22,7 @@ internal class BaseForm : Form
 	/// <summary>
 	/// True only when closed with OK; Cancel or the close box give false.
 	/// </summary>
-	public bool ShowForm()
+	public bool Execute()
 	{
 		return this.ShowDialog() == DialogResult.OK;
 	}

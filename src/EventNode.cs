@@ -26,7 +26,7 @@ internal sealed class EventNode : MemberNode
         this.EventInfo = eventInfo;
         this.Text = EventInformation.GetText(eventInfo);
         this.ImageIndex = this.SelectedImageIndex = MemberInformation.GetImageIndex(eventInfo);
-        this.ForeColor = MemberInformation.GetForeColor(eventInfo);
+        this.ForeColor = MemberInformation.GetColor(eventInfo);
         this.Expandable();
     }
 

@@ -13,7 +13,7 @@ internal sealed class FieldNode : MemberNode
         this.FieldInfo = fieldInfo;
         this.Text = FieldInformation.GetText(fieldInfo);
         this.SelectedImageIndex = this.ImageIndex = MemberInformation.GetImageIndex(fieldInfo);
-        this.ForeColor = MemberInformation.GetForeColor(fieldInfo);
+        this.ForeColor = MemberInformation.GetColor(fieldInfo);
     }
 
     FieldInfo FieldInfo

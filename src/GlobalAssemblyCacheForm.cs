@@ -109,7 +109,7 @@ internal sealed class GlobalAssemblyCacheForm : BaseForm
     /// </summary>
     private void Update()
     {
-        AssemblyName[] assemblyNames = this.gac.GetGacNames();
+        AssemblyName[] assemblyNames = this.gac.GetAssemblyNames();
         this.assemblyNames = new AssemblyName[assemblyNames.Length];
         this.listViewItems = new ListViewItem[assemblyNames.Length];
 

@@ -53,7 +53,7 @@ internal sealed class HelpDialog : BaseForm
 		this.CancelButton = okButton;		
 	}
 
-	public string Version
+	public string Message
 	{
 		set 
 		{

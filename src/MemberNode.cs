@@ -21,7 +21,7 @@ internal class MemberNode : TreeNodeBase
 
     public MemberNode FindNode(MemberInfo member)
     {
-        if (MemberInformation.CompareMembers(this.Member, member))
+        if (MemberInformation.IsSameMember(this.Member, member))
         {
             return this;
         }
@@ -42,7 +42,7 @@ internal class MemberNode : TreeNodeBase
         return null;
     }
 
-    public new void GetServiceProvider()
+    public void UpdateText()
     {
         if (this.Member != null)
         {
@@ -59,7 +59,7 @@ internal class MethodNodeBase : MemberNode
 
         this.SelectedImageIndex = this.ImageIndex = MemberInformation.GetImageIndex(methodBase);
         this.Text = MethodInformation.GetText(methodBase);
-        this.ForeColor = MemberInformation.GetForeColor(methodBase);
+        this.ForeColor = MemberInformation.GetColor(methodBase);
     }
 
     protected MethodBase Method

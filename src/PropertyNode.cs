@@ -22,7 +22,7 @@ internal sealed class PropertyNode
         try
         {
             base.ImageIndex = base.SelectedImageIndex =
-                MemberInformation.ajf(propertyInfo);
+                MemberInformation.GetImageIndex(propertyInfo);
         }
         catch (SecurityException e)
         {
@@ -31,7 +31,7 @@ internal sealed class PropertyNode
         }
         try
         {
-            base.ForeColor = MemberInformation.ajg(propertyInfo);
+            base.ForeColor = MemberInformation.GetColor(propertyInfo);
         }
         catch (SecurityException e)
         {

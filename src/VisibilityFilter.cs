@@ -84,11 +84,11 @@ sealed class VisibilityFilter : IVisibility
 			{
 				return this.assemblyVisibility;
 			}
-			case MethodAttributes.Famorassem:
+			case MethodAttributes.FamORAssem:
 			{
 				return this.famorassemVisibility;
 			}
-			case MethodAttributes.Famandassem:
+			case MethodAttributes.FamANDAssem:
 			{
 				return this.famandassemVisibility;
 			}

@@ -145,7 +145,7 @@ internal class CallTreeCommand
 			if (method != null)
 			{
 				MethodNodeBase	node				= new MethodNodeBase(method);
-				node.GetServiceProvider();
+				node.UpdateText();
 				PopulateNode(node);
 				Nodes.Add(node);
 			}
@@ -217,7 +217,7 @@ internal class CallTreeCommand
 								if (methodImpl != null && description.Contains(methodImpl) == false)
 								{
 									MethodNodeBase	methodNode = new MethodNodeBase(methodImpl);
-									methodNode.GetServiceProvider();
+									methodNode.UpdateText();
 									node.Nodes.Add(methodNode);
 									description.Add(methodImpl);
 								}
@@ -244,7 +244,7 @@ internal class CallTreeCommand
 							TypeNode					derivedNode		= new TypeNode(item.DeclaringType, null);
 							folder.Nodes.Add(derivedNode);
 							MethodNodeBase				implNode		= new MethodNodeBase(item);
-							implNode.GetServiceProvider();
+							implNode.UpdateText();
 							derivedNode.Nodes.Add(implNode);
 						}
 					}

@@ -124,10 +124,10 @@ namespace Reflector.Reflection
 			{
 				case MethodAttributes.Public: return 0;
 				case MethodAttributes.Assembly: return 1;
-				case MethodAttributes.Famorassem: return 2;
+				case MethodAttributes.FamORAssem: return 2;
 				case MethodAttributes.Family: return 3;
 				case MethodAttributes.Private: return 4;
-				case MethodAttributes.Famandassem: return 5;
+				case MethodAttributes.FamANDAssem: return 5;
 			}
 
 			throw new NotImplementedException();

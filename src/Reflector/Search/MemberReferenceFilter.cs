@@ -380,7 +380,7 @@ namespace Reflector.Search
 								{
 									// A match against any expanded target counts, so a setter call
 									// counts for its property.
-									if (MemberInformation.IsDefinition(operand as MemberInfo, _targets[i]))
+									if (MemberInformation.IsSameMember(operand as MemberInfo, _targets[i]))
 									{
 										return true;
 									}

@@ -756,7 +756,7 @@ namespace Reflector.Search
 			this.Member = memberInfo;
 			this.Text = memberInfo.Name;
 			this.ImageIndex = MemberInformation.GetImageIndex(memberInfo);
-			this.ForeColor = MemberInformation.GetForeColor(memberInfo);
+			this.ForeColor = MemberInformation.GetColor(memberInfo);
 			this.SubItems.Add(TypeInformation.GetFullName(memberInfo.DeclaringType));
 		}
 
@@ -774,7 +774,7 @@ namespace Reflector.Search
 
 		public override string ToString()
 		{
-            return MemberInformation.GetAndFormatFullName(this.Member);
+            return MemberInformation.GetQualifiedText(this.Member);
 		}
 	}
 }
@@ -794,7 +794,7 @@ internal class BookmarkListViewItem : MemberListViewItem
 		if (this.Member != null)
 		{
 			this.ImageIndex = MemberInformation.GetImageIndex(this.Member);
-			this.ForeColor = MemberInformation.GetForeColor(this.Member);
+			this.ForeColor = MemberInformation.GetColor(this.Member);
 		}
 	}
 

@@ -14,7 +14,7 @@ namespace Reflector.Search
 			this.Member = typeInfo;
 
 			this.Text = typeInfo.Name;
-			this.ImageIndex = MemberInformation.GetIconIndex(typeInfo);
+			this.ImageIndex = MemberInformation.GetImageIndex(typeInfo);
 			this.ForeColor = MemberInformation.GetColor(typeInfo); 
 
 			this.SubItems.Add(TypeInformation.GetContainerName(typeInfo));
