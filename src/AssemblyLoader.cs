@@ -185,10 +185,10 @@ internal class AssemblyLoader : IAssemblyLoader, IAssemblyProvider
 			this._CodeBase = codeBase;
 			string location = Environment.ExpandEnvironmentVariables(codeBase);
 			// Relative paths resolve against the current directory, and the trailing backslash
-			// keeps that directory as the base instead of its parent. Lowercasing lets locations
-			// compare case-insensitively with ==.
+			// keeps that directory as the base instead of its parent. The path keeps its case, since
+			// file systems may be case-sensitive.
 			Uri uriLocation = new Uri(new Uri(Environment.CurrentDirectory + @"\"), location);
-			this._Location = uriLocation.LocalPath.ToLower(System.Globalization.CultureInfo.InvariantCulture);
+			this._Location = uriLocation.LocalPath;
 		}
 
 		internal void SetAssembly(string codeBase, Assembly assembly)
@@ -198,7 +198,7 @@ internal class AssemblyLoader : IAssemblyLoader, IAssemblyProvider
 			this._Exception = null;
 			string location = Environment.ExpandEnvironmentVariables(codeBase);
 			Uri uriLocation = new Uri(new Uri(Environment.CurrentDirectory + @"\"), location);
-			this._Location = uriLocation.LocalPath.ToLower(System.Globalization.CultureInfo.InvariantCulture);
+			this._Location = uriLocation.LocalPath;
 		}
 
 		public void EnsureLoaded()

@@ -92,27 +92,27 @@ internal sealed class MainWindow : Form, IToolWindow
 		return base.ProcessDialogKey(key);
 	}
 
-	public CommandBar MenuCommandBar
+	public CommandBar MenuBar
 	{
 		get { return _menuCommandBar; }
 	}
 
-	public CommandBar ToolCommandBar
+	public CommandBar ToolBar
 	{
 		get { return _toolCommandBar; }
 	}
 
-	public BrowserTree TreeViewer
+	public BrowserTree Browser
 	{
 		get { return _treeViewer; }
 	}
 
-	public HtmlFormatterViewer HtmlFormatterViewer
+	public HtmlFormatterViewer DocumentView
 	{
 		get { return _statusViewer; }
 	}
 
-	public IToolWindow Me
+	public IToolWindow ToolWindow
 	{
 		get { return this; }
 	}
@@ -167,7 +167,7 @@ internal sealed class MainWindow : Form, IToolWindow
 		Application.DoEvents();
 	}
 
-	public void LoadConfiguration()
+	public void LoadSettings()
 	{
 		IConfiguration configuration = configurationManager.Open("ApplicationWindow");
 		if (configuration != null)
@@ -193,7 +193,7 @@ internal sealed class MainWindow : Form, IToolWindow
 		}
 	}
 
-	public void SaveConfiguration()
+	public void SaveSettings()
 	{
 		(this as IToolWindow).Close();
 		// Maximized or minimized bounds are never written, so the last normal bounds stay stored.

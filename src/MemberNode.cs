@@ -4,6 +4,7 @@ using System.Windows.Forms;
 using Reflector.ComponentModel;
 using Reflector.Library;
 using Reflector.Reflection;
+using Reflector.UserInterface;
 
 internal class MemberNode : TreeNodeBase
 {
@@ -76,6 +77,19 @@ internal class MethodNodeBase : MemberNode
         {
             return (MethodBase) base.Member;
         }
+    }
+
+    public override CommandBarItem[] GetContextMenu()
+    {
+        // Enter runs Activate, as on the other member nodes.
+        CommandBarItem[] commandBarItems = new CommandBarItem[1];
+        commandBarItems[0] = new CommandBarButton("Disassembler", new System.EventHandler(this.OnDisassemble), Keys.Enter);
+        return commandBarItems;
+    }
+
+    public void OnDisassemble(object sender, System.EventArgs e)
+    {
+        this.Activate();
     }
 
     public override void Activate()
