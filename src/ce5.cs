@@ -609,7 +609,7 @@ internal class DecompilerCommand
 						// A method yields either a MethodInfo or a ConstructorInfo declaration;
 						// any other MethodBase writes nothing.
 						MethodBodyTranslator					translator			= new MethodBodyTranslator(method, body);
-						ControlFlowRestructurer					decompiler			= new ControlFlowRestructurer(method, translator.FlowGraph(), translator.FlowGraph());
+						ControlFlowRestructurer					decompiler			= new ControlFlowRestructurer(method, translator.Statements, translator.FlowGraph);
 						MethodInfo								methodInfo			= method as MethodInfo;
 						if (methodInfo != null)
 						{
@@ -649,7 +649,7 @@ internal class DecompilerCommand
 				}
 				formatter.WriteBold("Method:");
 				formatter.WriteLine();
-				formatter.Write(Reflector.Reflection.MemberInformation.GetName(method));
+				formatter.Write(Reflector.Reflection.MemberInformation.GetQualifiedText(method));
 				formatter.WriteLine();
 				formatter.WriteLine();
 				formatter.WriteBold("Application:");
