@@ -10,7 +10,7 @@ using Reflector.Reflection;
 /// Writes declarations and decoded method bodies in C# syntax. Declared names are bold, referenced
 /// types and members are links to their MemberInfo, and no declaration ends with a line break.
 /// </summary>
-public class CSharpLanguage : Language
+public class CSharpLanguage : LanguageWriter
 {
 	/// <summary>
 	/// Pairs of a full type name and its C# keyword.
@@ -175,28 +175,19 @@ public class CSharpLanguage : Language
 		this.WriteProperties(formatter, fieldInfo);
 	}
 
-	public override void TypeReference(IFormatter formatter, System.Type type)
-	{
-		this.Type(formatter, type);
-		this.WriteProperties(formatter, type);
-	}
-
 	public override void TypeView(IFormatter formatter, System.Type[] types)
 	{
 		// The outline lists many members, so their properties are left out.
 		formatter.AllowProperties = false;
-		foreach (System.Type type in types)
-		{
-			if (this.Visibility.Type(type))
-			{
-				this.TypeDeclaration(formatter, type);
-				this.WriteOpenBlock(formatter);
-				this.TypeViewBody(formatter, type, this);
-				this.WriteCloseBlock(formatter);
-				formatter.WriteLine();
-				formatter.WriteLine();
-			}
-		}
+		base.TypeView(formatter, types);
+	}
+
+	protected override void WriteTypeView(IFormatter formatter, System.Type type)
+	{
+		this.TypeDeclaration(formatter, type);
+		this.WriteOpenBlock(formatter);
+		this.TypeViewBody(formatter, type, this);
+		this.WriteCloseBlock(formatter);
 	}
 
 	public override void Type(IFormatter formatter, System.Type type)
@@ -229,12 +220,6 @@ public class CSharpLanguage : Language
 				this.WriteGenericArguments(formatter, type.GetGenericArguments());
 			}
 		}
-	}
-
-	protected override void WriteCommentStatement(IFormatter formatter, CommentStatement statement)
-	{
-		formatter.Write("// " + statement.Comment.Text);
-		formatter.WriteLine();
 	}
 
 	protected override void WriteMethodReturnStatement(IFormatter formatter, MethodReturnStatement statement)
@@ -280,13 +265,7 @@ public class CSharpLanguage : Language
 	protected override void WriteAssignStatement(IFormatter formatter, AssignStatement statement)
 	{
 		this.WriteAssign(formatter, statement);
-		this.WriteEnd(formatter);
-	}
-
-	protected override void WriteExpressionStatement(IFormatter formatter, ExpressionStatement statement)
-	{
-		this.WriteExpression(formatter, statement.Expression);
-		this.WriteEnd(formatter);
+		this.WriteLine(formatter, ";");
 	}
 
 	protected override void WriteIterationStatement(IFormatter formatter, IterationStatement statement)
@@ -322,7 +301,7 @@ public class CSharpLanguage : Language
 		this.WriteTypeReference(formatter, statement.Type);
 		formatter.Write(" ");
 		this.WriteDeclaration(formatter, statement.Name);
-		this.WriteEnd(formatter);
+		this.WriteLine(formatter, ";");
 	}
 
 	protected override void WriteAttachEventStatement(IFormatter formatter, AttachEventStatement statement)
@@ -338,7 +317,7 @@ public class CSharpLanguage : Language
 	protected override void WriteGotoStatement(IFormatter formatter, GotoStatement statement)
 	{
 		formatter.Write("goto " + statement.Label.Label);
-		this.WriteEnd(formatter);
+		this.WriteLine(formatter, ";");
 	}
 
 	protected override void WriteSwitchStatement(IFormatter formatter, SwitchStatement statement)
@@ -361,29 +340,12 @@ public class CSharpLanguage : Language
 		formatter.WriteLine();
 	}
 
-	protected override void WriteLabeledStatement(IFormatter formatter, LabeledStatement statement)
-	{
-		formatter.Write(statement.Label + ":");
-		formatter.WriteLine();
-		if (statement.Statement != null)
-		{
-			this.WriteStatement(formatter, statement.Statement);
-		}
-	}
-
 	protected override void WriteArrayCreateExpression(IFormatter formatter, ArrayCreateExpression expression)
 	{
 		formatter.Write("new ");
 		this.WriteTypeReference(formatter, expression.CreateType);
 		formatter.Write("[");
-		if (expression.SizeExpression != null)
-		{
-			this.WriteExpression(formatter, expression.SizeExpression);
-		}
-		else
-		{
-			formatter.Write(expression.Size.ToString(System.Globalization.CultureInfo.InvariantCulture));
-		}
+		this.WriteArraySize(formatter, expression);
 		formatter.Write("]");
 		if (expression.Initializers.Count > 0)
 		{
@@ -437,22 +399,6 @@ public class CSharpLanguage : Language
 		this.WriteMemberReference(formatter, expression.Target, expression.Field);
 	}
 
-	protected override void WriteArgumentReferenceExpression(IFormatter formatter, ArgumentReferenceExpression expression)
-	{
-		formatter.Write(expression.ParameterName);
-	}
-
-	protected override void WriteVariableReferenceExpression(IFormatter formatter, VariableReferenceExpression expression)
-	{
-		formatter.Write(expression.Variable.Name);
-	}
-
-	protected override void WriteIndexerExpression(IFormatter formatter, IndexerExpression expression)
-	{
-		this.WriteTargetExpression(formatter, expression.Target);
-		this.WriteList(formatter, "[", expression.Indices, "]");
-	}
-
 	protected override void WriteArrayIndexerExpression(IFormatter formatter, ArrayIndexerExpression expression)
 	{
 		this.WriteExpression(formatter, expression.Target);
@@ -473,12 +419,6 @@ public class CSharpLanguage : Language
 	protected override void WriteEventReferenceExpression(IFormatter formatter, EventReferenceExpression expression)
 	{
 		this.WriteMemberReference(formatter, expression.Target, expression.Event);
-	}
-
-	protected override void WriteDelegateInvokeExpression(IFormatter formatter, DelegateInvokeExpression expression)
-	{
-		this.WriteTargetExpression(formatter, expression.Target);
-		this.WriteList(formatter, "(", expression.Parameters, ")");
 	}
 
 	protected override void WriteObjectCreateExpression(IFormatter formatter, ObjectCreateExpression expression)
@@ -545,11 +485,6 @@ public class CSharpLanguage : Language
 		{
 			base.WritePrimitiveExpression(formatter, expression);
 		}
-	}
-
-	protected override void WriteTypeReference(IFormatter formatter, TypeReference typeReference)
-	{
-		this.Type(formatter, typeReference.Type);
 	}
 
 	protected override void WriteNull(IFormatter formatter)
@@ -657,48 +592,6 @@ public class CSharpLanguage : Language
 		this.WriteGenericArguments(formatter, genericArguments);
 	}
 
-	private void WriteGenericArguments(IFormatter formatter, System.Type[] genericArguments)
-	{
-		for (int index = 0; index < genericArguments.Length; index++)
-		{
-			formatter.Write((index == 0) ? "<" : ", ");
-			this.Type(formatter, genericArguments[index]);
-		}
-		formatter.Write((genericArguments.Length > 0) ? ">" : "");
-	}
-
-	private static string GetSimpleName(string name)
-	{
-		int index = name.IndexOf('`');
-		return (index < 0) ? name : name.Substring(0, index);
-	}
-
-	/// <summary>
-	/// The qualified name and the assembly go to the formatter's property table.
-	/// </summary>
-	private void WriteProperties(IFormatter formatter, MemberInfo member)
-	{
-		formatter.WriteProperty("Name", MemberInformation.GetQualifiedText(member));
-		formatter.WriteProperty("Assembly", member.Module.Assembly.FullName);
-	}
-
-	private void WriteList(IFormatter formatter, string open, ExpressionCollection expressions, string close)
-	{
-		formatter.Write(open);
-		this.WriteExpressionList(formatter, expressions, false);
-		formatter.Write(close);
-	}
-
-	/// <summary>
-	/// Writes sizeof(T) or typeof(T).
-	/// </summary>
-	private void WriteTypeOperator(IFormatter formatter, string keyword, TypeReference type)
-	{
-		formatter.Write(keyword + "(");
-		this.WriteTypeReference(formatter, type);
-		formatter.Write(")");
-	}
-
 	/// <summary>
 	/// Writes target.Member, with the member as a link.
 	/// </summary>
@@ -706,7 +599,7 @@ public class CSharpLanguage : Language
 	{
 		this.WriteTargetExpression(formatter, target);
 		formatter.Write(".");
-		this.WriteReference(formatter, member.Name, MemberInformation.GetQualifiedText(member), member, false);
+		this.WriteReference(formatter, member.Name, member);
 	}
 
 	private void WriteAssign(IFormatter formatter, AssignStatement statement)
@@ -716,32 +609,12 @@ public class CSharpLanguage : Language
 		this.WriteExpression(formatter, statement.Right);
 	}
 
-	/// <summary>
-	/// A return or throw, with its expression if there is one.
-	/// </summary>
-	private void WriteKeywordStatement(IFormatter formatter, string keyword, Expression expression)
-	{
-		formatter.Write(keyword);
-		if (expression != null)
-		{
-			formatter.Write(" ");
-			this.WriteExpression(formatter, expression);
-		}
-		this.WriteEnd(formatter);
-	}
-
 	private void WriteEventStatement(IFormatter formatter, EventReferenceExpression eventReference, string operatorText, Expression listener)
 	{
 		this.WriteExpression(formatter, eventReference);
 		formatter.Write(operatorText);
 		this.WriteExpression(formatter, listener);
-		this.WriteEnd(formatter);
-	}
-
-	private void WriteEnd(IFormatter formatter)
-	{
-		formatter.Write(";");
-		formatter.WriteLine();
+		this.WriteLine(formatter, ";");
 	}
 
 	private void WriteBlock(IFormatter formatter, StatementCollection statements)

@@ -14,7 +14,7 @@ using Reflector.Reflection;
 /// private), static members are class members, and a body lists its locals and labels before
 /// begin.
 /// </summary>
-public class DelphiLanguage : Language
+public class DelphiLanguage : LanguageWriter
 {
 	/// <summary>
 	/// Indexed by the member access bits, which methods and fields share (Private 1 to Public 6).
@@ -47,7 +47,7 @@ public class DelphiLanguage : Language
 	{
 		this.CustomAttributes(formatter, typeInfo, "", true, "[", "]");
 		this.TypeHeader(formatter, typeInfo);
-		this.TypeProperties(formatter, typeInfo);
+		this.WriteProperties(formatter, typeInfo);
 	}
 
 	public override void ConstructorDeclaration(IFormatter formatter, ConstructorInfo constructorInfo)
@@ -95,12 +95,12 @@ public class DelphiLanguage : Language
 		if (getter != null)
 		{
 			formatter.Write(" read ");
-			this.Reference(formatter, getter.Name, getter);
+			this.WriteReference(formatter, getter.Name, getter);
 		}
 		if (setter != null)
 		{
 			formatter.Write(" write ");
-			this.Reference(formatter, setter.Name, setter);
+			this.WriteReference(formatter, setter.Name, setter);
 		}
 		formatter.Write(";");
 	}
@@ -131,38 +131,20 @@ public class DelphiLanguage : Language
 		formatter.Write(";");
 	}
 
-	public override void TypeReference(IFormatter formatter, System.Type typeInfo)
-	{
-		this.Type(formatter, typeInfo);
-		this.TypeProperties(formatter, typeInfo);
-	}
-
 	/// <summary>
-	/// Writes each visible type as its declaration with its members, closed by "end;". Enums
-	/// and delegates are complete in their header and end with ";".
+	/// Writes a type as its declaration with its members, closed by "end;". Enums and delegates
+	/// are complete in their header and end with ";".
 	/// </summary>
-	public override void TypeView(IFormatter formatter, System.Type[] types)
+	protected override void WriteTypeView(IFormatter formatter, System.Type type)
 	{
-		foreach (System.Type type in types)
+		this.TypeHeader(formatter, type);
+		if (type.IsEnum || IsDelegate(type))
 		{
-			if (this.Visibility.Type(type))
-			{
-				this.TypeHeader(formatter, type);
-				if (type.IsEnum || IsDelegate(type))
-				{
-					formatter.Write(";");
-				}
-				else
-				{
-					formatter.WriteLine();
-					formatter.WriteIndent();
-					this.TypeViewBody(formatter, type, this);
-					formatter.WriteOutdent();
-					formatter.Write("end;");
-				}
-				formatter.WriteLine();
-				formatter.WriteLine();
-			}
+			formatter.Write(";");
+		}
+		else
+		{
+			this.WriteTypeViewMembers(formatter, type, "end;");
 		}
 	}
 
@@ -189,18 +171,12 @@ public class DelphiLanguage : Language
 		}
 		else
 		{
-			this.Reference(formatter, GetTypeName(typeInfo), typeInfo);
+			this.WriteReference(formatter, GetTypeName(typeInfo), typeInfo);
 			if (typeInfo.IsGenericType)
 			{
-				this.GenericArguments(formatter, typeInfo.GetGenericArguments());
+				this.WriteGenericArguments(formatter, typeInfo.GetGenericArguments());
 			}
 		}
-	}
-
-	private void TypeProperties(IFormatter formatter, System.Type typeInfo)
-	{
-		formatter.WriteProperty("Name", typeInfo.FullName);
-		formatter.WriteProperty("Assembly", typeInfo.Assembly.FullName);
 	}
 
 	/// <summary>
@@ -210,10 +186,10 @@ public class DelphiLanguage : Language
 	private void TypeHeader(IFormatter formatter, System.Type type)
 	{
 		formatter.Write(memberAccess[typeAccess[(int) (type.Attributes & TypeAttributes.VisibilityMask)]]);
-		this.WriteDeclaration(formatter, StripArity(type.Name));
+		this.WriteDeclaration(formatter, GetSimpleName(type.Name));
 		if (type.IsGenericTypeDefinition)
 		{
-			this.GenericArguments(formatter, type.GetGenericArguments());
+			this.WriteGenericArguments(formatter, type.GetGenericArguments());
 		}
 		formatter.Write(" = ");
 		if (type.IsEnum)
@@ -223,7 +199,7 @@ public class DelphiLanguage : Language
 			for (int i = 0; i < fields.Length; i++)
 			{
 				formatter.Write((i > 0) ? ", " : "");
-				this.Reference(formatter, fields[i].Name, fields[i]);
+				this.WriteReference(formatter, fields[i].Name, fields[i]);
 			}
 			formatter.Write(")");
 			return;
@@ -290,7 +266,7 @@ public class DelphiLanguage : Language
 		this.WriteDeclaration(formatter, (methodInfo == null) ? "Create" : methodBase.Name);
 		if (methodBase.IsGenericMethodDefinition)
 		{
-			this.GenericArguments(formatter, methodBase.GetGenericArguments());
+			this.WriteGenericArguments(formatter, methodBase.GetGenericArguments());
 		}
 		this.Signature(formatter, methodBase);
 		formatter.Write(";");
@@ -355,16 +331,6 @@ public class DelphiLanguage : Language
 			}
 		}
 		formatter.Write((parameters.Length > 0) ? close : "");
-	}
-
-	private void GenericArguments(IFormatter formatter, System.Type[] arguments)
-	{
-		for (int i = 0; i < arguments.Length; i++)
-		{
-			formatter.Write((i == 0) ? "<" : ", ");
-			this.Type(formatter, arguments[i]);
-		}
-		formatter.Write(">");
 	}
 
 	/// <summary>
@@ -478,17 +444,6 @@ public class DelphiLanguage : Language
 		formatter.Write("end");
 	}
 
-	private void WriteLine(IFormatter formatter, string text)
-	{
-		formatter.Write(text);
-		formatter.WriteLine();
-	}
-
-	protected override void WriteCommentStatement(IFormatter formatter, CommentStatement statement)
-	{
-		this.WriteLine(formatter, "// " + statement.Comment.Text);
-	}
-
 	protected override void WriteMethodReturnStatement(IFormatter formatter, MethodReturnStatement statement)
 	{
 		if (statement.Expression != null)
@@ -562,12 +517,6 @@ public class DelphiLanguage : Language
 		this.WriteLine(formatter, ";");
 	}
 
-	protected override void WriteExpressionStatement(IFormatter formatter, ExpressionStatement statement)
-	{
-		this.WriteExpression(formatter, statement.Expression);
-		this.WriteLine(formatter, ";");
-	}
-
 	/// <summary>
 	/// Delphi's for loop only counts, so a for loop is written as its init statement and a while
 	/// loop whose body ends with the increment.
@@ -593,13 +542,7 @@ public class DelphiLanguage : Language
 
 	protected override void WriteThrowExceptionStatement(IFormatter formatter, ThrowExceptionStatement statement)
 	{
-		formatter.Write("raise");
-		if (statement.Expression != null)
-		{
-			formatter.Write(" ");
-			this.WriteExpression(formatter, statement.Expression);
-		}
-		this.WriteLine(formatter, ";");
+		this.WriteKeywordStatement(formatter, "raise", statement.Expression);
 	}
 
 	protected override void WriteVariableDeclarationStatement(IFormatter formatter, VariableDeclarationStatement statement)
@@ -652,15 +595,6 @@ public class DelphiLanguage : Language
 		this.WriteLine(formatter, "end;");
 	}
 
-	protected override void WriteLabeledStatement(IFormatter formatter, LabeledStatement statement)
-	{
-		this.WriteLine(formatter, statement.Label + ":");
-		if (statement.Statement != null)
-		{
-			this.WriteStatement(formatter, statement.Statement);
-		}
-	}
-
 	/// <summary>
 	/// "New(array[n] of T)", with the initial values after the size, "New(array[n] of T, (a,
 	/// b))".
@@ -668,19 +602,12 @@ public class DelphiLanguage : Language
 	protected override void WriteArrayCreateExpression(IFormatter formatter, ArrayCreateExpression expression)
 	{
 		formatter.Write("New(array[");
-		if (expression.SizeExpression != null)
-		{
-			this.WriteExpression(formatter, expression.SizeExpression);
-		}
-		else
-		{
-			formatter.Write(expression.Size.ToString(System.Globalization.CultureInfo.InvariantCulture));
-		}
+		this.WriteArraySize(formatter, expression);
 		formatter.Write("] of ");
 		this.WriteTypeReference(formatter, expression.CreateType);
 		if (expression.Initializers.Count > 0)
 		{
-			this.WriteArguments(formatter, ", (", expression.Initializers, ")");
+			this.WriteList(formatter, ", (", expression.Initializers, ")");
 		}
 		formatter.Write(")");
 	}
@@ -714,7 +641,7 @@ public class DelphiLanguage : Language
 	{
 		ExpressionCollection arguments = new ExpressionCollection();
 		arguments.AddRange(new Expression[] { expression.Condition, expression.TrueExpression, expression.FalseExpression });
-		this.WriteArguments(formatter, "IfThen(", arguments, ")");
+		this.WriteList(formatter, "IfThen(", arguments, ")");
 	}
 
 	protected override void WriteDelegateCreateExpression(IFormatter formatter, DelegateCreateExpression expression)
@@ -728,26 +655,10 @@ public class DelphiLanguage : Language
 		this.WriteMember(formatter, expression.Target, expression.Field.Name, expression.Field);
 	}
 
-	protected override void WriteArgumentReferenceExpression(IFormatter formatter, ArgumentReferenceExpression expression)
-	{
-		formatter.Write(expression.ParameterName);
-	}
-
-	protected override void WriteVariableReferenceExpression(IFormatter formatter, VariableReferenceExpression expression)
-	{
-		formatter.Write(expression.Variable.Name);
-	}
-
-	protected override void WriteIndexerExpression(IFormatter formatter, IndexerExpression expression)
-	{
-		this.WriteTargetExpression(formatter, expression.Target);
-		this.WriteArguments(formatter, "[", expression.Indices, "]");
-	}
-
 	protected override void WriteArrayIndexerExpression(IFormatter formatter, ArrayIndexerExpression expression)
 	{
 		this.WriteTargetExpression(formatter, expression.Target);
-		this.WriteArguments(formatter, "[", expression.Indices, "]");
+		this.WriteList(formatter, "[", expression.Indices, "]");
 	}
 
 	/// <summary>
@@ -758,7 +669,7 @@ public class DelphiLanguage : Language
 		this.WriteMethodReferenceExpression(formatter, expression.Method);
 		if (expression.Parameters.Count > 0)
 		{
-			this.WriteArguments(formatter, "(", expression.Parameters, ")");
+			this.WriteList(formatter, "(", expression.Parameters, ")");
 		}
 	}
 
@@ -772,38 +683,19 @@ public class DelphiLanguage : Language
 		this.WriteMember(formatter, expression.Target, expression.Event.Name, expression.Event);
 	}
 
-	protected override void WriteDelegateInvokeExpression(IFormatter formatter, DelegateInvokeExpression expression)
-	{
-		this.WriteTargetExpression(formatter, expression.Target);
-		this.WriteArguments(formatter, "(", expression.Parameters, ")");
-	}
-
 	protected override void WriteObjectCreateExpression(IFormatter formatter, ObjectCreateExpression expression)
 	{
 		this.WriteTypeReference(formatter, expression.CreateType);
 		formatter.Write(".Create");
 		if (expression.Parameters.Count > 0)
 		{
-			this.WriteArguments(formatter, "(", expression.Parameters, ")");
+			this.WriteList(formatter, "(", expression.Parameters, ")");
 		}
-	}
-
-	/// <summary>
-	/// Delphi passes var and out arguments without a marker.
-	/// </summary>
-	protected override void WriteDirectionExpression(IFormatter formatter, DirectionExpression expression)
-	{
-		this.WriteExpression(formatter, expression.Expression);
 	}
 
 	protected override void WritePropertyReferenceExpression(IFormatter formatter, PropertyReferenceExpression expression)
 	{
 		this.WriteMember(formatter, expression.Target, expression.Property.Name, expression.Property);
-	}
-
-	protected override void WritePropertySetValueReferenceExpression(IFormatter formatter, PropertySetValueReferenceExpression expression)
-	{
-		formatter.Write("Value");
 	}
 
 	protected override void WriteThisReferenceExpression(IFormatter formatter, ThisReferenceExpression expression)
@@ -823,23 +715,9 @@ public class DelphiLanguage : Language
 		formatter.Write("^");
 	}
 
-	protected override void WriteSizeOfExpression(IFormatter formatter, SizeOfExpression expression)
-	{
-		formatter.Write("SizeOf(");
-		this.WriteTypeReference(formatter, expression.Type);
-		formatter.Write(")");
-	}
-
 	protected override void WriteTypeOfExpression(IFormatter formatter, TypeOfExpression expression)
 	{
-		formatter.Write("TypeOf(");
-		this.WriteTypeReference(formatter, expression.Type);
-		formatter.Write(")");
-	}
-
-	protected override void WriteTypeReference(IFormatter formatter, Reflector.CodeModel.TypeReference typeReference)
-	{
-		this.Type(formatter, typeReference.Type);
+		this.WriteTypeOperator(formatter, "TypeOf", expression.Type);
 	}
 
 	protected override void WriteNull(IFormatter formatter)
@@ -890,11 +768,7 @@ public class DelphiLanguage : Language
 	{
 		if ((expression.Operator == BinaryOperatorType.Divide) && this.IsInteger(expression.Left))
 		{
-			formatter.Write("(");
-			this.WriteExpression(formatter, expression.Left);
-			formatter.Write(" div ");
-			this.WriteExpression(formatter, expression.Right);
-			formatter.Write(")");
+			this.WriteOperation(formatter, expression.Left, " div ", expression.Right);
 			return;
 		}
 		base.WriteBinaryOperatorExpression(formatter, expression);
@@ -951,19 +825,7 @@ public class DelphiLanguage : Language
 			this.WriteTargetExpression(formatter, target);
 			formatter.Write(".");
 		}
-		this.Reference(formatter, name, member);
-	}
-
-	private void WriteArguments(IFormatter formatter, string open, ExpressionCollection arguments, string close)
-	{
-		formatter.Write(open);
-		this.WriteExpressionList(formatter, arguments, false);
-		formatter.Write(close);
-	}
-
-	private void Reference(IFormatter formatter, string name, MemberInfo member)
-	{
-		this.WriteReference(formatter, name, MemberInformation.GetQualifiedText(member), member, false);
+		this.WriteReference(formatter, name, member);
 	}
 
 	private static bool IsDelegate(System.Type type)
@@ -993,15 +855,6 @@ public class DelphiLanguage : Language
 			case "System.Single": return "Single";
 			case "System.Double": return "Double";
 		}
-		return StripArity(type.Name);
-	}
-
-	/// <summary>
-	/// "List`1" becomes "List".
-	/// </summary>
-	private static string StripArity(string name)
-	{
-		int index = name.IndexOf('`');
-		return (index == -1) ? name : name.Substring(0, index);
+		return GetSimpleName(type.Name);
 	}
 }

@@ -12,7 +12,7 @@ using Reflector.Reflection;
 /// types and members are references; declarations end without a line break, and every
 /// statement ends with one.
 /// </summary>
-public class VisualBasicLanguage : Language
+public class VisualBasicLanguage : LanguageWriter
 {
 	/// <summary>
 	/// Indexed by MethodAttributes.MemberAccessMask (the same values as FieldAccessMask).
@@ -51,37 +51,19 @@ public class VisualBasicLanguage : Language
 	public override void TypeDeclaration(IFormatter formatter, System.Type typeInfo)
 	{
 		this.TypeHeader(formatter, typeInfo);
-		this.TypeProperties(formatter, typeInfo);
-	}
-
-	public override void TypeReference(IFormatter formatter, System.Type typeInfo)
-	{
-		this.Type(formatter, typeInfo);
-		this.TypeProperties(formatter, typeInfo);
+		this.WriteProperties(formatter, typeInfo);
 	}
 
 	/// <summary>
-	/// The outline: each visible type with its visible members, closed by its End line. A
-	/// delegate is one line and has no body.
+	/// A type of the outline with its visible members, closed by its End line. A delegate is one
+	/// line and has no body.
 	/// </summary>
-	public override void TypeView(IFormatter formatter, System.Type[] types)
+	protected override void WriteTypeView(IFormatter formatter, System.Type type)
 	{
-		foreach (System.Type type in types)
+		this.TypeHeader(formatter, type);
+		if (!IsDelegate(type))
 		{
-			if (this.Visibility.Type(type))
-			{
-				this.TypeHeader(formatter, type);
-				if (!IsDelegate(type))
-				{
-					formatter.WriteLine();
-					formatter.WriteIndent();
-					this.TypeViewBody(formatter, type, this);
-					formatter.WriteOutdent();
-					formatter.Write("End " + TypeKind(type));
-				}
-				formatter.WriteLine();
-				formatter.WriteLine();
-			}
+			this.WriteTypeViewMembers(formatter, type, "End " + TypeKind(type));
 		}
 	}
 
@@ -111,10 +93,10 @@ public class VisualBasicLanguage : Language
 		else
 		{
 			string name = (string) keywords[typeInfo.FullName + string.Empty];
-			formatter.WriteReference((name != null) ? name : GetName(typeInfo.Name), typeInfo.FullName, typeInfo);
+			formatter.WriteReference((name != null) ? name : GetSimpleName(typeInfo.Name), typeInfo.FullName, typeInfo);
 			if (typeInfo.IsGenericType)
 			{
-				this.GenericArguments(formatter, typeInfo.GetGenericArguments());
+				this.WriteGenericArguments(formatter, typeInfo.GetGenericArguments());
 			}
 		}
 	}
@@ -240,10 +222,10 @@ public class VisualBasicLanguage : Language
 			formatter.Write(type.IsSealed ? "NotInheritable " : (type.IsAbstract ? "MustInherit " : string.Empty));
 		}
 		formatter.Write(TypeKind(type) + " ");
-		this.WriteDeclaration(formatter, GetName(type.Name));
+		this.WriteDeclaration(formatter, GetSimpleName(type.Name));
 		if (type.IsGenericTypeDefinition)
 		{
-			this.GenericArguments(formatter, type.GetGenericArguments());
+			this.WriteGenericArguments(formatter, type.GetGenericArguments());
 		}
 		if (type.IsEnum && (Enum.GetUnderlyingType(type).FullName != "System.Int32"))
 		{
@@ -283,8 +265,13 @@ public class VisualBasicLanguage : Language
 		}
 	}
 
-	private void TypeProperties(IFormatter formatter, System.Type type)
+	/// <summary>
+	/// Only types write properties here; one without a full name, such as a generic parameter,
+	/// shows an empty name.
+	/// </summary>
+	protected override void WriteProperties(IFormatter formatter, MemberInfo member)
 	{
+		System.Type type = (System.Type) member;
 		formatter.WriteProperty("Name", type.FullName + string.Empty);
 		formatter.WriteProperty("Assembly", type.Assembly.FullName);
 	}
@@ -316,26 +303,17 @@ public class VisualBasicLanguage : Language
 	}
 
 	/// <summary>
-	/// Drops the generic arity suffix: "List`1" gives "List".
-	/// </summary>
-	private static string GetName(string name)
-	{
-		int index = name.IndexOf('`');
-		return (index < 0) ? name : name.Substring(0, index);
-	}
-
-	/// <summary>
 	/// "Sub M(Of T)(...)" or "Function M(...) As R", named after the method, or after the
 	/// delegate type when one is given.
 	/// </summary>
 	private void Signature(IFormatter formatter, MethodInfo methodInfo, System.Type delegateType = null)
 	{
 		formatter.Write(IsSub(methodInfo) ? "Sub " : "Function ");
-		this.WriteDeclaration(formatter, GetName((delegateType != null) ? delegateType.Name : methodInfo.Name));
+		this.WriteDeclaration(formatter, GetSimpleName((delegateType != null) ? delegateType.Name : methodInfo.Name));
 		System.Type[] genericArguments = (delegateType != null) ? delegateType.GetGenericArguments() : methodInfo.GetGenericArguments();
 		if (genericArguments.Length > 0)
 		{
-			this.GenericArguments(formatter, genericArguments);
+			this.WriteGenericArguments(formatter, genericArguments);
 		}
 		this.Parameters(formatter, methodInfo.GetParameters());
 		if (!IsSub(methodInfo))
@@ -375,7 +353,7 @@ public class VisualBasicLanguage : Language
 		}
 	}
 
-	private void GenericArguments(IFormatter formatter, System.Type[] arguments)
+	protected override void WriteGenericArguments(IFormatter formatter, System.Type[] arguments)
 	{
 		formatter.Write("(Of ");
 		for (int i = 0; i < arguments.Length; i++)
@@ -590,15 +568,6 @@ public class VisualBasicLanguage : Language
 		this.Line(formatter, "End Select", null);
 	}
 
-	protected override void WriteLabeledStatement(IFormatter formatter, LabeledStatement statement)
-	{
-		this.Line(formatter, statement.Label + ":", null);
-		if (statement.Statement != null)
-		{
-			this.WriteStatement(formatter, statement.Statement);
-		}
-	}
-
 	/// <summary>
 	/// "New T(n - 1) {}", since VB gives the upper bound rather than the length.
 	/// </summary>
@@ -612,9 +581,7 @@ public class VisualBasicLanguage : Language
 			this.WriteExpression(formatter, expression.SizeExpression);
 			formatter.Write(" - 1");
 		}
-		formatter.Write(") {");
-		this.WriteExpressionList(formatter, expression.Initializers, false);
-		formatter.Write("}");
+		this.WriteList(formatter, ") {", expression.Initializers, "}");
 	}
 
 	protected override void WriteBaseReferenceExpression(IFormatter formatter, BaseReferenceExpression expression)
@@ -631,11 +598,7 @@ public class VisualBasicLanguage : Language
 		bool identity = (expression.Operator == BinaryOperatorType.IdentityEquality) || (expression.Operator == BinaryOperatorType.IdentityInequality);
 		if (identity && (IsNothing(expression.Left) || IsNothing(expression.Right)))
 		{
-			formatter.Write("(");
-			this.WriteExpression(formatter, expression.Left);
-			formatter.Write((expression.Operator == BinaryOperatorType.IdentityEquality) ? " Is " : " IsNot ");
-			this.WriteExpression(formatter, expression.Right);
-			formatter.Write(")");
+			this.WriteOperation(formatter, expression.Left, (expression.Operator == BinaryOperatorType.IdentityEquality) ? " Is " : " IsNot ", expression.Right);
 		}
 		else
 		{
@@ -768,16 +731,6 @@ public class VisualBasicLanguage : Language
 		this.MemberAccess(formatter, expression.Target, expression.Field);
 	}
 
-	protected override void WriteArgumentReferenceExpression(IFormatter formatter, ArgumentReferenceExpression expression)
-	{
-		formatter.Write(expression.ParameterName);
-	}
-
-	protected override void WriteVariableReferenceExpression(IFormatter formatter, VariableReferenceExpression expression)
-	{
-		formatter.Write(expression.Variable.Name);
-	}
-
 	/// <summary>
 	/// Indexers, array elements, calls and delegate calls all take their arguments in
 	/// parentheses.
@@ -785,9 +738,7 @@ public class VisualBasicLanguage : Language
 	private void Arguments(IFormatter formatter, Expression target, ExpressionCollection arguments)
 	{
 		this.WriteExpression(formatter, target);
-		formatter.Write("(");
-		this.WriteExpressionList(formatter, arguments, false);
-		formatter.Write(")");
+		this.WriteList(formatter, "(", arguments, ")");
 	}
 
 	protected override void WriteIndexerExpression(IFormatter formatter, IndexerExpression expression)
@@ -826,22 +777,9 @@ public class VisualBasicLanguage : Language
 		this.Arguments(formatter, new TypeReferenceExpression(expression.CreateType), expression.Parameters);
 	}
 
-	/// <summary>
-	/// VB marks ByRef only in the declaration, so an argument's direction is not written.
-	/// </summary>
-	protected override void WriteDirectionExpression(IFormatter formatter, DirectionExpression expression)
-	{
-		this.WriteExpression(formatter, expression.Expression);
-	}
-
 	protected override void WritePropertyReferenceExpression(IFormatter formatter, PropertyReferenceExpression expression)
 	{
 		this.MemberAccess(formatter, expression.Target, expression.Property);
-	}
-
-	protected override void WritePropertySetValueReferenceExpression(IFormatter formatter, PropertySetValueReferenceExpression expression)
-	{
-		formatter.Write("Value");
 	}
 
 	protected override void WriteThisReferenceExpression(IFormatter formatter, ThisReferenceExpression expression)
@@ -863,26 +801,9 @@ public class VisualBasicLanguage : Language
 		this.WriteExpression(formatter, expression.Expression);
 	}
 
-	/// <summary>
-	/// VB has no sizeof operator; the size is shown in its function form.
-	/// </summary>
-	protected override void WriteSizeOfExpression(IFormatter formatter, SizeOfExpression expression)
-	{
-		formatter.Write("SizeOf(");
-		this.WriteTypeReference(formatter, expression.Type);
-		formatter.Write(")");
-	}
-
 	protected override void WriteTypeOfExpression(IFormatter formatter, TypeOfExpression expression)
 	{
-		formatter.Write("GetType(");
-		this.WriteTypeReference(formatter, expression.Type);
-		formatter.Write(")");
-	}
-
-	protected override void WriteTypeReference(IFormatter formatter, Reflector.CodeModel.TypeReference typeReference)
-	{
-		this.Type(formatter, typeReference.Type);
+		this.WriteTypeOperator(formatter, "GetType", expression.Type);
 	}
 
 	protected override void WriteNull(IFormatter formatter)

@@ -1,11 +1,8 @@
 using System;
 using System.Collections.Generic;
-using System.ComponentModel;
 using System.Reflection;
 using System.Text.RegularExpressions;
-using Reflector;
 using Reflector.CodeModel;
-using Reflector.Configuration;
 using Reflector.Disassembler;
 using Reflector.Library;
 using Reflector.Reflection;
@@ -48,50 +45,16 @@ namespace CSharpFixtures
 			return total;
 		}
 	}
-
-	/// <summary>
-	/// Sites a language as LanguageManager does, with the settings and visibility services it
-	/// reads.
-	/// </summary>
-	internal sealed class Host : Container, IVisibility
-	{
-		private UserSettings settings = new UserSettings(new ConfigurationManager());
-
-		protected override object GetService(System.Type service)
-		{
-			if (service == typeof(ISettings)) return this.settings;
-			if (service == typeof(IVisibility)) return this;
-			return base.GetService(service);
-		}
-
-		public bool Type(System.Type type) { return true; }
-		public bool Method(MethodBase method) { return true; }
-		public bool Event(EventInfo eventInfo) { return true; }
-		public bool Property(PropertyInfo property) { return true; }
-		public bool Field(FieldInfo field) { return true; }
-	}
 }
 
 public class CSharpLanguageTests
 {
-	private readonly CSharpLanguage language = new CSharpLanguage();
-
-	public CSharpLanguageTests()
-	{
-		new CSharpFixtures.Host().Add(this.language);
-	}
-
-	private static TextFormatter NewText()
-	{
-		TextFormatter formatter = new TextFormatter();
-		formatter.AllowProperties = false;
-		return formatter;
-	}
+	private readonly CSharpLanguage language = LanguageSite.Site(new CSharpLanguage());
 
 	[Fact]
 	public void TypeDeclarationNamesItsBaseAndInterfacesAsLinks()
 	{
-		TextFormatter text = NewText();
+		TextFormatter text = LanguageSite.Text();
 		this.language.TypeDeclaration(text, typeof(CSharpFixtures.Square));
 		Assert.Equal("public class Square : Shape, IShape", text.ToString());
 
@@ -105,7 +68,7 @@ public class CSharpLanguageTests
 	[Fact]
 	public void MethodDeclarationWritesRefAndOutParameters()
 	{
-		TextFormatter text = NewText();
+		TextFormatter text = LanguageSite.Text();
 		this.language.MethodDeclaration(text, typeof(CSharpFixtures.Square).GetMethod("Grow"));
 		Assert.Equal("public void Grow(ref int amount, out bool done);", text.ToString());
 	}
@@ -124,7 +87,7 @@ public class CSharpLanguageTests
 	[Fact]
 	public void TypeNamesUseTheirCSharpForms()
 	{
-		TextFormatter text = NewText();
+		TextFormatter text = LanguageSite.Text();
 		foreach (Type type in new Type[] { typeof(int[,]), typeof(string[][]), typeof(byte).MakePointerType(), typeof(Dictionary<string, object>) })
 		{
 			this.language.Type(text, type);
@@ -139,7 +102,7 @@ public class CSharpLanguageTests
 		StatementCollection statements = new StatementCollection();
 		statements.Add(new ExpressionStatement(new PrimitiveExpression("say \"hi\"\\\n")));
 		statements.Add(new ExpressionStatement(new PrimitiveExpression('\'')));
-		TextFormatter text = NewText();
+		TextFormatter text = LanguageSite.Text();
 		this.language.MethodDeclaration(text, typeof(CSharpFixtures.Square).GetMethod("Draw"), statements);
 		Assert.Contains("\"say \\\"hi\\\"\\\\\\n\";", text.ToString());
 		Assert.Contains("'\\'';", text.ToString());
@@ -154,7 +117,7 @@ public class CSharpLanguageTests
 		this.language.TypeView(html, new Type[0]);
 		Assert.Equal(empty.ToHtml(), html.ToHtml());
 
-		TextFormatter text = NewText();
+		TextFormatter text = LanguageSite.Text();
 		this.language.TypeView(text, new Type[] { typeof(CSharpFixtures.Shape) });
 		string outline = text.ToString();
 		Assert.StartsWith("public abstract class Shape\n{\n", outline);
@@ -169,7 +132,7 @@ public class CSharpLanguageTests
 		MethodInfo method = typeof(CSharpFixtures.Square).GetMethod("Sum");
 		MethodBodyTranslator translator = new MethodBodyTranslator(method, new ModuleReader(method.Module, null).GetMethodBody(method));
 		ControlFlowRestructurer restructurer = new ControlFlowRestructurer(method, translator.Statements, translator.FlowGraph);
-		TextFormatter text = NewText();
+		TextFormatter text = LanguageSite.Text();
 		this.language.MethodDeclaration(text, method, restructurer.GetStatements());
 		Assert.Equal(
 			"public static int Sum(int[] values) { int num1; int num2; num1 = 0; " +

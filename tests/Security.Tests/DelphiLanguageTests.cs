@@ -1,7 +1,5 @@
 using System;
-using System.ComponentModel;
 using System.Reflection;
-using Reflector;
 using Reflector.CodeModel;
 using Reflector.Disassembler;
 using Reflector.Reflection;
@@ -47,49 +45,13 @@ namespace DelphiFixtures
 
 public class DelphiLanguageTests
 {
-	/// <summary>
-	/// Sites the language as the language manager does, with the program's own settings.
-	/// </summary>
-	private sealed class Services : Container
-	{
-		protected override object GetService(Type service)
-		{
-			return (service == typeof(ISettings)) ? new UserSettings(new ConfigurationManager()) : base.GetService(service);
-		}
-	}
-
-	private static DelphiLanguage Create()
-	{
-		DelphiLanguage language = new DelphiLanguage();
-		new Services().Add(language);
-		return language;
-	}
-
-	private static TextFormatter Formatter()
-	{
-		TextFormatter formatter = new TextFormatter();
-		formatter.AllowProperties = false;
-		return formatter;
-	}
-
-	/// <summary>
-	/// The text without the indentation, which TextFormatter pads unevenly.
-	/// </summary>
-	private static string Lines(TextFormatter formatter)
-	{
-		string[] lines = formatter.ToString().Split('\n');
-		for (int i = 0; i < lines.Length; i++)
-		{
-			lines[i] = lines[i].Trim();
-		}
-		return string.Join("\n", lines);
-	}
+	private readonly DelphiLanguage language = LanguageSite.Site(new DelphiLanguage());
 
 	[Fact]
 	public void TypeDeclarationNamesBaseAndInterfaces()
 	{
-		TextFormatter formatter = Formatter();
-		Create().TypeDeclaration(formatter, typeof(DelphiFixtures.Derived));
+		TextFormatter formatter = LanguageSite.Text();
+		this.language.TypeDeclaration(formatter, typeof(DelphiFixtures.Derived));
 		Assert.Equal("Derived = class sealed(Base, IThing)", formatter.ToString());
 	}
 
@@ -97,7 +59,7 @@ public class DelphiLanguageTests
 	public void MethodDeclarationMarksByRefParameters()
 	{
 		MethodInfo method = typeof(DelphiFixtures.Derived).GetMethod("Method");
-		Assert.Equal("public function Method(count: Integer; var text: string; out done: Boolean): Integer;", MethodInformation.GetText(method, Create()));
+		Assert.Equal("public function Method(count: Integer; var text: string; out done: Boolean): Integer;", MethodInformation.GetText(method, this.language));
 	}
 
 	[Fact]
@@ -106,9 +68,9 @@ public class DelphiLanguageTests
 		MethodInfo method = typeof(DelphiFixtures.Derived).GetMethod("Count");
 		MethodBodyTranslator translator = new MethodBodyTranslator(method, new ModuleReader(method.Module, null).GetMethodBody(method));
 		ControlFlowRestructurer restructurer = new ControlFlowRestructurer(method, translator.Statements, translator.FlowGraph);
-		TextFormatter formatter = Formatter();
-		Create().MethodDeclaration(formatter, method, restructurer.GetStatements());
-		Assert.Equal(string.Join("\n", new string[] {
+		TextFormatter formatter = LanguageSite.Text();
+		this.language.MethodDeclaration(formatter, method, restructurer.GetStatements());
+		Assert.Equal(new string[] {
 			"class function Derived.Count(limit: Integer; text: string): Integer;",
 			"var num1: Integer;",
 			"begin",
@@ -123,7 +85,7 @@ public class DelphiLanguageTests
 			"end;",
 			"Result := num1;",
 			"Exit;",
-			"end;" }), Lines(formatter));
+			"end;" }, LanguageSite.Lines(formatter));
 	}
 
 	[Fact]
@@ -146,9 +108,9 @@ public class DelphiLanguageTests
 		statements.Add(tryStatement);
 		statements.Add(label);
 
-		TextFormatter formatter = Formatter();
-		Create().MethodDeclaration(formatter, typeof(DelphiFixtures.Derived).GetMethod("Method"), statements);
-		Assert.Equal(string.Join("\n", new string[] {
+		TextFormatter formatter = LanguageSite.Text();
+		this.language.MethodDeclaration(formatter, typeof(DelphiFixtures.Derived).GetMethod("Method"), statements);
+		Assert.Equal(new string[] {
 			"function Derived.Method(count: Integer; var text: string; out done: Boolean): Integer;",
 			"var V_0: string;",
 			"label L_0010;",
@@ -166,6 +128,6 @@ public class DelphiLanguageTests
 			"end;",
 			"L_0010:",
 			"V_0 := 'it''s'#13#10;",
-			"end;" }), Lines(formatter));
+			"end;" }, LanguageSite.Lines(formatter));
 	}
 }

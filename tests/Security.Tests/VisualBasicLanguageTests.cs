@@ -1,9 +1,6 @@
 using System;
 using System.Collections.Generic;
-using System.ComponentModel;
-using System.Linq;
 using System.Reflection;
-using Reflector;
 using Reflector.Disassembler;
 using Reflector.Reflection;
 using Xunit;
@@ -62,41 +59,13 @@ namespace VisualBasicFixtures
 
 public class VisualBasicLanguageTests
 {
-	/// <summary>
-	/// Sites the language the way the language manager's container does, with the settings
-	/// (attributes off) and a visibility that shows everything.
-	/// </summary>
-	private class Services : Container, ISettings, IVisibility
-	{
-		protected override object GetService(Type service)
-		{
-			return service.IsInstanceOfType(this) ? this : base.GetService(service);
-		}
-
-		public bool Sort { get { return false; } }
-		public bool ShowInheritedMembers { get { return false; } }
-		public bool CustomAttributes { get { return false; } }
-		public bool FlattenNamespaces { get { return false; } }
-		public bool Type(Type type) { return true; }
-		public bool Method(MethodBase method) { return true; }
-		public bool Event(EventInfo eventInfo) { return true; }
-		public bool Property(PropertyInfo property) { return true; }
-		public bool Field(FieldInfo field) { return true; }
-	}
-
-	private static VisualBasicLanguage Language()
-	{
-		VisualBasicLanguage language = new VisualBasicLanguage();
-		new Services().Add(language);
-		return language;
-	}
+	private readonly VisualBasicLanguage language = LanguageSite.Site(new VisualBasicLanguage());
 
 	[Fact]
 	public void ClassDeclarationInheritsAndImplements()
 	{
-		TextFormatter formatter = new TextFormatter();
-		formatter.AllowProperties = false;
-		Language().TypeDeclaration(formatter, typeof(VisualBasicFixtures.Circle));
+		TextFormatter formatter = LanguageSite.Text();
+		this.language.TypeDeclaration(formatter, typeof(VisualBasicFixtures.Circle));
 		Assert.Equal("Public Class Circle\n    Inherits Shape\n    Implements IShape", formatter.ToString());
 	}
 
@@ -104,20 +73,19 @@ public class VisualBasicLanguageTests
 	public void MethodDeclarationPassesByRefAndByVal()
 	{
 		MethodInfo method = typeof(VisualBasicFixtures.Circle).GetMethod("Measure");
-		Assert.Equal("Public Function Measure(ByRef count As Integer, ByVal name As String) As Integer", MemberInformation.GetText(method, Language()));
+		Assert.Equal("Public Function Measure(ByRef count As Integer, ByVal name As String) As Integer", MemberInformation.GetText(method, this.language));
 	}
 
 	[Fact]
 	public void DeclarationsUseVisualBasicKeywordsAndTypeForms()
 	{
-		VisualBasicLanguage language = Language();
 		Type circle = typeof(VisualBasicFixtures.Circle);
-		Assert.Equal("Public Shared Function Convert(ByVal grid As Integer(,), <Out> ByRef total As Double) As List(Of String())", MemberInformation.GetText(circle.GetMethod("Convert"), language));
-		Assert.Equal("Public Overrides Function ToString() As String", MemberInformation.GetText(circle.GetMethod("ToString"), language));
-		Assert.Equal("Public Overridable Sub Draw()", MemberInformation.GetText(typeof(VisualBasicFixtures.Shape).GetMethod("Draw"), language));
-		Assert.Equal("Public ReadOnly Property Radius As Integer", MemberInformation.GetText(circle.GetProperty("Radius"), language));
-		Assert.Equal("Public Const Sides As Integer = 0", MemberInformation.GetText(circle.GetField("Sides"), language));
-		Assert.Equal("Red = 1", MemberInformation.GetText(typeof(VisualBasicFixtures.Color).GetField("Red"), language));
+		Assert.Equal("Public Shared Function Convert(ByVal grid As Integer(,), <Out> ByRef total As Double) As List(Of String())", MemberInformation.GetText(circle.GetMethod("Convert"), this.language));
+		Assert.Equal("Public Overrides Function ToString() As String", MemberInformation.GetText(circle.GetMethod("ToString"), this.language));
+		Assert.Equal("Public Overridable Sub Draw()", MemberInformation.GetText(typeof(VisualBasicFixtures.Shape).GetMethod("Draw"), this.language));
+		Assert.Equal("Public ReadOnly Property Radius As Integer", MemberInformation.GetText(circle.GetProperty("Radius"), this.language));
+		Assert.Equal("Public Const Sides As Integer = 0", MemberInformation.GetText(circle.GetField("Sides"), this.language));
+		Assert.Equal("Red = 1", MemberInformation.GetText(typeof(VisualBasicFixtures.Color).GetField("Red"), this.language));
 	}
 
 	[Fact]
@@ -128,7 +96,7 @@ public class VisualBasicLanguageTests
 		MethodBodyTranslator translator = new MethodBodyTranslator(method, new ModuleReader(method.Module, null).GetMethodBody(method));
 		ControlFlowRestructurer decompiler = new ControlFlowRestructurer(method, translator.Statements, translator.FlowGraph);
 		TextFormatter formatter = new TextFormatter();
-		Language().MethodDeclaration(formatter, method, decompiler.GetStatements());
+		this.language.MethodDeclaration(formatter, method, decompiler.GetStatements());
 		string[] expected =
 		{
 			"Public Shared Function Grow(ByVal value As Integer, ByVal limit As Integer) As Integer",
@@ -143,6 +111,6 @@ public class VisualBasicLanguageTests
 			"Return value",
 			"End Function",
 		};
-		Assert.Equal(expected, formatter.ToString().Split('\n').Select(line => line.Trim()));
+		Assert.Equal(expected, LanguageSite.Lines(formatter));
 	}
 }
