@@ -44,8 +44,6 @@ namespace HostInterop
 				this.view = new Panel();
 				this.view.AutoScroll = true;
 				this.view.BackColor = System.Drawing.SystemColors.Window;
-				this.label.AutoSize = true;
-				this.label.LinkClicked += new LinkLabelLinkClickedEventHandler(this.OnLinkClicked);
 				this.view.Controls.Add(this.label);
 				this.SetObjectRects(posRect, posRect);
 				Control.FromHandle(hwndParent).Controls.Add(this.view);
@@ -202,6 +200,17 @@ namespace HostInterop
 						}
 					}
 				}
+				// Each page gets a new label: Mono's LinkLabel keeps the index of a clicked link when
+				// its links change, and throws when it next gains or loses the focus.
+				LinkLabel label = new LinkLabel();
+				label.AutoSize = true;
+				label.LinkClicked += new LinkLabelLinkClickedEventHandler(this.OnLinkClicked);
+				if (this.view != null)
+				{
+					this.view.Controls.Remove(this.label);
+					this.view.Controls.Add(label);
+				}
+				this.label = label;
 				this.label.Text = text.ToString();
 				this.label.Links.Clear();
 				foreach (LinkLabel.Link link in links)
