@@ -30,7 +30,7 @@ internal class MsdnHelpCommand : Command
 
 			if (node != null && node.Value != null)
 			{
-				return (node.Value is MemberInfo || node.Value is NamespaceNode);
+				return (node.Value is MemberInfo || node is NamespaceNode);
 			}
 
 			return false;
@@ -50,7 +50,7 @@ internal class MsdnHelpCommand : Command
 		
 		if (node is NamespaceNode)
 		{
-			string text = (string) node.Value;
+			string text = ((NamespaceInfo) node.Value).Name;
 			// Dots are dropped so a namespace matches the compacted page names.
 			text = text.Replace(".", "");
 

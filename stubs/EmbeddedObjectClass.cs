@@ -18,6 +18,8 @@ namespace HostInterop
 		private ConnectionPoint events = new ConnectionPoint();
 		private ConnectionPoint events2 = new ConnectionPoint();
 		private Panel view = null;
+		// The whole page. Mono's LinkLabel measures at most 32 pieces (lines and links) once it
+		// has a handle, so this one stays hidden and the view shows a label per line.
 		private LinkLabel label = new LinkLabel();
 		private string body = null;
 
@@ -44,9 +46,10 @@ namespace HostInterop
 				this.view = new Panel();
 				this.view.AutoScroll = true;
 				this.view.BackColor = System.Drawing.SystemColors.Window;
-				this.label.AutoSize = true;
+				this.label.Visible = false;
 				this.label.LinkClicked += new LinkLabelLinkClickedEventHandler(this.OnLinkClicked);
 				this.view.Controls.Add(this.label);
+				this.ShowLines();
 				this.SetObjectRects(posRect, posRect);
 				Control.FromHandle(hwndParent).Controls.Add(this.view);
 			}
@@ -208,7 +211,50 @@ namespace HostInterop
 				{
 					this.label.Links.Add(link);
 				}
+				this.ShowLines();
 			}
+		}
+
+		/// <summary>
+		/// Shows the page a label to a line, each holding the links that start on it.
+		/// </summary>
+		private void ShowLines()
+		{
+			if (this.view == null)
+			{
+				return;
+			}
+			this.view.SuspendLayout();
+			while (this.view.Controls.Count > 1)
+			{
+				this.view.Controls[1].Dispose();
+			}
+			int start = 0, top = this.view.AutoScrollPosition.Y;
+			foreach (string text in this.label.Text.Split('\n'))
+			{
+				// An empty line gets no label: a label of no width gives Mono's scroll bars a
+				// negative range.
+				if (text.Length != 0)
+				{
+					LinkLabel line = new LinkLabel();
+					line.AutoSize = true;
+					line.Text = text;
+					line.Links.Clear();
+					foreach (LinkLabel.Link link in this.label.Links)
+					{
+						if ((link.Start >= start) && (link.Start < start + text.Length))
+						{
+							line.Links.Add(link.Start - start, Math.Min(link.Length, start + text.Length - link.Start), link.LinkData);
+						}
+					}
+					line.LinkClicked += new LinkLabelLinkClickedEventHandler(this.OnLinkClicked);
+					line.Top = top;
+					this.view.Controls.Add(line);
+				}
+				top += this.view.Font.Height;
+				start += text.Length + 1;
+			}
+			this.view.ResumeLayout();
 		}
 
 		public void FindConnectionPoint(ref Guid iid, out IConnectionPoint connectionPoint)

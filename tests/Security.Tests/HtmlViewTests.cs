@@ -76,7 +76,7 @@ public class HtmlViewTests
 	/// Runs the message loop, going idle after each pass as Application.Run does, until the
 	/// browser's view shows the text.
 	/// </summary>
-	private static LinkLabel Pump(Control control, string text)
+	internal static LinkLabel Pump(Control control, string text)
 	{
 		for (int i = 0; i < 300; i++)
 		{

@@ -12,7 +12,18 @@ namespace KeyFixtures
 		public Outer() { }
 		public int this[string key] { get { return 0; } }
 		public void Method(ref int value, string text) { }
-		public class Inner { }
+		public void Fill(System.Collections.Generic.List<string> items) { }
+		public T Echo<T>(T value) { return value; }
+		public class Inner
+		{
+			public void Run(int count) { }
+		}
+	}
+
+	public class Generic<T>
+	{
+		public T Value;
+		public class Node { }
 	}
 }
 
@@ -57,5 +68,28 @@ public class MemberKeyTests
 		Assert.Equal("Outer", MemberKey.GetName("KeyFixtures.Outer"));
 		Assert.Equal("System.Collections", MemberKey.GetName("N:System.Collections"));
 		Assert.Null(MemberKey.GetMemberInfo("M:KeyFixtures.Outer.Method", new Assembly[] { outer.Assembly }));
+	}
+
+	[Fact]
+	public void GenericAndNestedMembersRoundTrip()
+	{
+		Type generic = typeof(KeyFixtures.Generic<>);
+		Type inner = typeof(KeyFixtures.Outer.Inner);
+		// The arity stays in a generic type's name; nested types are joined by dots.
+		Assert.Equal("T:KeyFixtures.Generic`1.Node", MemberKey.GetMemberKey(generic.GetNestedType("Node")));
+		Assert.Equal("M:KeyFixtures.Outer.Inner.Run(System.Int32)", MemberKey.GetMemberKey(inner.GetMethod("Run")));
+		MemberInfo[] members = new MemberInfo[]
+		{
+			generic,
+			generic.GetNestedType("Node"),
+			generic.GetField("Value"),
+			inner.GetMethod("Run"),
+			outer.GetMethod("Fill"),
+			outer.GetMethod("Echo"),
+		};
+		foreach (MemberInfo member in members)
+		{
+			Assert.Same(member, MemberKey.GetMemberInfo(MemberKey.GetMemberKey(member), new Assembly[] { outer.Assembly }));
+		}
 	}
 }

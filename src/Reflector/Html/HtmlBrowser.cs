@@ -24,8 +24,12 @@ namespace Reflector.Html
 		private string documentFile = null;
 		private bool allowCopy = true;
 
+		/// <summary>
+		/// Fills its parent, as MsdnHelpCommand opens it in the tool window without docking it.
+		/// </summary>
 		public HtmlBrowser()
 		{
+			this.Dock = DockStyle.Fill;
 			this.webBrowserSite = new WebBrowserSite(this);
 		}
 
