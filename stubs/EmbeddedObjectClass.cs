@@ -17,9 +17,10 @@ namespace HostInterop
 	{
 		private ConnectionPoint events = new ConnectionPoint();
 		private ConnectionPoint events2 = new ConnectionPoint();
-		private Panel view = null;
-		private LinkLabel label = new LinkLabel();
+		private FlowLayoutPanel view = null;
+		private ArrayList labels = new ArrayList();
 		private string body = null;
+		private string text = string.Empty;
 
 		public void SetClientSite(IClientSite site)
 		{
@@ -41,12 +42,12 @@ namespace HostInterop
 		{
 			if ((verb == -1) && (this.view == null))
 			{
-				this.view = new Panel();
+				this.view = new FlowLayoutPanel();
+				this.view.FlowDirection = FlowDirection.TopDown;
+				this.view.WrapContents = false;
 				this.view.AutoScroll = true;
 				this.view.BackColor = System.Drawing.SystemColors.Window;
-				this.label.AutoSize = true;
-				this.label.LinkClicked += new LinkLabelLinkClickedEventHandler(this.OnLinkClicked);
-				this.view.Controls.Add(this.label);
+				this.view.Controls.AddRange((Control[]) this.labels.ToArray(typeof(Control)));
 				this.SetObjectRects(posRect, posRect);
 				Control.FromHandle(hwndParent).Controls.Add(this.view);
 			}
@@ -71,7 +72,7 @@ namespace HostInterop
 		{
 			if ((message.Message == 0x100) && ((Keys) message.WParam.ToInt32() == Keys.C) && (Control.ModifierKeys == Keys.Control))
 			{
-				Clipboard.SetDataObject(this.label.Text);
+				Clipboard.SetDataObject(this.text);
 				return 0;
 			}
 			return 1;
@@ -202,12 +203,59 @@ namespace HostInterop
 						}
 					}
 				}
-				this.label.Text = text.ToString();
-				this.label.Links.Clear();
-				foreach (LinkLabel.Link link in links)
+				// Mono's LinkLabel measures the pieces of its text (each line, each link and the text
+				// between) in one call that takes at most 32, and keeps the index of its focused link
+				// when its links change; so each page goes into new labels of a few lines each.
+				this.text = text.ToString();
+				foreach (LinkLabel label in this.labels)
 				{
-					this.label.Links.Add(link);
+					label.Dispose();
 				}
+				this.labels.Clear();
+				int start = 0, end = 0, pieces = 0;
+				foreach (string line in this.text.Split('\n'))
+				{
+					int count = 1;
+					foreach (LinkLabel.Link link in links)
+					{
+						count += ((link.Start >= end) && (link.Start <= end + line.Length)) ? 2 : 0;
+					}
+					if ((pieces > 0) && (pieces + count > 30))
+					{
+						this.AddLabel(start, end - 1, links);
+						start = end;
+						pieces = 0;
+					}
+					pieces += count;
+					end += line.Length + 1;
+				}
+				this.AddLabel(start, this.text.Length, links);
+			}
+		}
+
+		/// <summary>
+		/// Shows the text from start to end in a label of its own with the links that start in it,
+		/// at most 14 (a single line with more keeps the rest as plain text).
+		/// </summary>
+		private void AddLabel(int start, int end, ArrayList links)
+		{
+			LinkLabel label = new PageLabel();
+			label.AutoSize = true;
+			label.Margin = Padding.Empty;
+			label.LinkClicked += new LinkLabelLinkClickedEventHandler(this.OnLinkClicked);
+			label.Text = this.text.Substring(start, end - start);
+			label.Links.Clear();
+			foreach (LinkLabel.Link link in links)
+			{
+				if ((link.Start >= start) && (link.Start < end) && (label.Links.Count < 14))
+				{
+					label.Links.Add(link.Start - start, Math.Min(link.Length, end - link.Start), link.LinkData);
+				}
+			}
+			this.labels.Add(label);
+			if (this.view != null)
+			{
+				this.view.Controls.Add(label);
 			}
 		}
 
@@ -220,6 +268,18 @@ namespace HostInterop
 		{
 			object empty = null;
 			this.Navigate((string) e.Link.LinkData, ref empty, ref empty, ref empty, ref empty);
+		}
+
+		/// <summary>
+		/// A label as wide as its longest line: the panel offers its own width, which would wrap
+		/// the lines.
+		/// </summary>
+		private class PageLabel : LinkLabel
+		{
+			public override System.Drawing.Size GetPreferredSize(System.Drawing.Size proposedSize)
+			{
+				return base.GetPreferredSize(System.Drawing.Size.Empty);
+			}
 		}
 
 		/// <summary>

@@ -44,7 +44,7 @@ public class HtmlViewTests
 
 			string other = Path.GetTempFileName();
 			browser.Document.Body.InnerHtml = "<a href='" + other + "'>other</a>";
-			Click(view, other);
+			Click(Find(form), other);
 			File.Delete(other);
 			Assert.Equal(new object[] { other }, loaded.ToArray());
 			Assert.Single(members);
