@@ -25,9 +25,9 @@ internal sealed class FeedbackSender {
                 System.IO.Stream stream = request.GetRequestStream();
                 stream.Write(data, 0, data.Length);
                 stream.Close();
-                // The response is not read. Any network or HTTP failure is shown in a message box
-                // and does not propagate.
-                request.GetResponse();
+                // The response is not read, only closed, which frees its connection for the next
+                // send. Any network or HTTP failure is shown in a message box and does not propagate.
+                request.GetResponse().Close();
             }
             catch(System.Exception exception) {
                 System.Windows.Forms.MessageBox.Show(exception.Message, ".NET Reflector");
