@@ -14,6 +14,7 @@ sealed class RemoveAssemblyForm : BaseForm
 {
 	private IServiceProvider serviceProvider;
 	private TreeView assemblyTreeView;
+	private TreeNode selectedNode;
 
 	public RemoveAssemblyForm(IServiceProvider application)
 	{
@@ -66,6 +67,16 @@ sealed class RemoveAssemblyForm : BaseForm
 	}
 
 	/// <summary>
+	/// Mono destroys the dialog's handle when it closes, and the tree loses its selection with it,
+	/// so the selection is kept at closing for SelectedAssembly.
+	/// </summary>
+	protected override void OnClosing(System.ComponentModel.CancelEventArgs e)
+	{
+		this.selectedNode = this.assemblyTreeView.SelectedNode;
+		base.OnClosing(e);
+	}
+
+	/// <summary>
 	/// Null when nothing is selected. The cast holds because PopulateTree adds only
 	/// AssemblyRootNode nodes and gives them no children.
 	/// </summary>
@@ -73,9 +84,9 @@ sealed class RemoveAssemblyForm : BaseForm
 	{
 		get 
 		{
-			if (this.assemblyTreeView.SelectedNode != null)
+			if (this.selectedNode != null)
 			{
-				AssemblyRootNode node = (AssemblyRootNode) this.assemblyTreeView.SelectedNode;
+				AssemblyRootNode node = (AssemblyRootNode) this.selectedNode;
 				return node.Assembly;
 			}
 
