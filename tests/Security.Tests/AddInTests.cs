@@ -41,7 +41,7 @@ public class AddInTests
 			Assert.NotNull(Driver.Menu(program.Window, "&Tools", "&Hello"));
 			AddIns(program, new Driver().Then("Add-Ins", delegate(Form form)
 			{
-				TreeView list = Driver.Find<TreeView>(form, delegate(TreeView view) { return true; });
+				TreeView list = Driver.Find<TreeView>(form);
 				list.SelectedNode = list.Nodes[0];
 				return Driver.Click("&Remove")(form);
 			}));

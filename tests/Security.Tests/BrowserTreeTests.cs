@@ -10,7 +10,7 @@ public class BrowserTreeTests
 {
 	private static string ViewerText(ProgramFixture program)
 	{
-		return Driver.Find<TextBox>(Driver.Find<PreviewPanel>(program.Window, delegate(PreviewPanel panel) { return true; }), delegate(TextBox box) { return true; }).Text;
+		return Driver.Find<TextBox>(Driver.Find<PreviewPanel>(program.Window)).Text;
 	}
 
 	[Fact]
@@ -22,7 +22,7 @@ public class BrowserTreeTests
 
 			Driver.Select(program, "Lib", "Resources", "logo.png");
 			Driver.Key(program, Keys.Enter);
-			Assert.Equal(new Size(24, 16), Driver.Find<PictureBox>(program.Window, delegate(PictureBox box) { return true; }).Image.Size);
+			Assert.Equal(new Size(24, 16), Driver.Find<PictureBox>(program.Window).Image.Size);
 
 			Driver.Select(program, "Lib", "Resources", "readme.txt");
 			Driver.Key(program, Keys.Enter);
@@ -51,7 +51,7 @@ public class BrowserTreeTests
 			Driver.Select(program, "App", "App.exe", "Dependencies", "Lib");
 			Driver.Key(program, Keys.Control | Keys.R);
 
-			ListView list = Driver.Find<ListView>(program.Window, delegate(ListView view) { return true; });
+			ListView list = Driver.Find<ListView>(program.Window);
 			Driver.Until(delegate { return list.Items.Count >= 5; });
 			List<string> members = new List<string>();
 			foreach (ListViewItem item in list.Items)

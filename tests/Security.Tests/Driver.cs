@@ -1,6 +1,8 @@
 using System;
 using System.Collections;
+using System.Net;
 using System.Reflection;
+using System.Text.RegularExpressions;
 using System.Threading;
 using System.Windows.Forms;
 using Reflector.UserInterface;
@@ -119,6 +121,14 @@ internal sealed class Driver
 	}
 
 	/// <summary>
+	/// The first control of the type under root, depth first.
+	/// </summary>
+	public static T Find<T>(Control root) where T : Control
+	{
+		return Find<T>(root, delegate(T control) { return true; });
+	}
+
+	/// <summary>
 	/// Opens a title of the window's menu bar and returns its entry.
 	/// </summary>
 	public static MenuItem Menu(Form window, string title, string entry)
@@ -161,7 +171,15 @@ internal sealed class Driver
 			}
 			Assert.True(node != null, text + " is not in the tree");
 		}
-		tree.SelectedNode = node;
+		return Select(program, node);
+	}
+
+	/// <summary>
+	/// Selects the tree node.
+	/// </summary>
+	public static TreeNode Select(ProgramFixture program, TreeNode node)
+	{
+		((TreeView) program.Get<Reflector.Browser.IBrowser>()).SelectedNode = node;
 		return node;
 	}
 
@@ -214,5 +232,14 @@ internal sealed class Driver
 			Thread.Sleep(20);
 		}
 		Assert.True(condition());
+	}
+
+	/// <summary>
+	/// The text an HtmlFormatterViewer shows: its HTML without tags, a line to each line break.
+	/// </summary>
+	public static string Text(Control viewer)
+	{
+		string html = ((HtmlFormatterViewer) viewer).HtmlFormatter.ToHtml().Replace("<br/>", "\n");
+		return WebUtility.HtmlDecode(Regex.Replace(html, "<[^>]*>", string.Empty));
 	}
 }

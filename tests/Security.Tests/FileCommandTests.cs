@@ -57,7 +57,7 @@ public class FileCommandTests
 			new Driver()
 				.Then("Remove Assembly", delegate(Form form)
 				{
-					TreeView list = Driver.Find<TreeView>(form, delegate(TreeView view) { return true; });
+					TreeView list = Driver.Find<TreeView>(form);
 					foreach (TreeNode node in list.Nodes)
 					{
 						list.SelectedNode = node.Text == "Lib" ? node : list.SelectedNode;

@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using System.Threading.Tasks;
 using System.Windows.Forms;
-using Reflector.UserInterface;
 using Xunit;
 
 /// <summary>
@@ -11,13 +10,6 @@ using Xunit;
 /// </summary>
 public class HelpMenuTests
 {
-	// As a click on an item of the main window's menu.
-	internal static void Click(ProgramFixture program, string menu, string item)
-	{
-		CommandBarMenu items = ((MainWindow) program.Window).MenuBar.Items.OfType<CommandBarMenu>().Single(open => open.Text == menu);
-		items.Items.Cast<CommandBarItem>().Single(button => button.Text == item).PerformClick(null, EventArgs.Empty);
-	}
-
 	/// <summary>
 	/// Runs the action, which opens the feedback form; the test fills it and presses Send. Returns
 	/// the request received. A message box (a failed send) is closed and fails the test.
@@ -38,7 +30,7 @@ public class HelpMenuTests
 		Application.Idle += idle;
 		try
 		{
-			ViewCommandTests.Answer<FeedbackForm>(form => { fill(form); form.DialogResult = DialogResult.OK; }, action);
+			new Driver().Then("Your Feedback", form => { fill((FeedbackForm) form); form.DialogResult = DialogResult.OK; return true; }).Run(action);
 		}
 		finally
 		{
@@ -54,7 +46,7 @@ public class HelpMenuTests
 	{
 		using (ProgramFixture program = new ProgramFixture())
 		{
-			string request = Send(form => { form.Email = "ann@example.org"; form.Subject = "Tree"; form.Message = "Works well"; }, () => Click(program, "&Help", "&Your Feedback"));
+			string request = Send(form => { form.Email = "ann@example.org"; form.Subject = "Tree"; form.Message = "Works well"; }, Driver.Menu(program.Window, "&Help", "&Your Feedback").PerformClick);
 			Assert.EndsWith("&email=ann%40example.org&subject=Tree&message=Works+well", request);
 		}
 	}
@@ -86,7 +78,9 @@ public class HelpMenuTests
 		using (ProgramFixture program = new ProgramFixture())
 		{
 			string[] shown = null;
-			ViewCommandTests.Answer<HelpDialog>(form => { shown = form.Controls.OfType<Label>().Select(label => label.Text).ToArray(); form.DialogResult = DialogResult.OK; }, () => Click(program, "&Help", "&About .NET Reflector..."));
+			new Driver()
+				.Then("About", form => { shown = form.Controls.OfType<Label>().Select(label => label.Text).ToArray(); form.DialogResult = DialogResult.OK; return true; })
+				.Run(Driver.Menu(program.Window, "&Help", "&About .NET Reflector...").PerformClick);
 			Assert.Equal(new string[] { "Security, Version 4.0.0.0", "Copyright (C) Security developers", "http://www.security.example/" }, shown);
 		}
 	}

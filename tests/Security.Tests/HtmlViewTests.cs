@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using System.IO;
 using System.Reflection;
-using System.Threading;
 using System.Windows.Forms;
 using Reflector.Html;
 using Reflector.Library;
@@ -78,31 +77,14 @@ public class HtmlViewTests
 	/// </summary>
 	internal static LinkLabel Pump(Control control, string text)
 	{
-		for (int i = 0; i < 300; i++)
+		LinkLabel view = null;
+		Driver.Until(delegate
 		{
-			Application.DoEvents();
 			Application.RaiseIdle(EventArgs.Empty);
-			LinkLabel view = Find(control);
-			if ((view != null) && view.Text.Contains(text))
-			{
-				return view;
-			}
-			Thread.Sleep(10);
-		}
-		throw new TimeoutException(text);
-	}
-
-	private static LinkLabel Find(Control control)
-	{
-		foreach (Control child in control.Controls)
-		{
-			LinkLabel view = (child as LinkLabel) ?? Find(child);
-			if (view != null)
-			{
-				return view;
-			}
-		}
-		return null;
+			view = Driver.Find<LinkLabel>(control);
+			return (view != null) && view.Text.Contains(text);
+		});
+		return view;
 	}
 
 	private static void Click(LinkLabel view, string url)

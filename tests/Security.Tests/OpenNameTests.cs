@@ -13,10 +13,10 @@ public class OpenNameTests
 		using (ProgramFixture program = new ProgramFixture())
 		{
 			string[] listed = null;
-			ViewCommandTests.Answer<GlobalAssemblyCacheForm>(form =>
+			new Driver().Then("Global Assembly Cache", form =>
 			{
-				ViewCommandTests.Find<TextBox>(form).Text = "Tasks. 1";
-				ListView list = ViewCommandTests.Find<ListView>(form);
+				Driver.Find<TextBox>(form).Text = "Tasks. 1";
+				ListView list = Driver.Find<ListView>(form);
 				// As a click on the Version column's header.
 				typeof(ListView).GetMethod("OnColumnClick", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(list, new object[] { new ColumnClickEventArgs(1) });
 				listed = list.Items.Cast<ListViewItem>().Select(item => item.Text + " " + item.SubItems[1].Text).ToArray();
@@ -25,7 +25,8 @@ public class OpenNameTests
 					item.Selected = true;
 				}
 				form.DialogResult = DialogResult.OK;
-			}, () => HelpMenuTests.Click(program, "&File", "Open &Name..."));
+				return true;
+			}).Run(Driver.Menu(program.Window, "&File", "Open &Name...").PerformClick);
 			Assert.Equal(new string[] { "Microsoft.Build.Tasks.v12.0 12.0.0.0", "Microsoft.Build.Tasks.Core 14.0.0.0" }, listed);
 			string[] opened = program.Get<IAssemblyManager>().Assemblies.Cast<IAssembly>().Select(assembly => assembly.FullName).ToArray();
 			Assert.Contains("Microsoft.Build.Tasks.v12.0, Version=12.0.0.0, Culture=neutral, PublicKeyToken=b03f5f7f11d50a3a", opened);

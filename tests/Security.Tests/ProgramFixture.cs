@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Reflection;
 using System.Windows.Forms;
 using Reflector.Browser;
 
@@ -28,6 +29,16 @@ internal sealed class ProgramFixture : IDisposable
 		this.Window = ((Control) this.Get<IBrowser>()).FindForm();
 		this.Window.Show();
 		Application.DoEvents();
+	}
+
+	/// <summary>
+	/// Starts fresh, opens the test assembly as File > Open does with the chosen file, and goes
+	/// to the member.
+	/// </summary>
+	public ProgramFixture(MemberInfo member) : this(true)
+	{
+		Driver.Open(this, typeof(ProgramFixture).Assembly.Location);
+		this.Get<IBrowser>().GoToMember(member);
 	}
 
 	public T Get<T>()

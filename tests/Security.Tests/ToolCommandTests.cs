@@ -1,15 +1,11 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.Net;
 using System.Reflection;
-using System.Text.RegularExpressions;
 using System.Windows.Forms;
 using Microsoft.Win32;
 using Reflector.Browser;
 using Reflector.ComponentModel;
-using Reflector.Reflection;
-using Reflector.UserInterface;
 using Xunit;
 
 namespace ToolFixtures
@@ -61,14 +57,6 @@ public class ToolCommandTests
 	private static readonly MethodInfo total = typeof(ToolFixtures.Shape).GetMethod("Total");
 	private static readonly MethodInfo squareArea = typeof(ToolFixtures.Square).GetMethod("Area");
 
-	private static ProgramFixture Start(MemberInfo member)
-	{
-		ProgramFixture program = new ProgramFixture();
-		program.Get<IAssemblyManager>().OpenAssembly(program.Get<IAssemblyLoader>().LoadAssemblyFile(typeof(ToolCommandTests).Assembly.Location));
-		program.Get<IBrowser>().GoToMember(member);
-		return program;
-	}
-
 	/// <summary>
 	/// Runs the command as its menu item does.
 	/// </summary>
@@ -90,21 +78,6 @@ public class ToolCommandTests
 		return panel.Controls[0];
 	}
 
-	/// <summary>
-	/// The text written to the viewer's formatter, a line to each line break.
-	/// </summary>
-	private static string Shown(Control viewer)
-	{
-		string html = ((HtmlFormatterViewer) viewer).HtmlFormatter.ToHtml().Replace("<br/>", "\n");
-		return WebUtility.HtmlDecode(Regex.Replace(html, "<[^>]*>", string.Empty));
-	}
-
-	private static TreeNode Select(ProgramFixture program, TreeNode node)
-	{
-		((TreeView) program.Get<IBrowser>()).SelectedNode = node;
-		return node;
-	}
-
 	private static string[] Texts(TreeNode node)
 	{
 		node.Expand();
@@ -115,7 +88,7 @@ public class ToolCommandTests
 	{
 		ILanguageManager languages = program.Get<ILanguageManager>();
 		languages.ActiveLanguage = languages.FindLanguage(language);
-		string text = Shown(Run(program, typeof(DecompilerCommand), "Decompiler"));
+		string text = Driver.Text(Run(program, typeof(DecompilerCommand), "Decompiler"));
 		foreach (string part in parts)
 		{
 			Assert.Contains(part, text);
@@ -125,7 +98,7 @@ public class ToolCommandTests
 	[Fact]
 	public void DecompilerWritesTheBodyInEachLanguage()
 	{
-		using (ProgramFixture program = Start(total))
+		using (ProgramFixture program = new ProgramFixture(total))
 		{
 			Decompiled(program, typeof(CSharpLanguage), "try\n{\nfor (num2 = 0; (num2 < sizes.Length); num2 = (num2 + 1))\n{\nif ((sizes[num2] < 0))\n{\nthrow new ArgumentException(\"negative\");", "}\ncatch (OverflowException exception2)\n{");
 			Decompiled(program, typeof(VisualBasicLanguage), "Try\nnum2 = 0\nDo While (num2 < sizes.Length)\nIf (sizes(num2) < 0) Then\nThrow New ArgumentException(\"negative\")", "Loop\nCatch exception2 As OverflowException");
@@ -136,13 +109,13 @@ public class ToolCommandTests
 	[Fact]
 	public void OutlineShowsTheTypeOrEveryTypeOfTheNamespace()
 	{
-		using (ProgramFixture program = Start(typeof(ToolFixtures.Square)))
+		using (ProgramFixture program = new ProgramFixture(typeof(ToolFixtures.Square)))
 		{
 			string square = "public class Square : Shape\n{\npublic Square();\npublic override int Area(int size);\n}";
-			Assert.StartsWith(square, Shown(Run(program, typeof(OutlineCommand), "Outline")));
+			Assert.StartsWith(square, Driver.Text(Run(program, typeof(OutlineCommand), "Outline")));
 
-			Select(program, ((TreeNode) program.Get<IBrowser>().ActiveNode).Parent);
-			string space = Shown(Run(program, typeof(OutlineCommand), "Outline"));
+			Driver.Select(program, ((TreeNode) program.Get<IBrowser>().ActiveNode).Parent);
+			string space = Driver.Text(Run(program, typeof(OutlineCommand), "Outline"));
 			Assert.StartsWith("public class Shape\n{\npublic Shape();\npublic virtual int Area(int size);\npublic int Total(int[] sizes);\n}", space);
 			Assert.Contains(square, space);
 		}
@@ -151,7 +124,7 @@ public class ToolCommandTests
 	[Fact]
 	public void CallTreeListsCallsDerivedPathsAndThrownTypesAndEnterGoesToTheMember()
 	{
-		using (ProgramFixture program = Start(total))
+		using (ProgramFixture program = new ProgramFixture(total))
 		{
 			TreeView tree = (TreeView) Run(program, typeof(CallTreeCommand), "Call Tree");
 			TreeNode root = tree.Nodes[0];
@@ -176,7 +149,7 @@ public class ToolCommandTests
 	[Fact]
 	public void CopyPutsTheMemberOrAssemblyNameOnTheClipboard()
 	{
-		using (ProgramFixture program = Start(total))
+		using (ProgramFixture program = new ProgramFixture(total))
 		{
 			Execute(program, typeof(CopyCommand));
 			Assert.Equal("Total", Clipboard.GetText());
@@ -186,7 +159,7 @@ public class ToolCommandTests
 			{
 				node = node.Parent;
 			}
-			Select(program, node);
+			Driver.Select(program, node);
 			Execute(program, typeof(CopyCommand));
 			Assert.Equal(typeof(ToolCommandTests).Assembly.FullName, Clipboard.GetText());
 		}
@@ -203,13 +176,13 @@ public class ToolCommandTests
 		Registry.LocalMachine.CreateSubKey(help).SetValue("ms-help://MS.NETFrameworkSDK", string.Empty);
 		try
 		{
-			using (ProgramFixture program = Start(squareArea))
+			using (ProgramFixture program = new ProgramFixture(squareArea))
 			{
 				Control page = Run(program, typeof(MsdnHelpCommand), "MSDN Help");
 				Assert.Equal(page.Parent.DisplayRectangle, page.Bounds);
 				HtmlViewTests.Pump(page, "ms-help://MS.NETFrameworkSDK/cpref/html/frlrftoolfixturessquareclassAreatopic.htm");
 
-				Select(program, ((TreeNode) program.Get<IBrowser>().ActiveNode).Parent.Parent);
+				Driver.Select(program, ((TreeNode) program.Get<IBrowser>().ActiveNode).Parent.Parent);
 				Run(program, typeof(MsdnHelpCommand), "MSDN Help");
 				HtmlViewTests.Pump(page, "ms-help://MS.NETFrameworkSDK/cpref/html/frlrfToolFixtures.htm");
 			}

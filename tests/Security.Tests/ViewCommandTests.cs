@@ -32,7 +32,7 @@ public class ViewCommandTests
 			manager.CloseAssembly(assembly);
 			loader.UnloadAssembly(assembly);
 		}
-		manager.OpenAssembly(loader.LoadAssemblyFile(typeof(Shape).Assembly.Location));
+		Driver.Open(program, typeof(Shape).Assembly.Location);
 		return program;
 	}
 
@@ -45,19 +45,6 @@ public class ViewCommandTests
 	private static object Active(ProgramFixture program)
 	{
 		return program.Get<IBrowser>().ActiveNode.Value;
-	}
-
-	internal static T Find<T>(Control control) where T : Control
-	{
-		foreach (Control child in control.Controls)
-		{
-			T found = (child as T) ?? Find<T>(child);
-			if (found != null)
-			{
-				return found;
-			}
-		}
-		return null;
 	}
 
 	/// <summary>
@@ -74,7 +61,7 @@ public class ViewCommandTests
 			if ((result != null) && result.IsCompleted)
 			{
 				Application.DoEvents();
-				return Find<ListView>(viewer).Items.Cast<ListViewItem>().Select(item => string.Join(", ", item.SubItems.Cast<ListViewItem.ListViewSubItem>().Select(sub => sub.Text))).ToArray();
+				return Driver.Find<ListView>(viewer).Items.Cast<ListViewItem>().Select(item => string.Join(", ", item.SubItems.Cast<ListViewItem.ListViewSubItem>().Select(sub => sub.Text))).ToArray();
 			}
 			Thread.Sleep(10);
 		}
@@ -84,47 +71,23 @@ public class ViewCommandTests
 	private static string[] Search(MemberListViewer viewer, string pattern)
 	{
 		Rows(viewer);
-		Find<TextBox>(viewer).Text = pattern;
+		Driver.Find<TextBox>(viewer).Text = pattern;
 		return Rows(viewer);
 	}
 
 	// What a list view does on Enter, and on any other key.
 	private static void Enter(MemberListViewer viewer, int row)
 	{
-		ListView list = Find<ListView>(viewer);
+		ListView list = Driver.Find<ListView>(viewer);
 		list.Items[row].Selected = true;
 		typeof(ListView).GetMethod("OnItemActivate", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(list, new object[] { EventArgs.Empty });
 	}
 
 	private static void Key(MemberListViewer viewer, int row, Keys key)
 	{
-		ListView list = Find<ListView>(viewer);
+		ListView list = Driver.Find<ListView>(viewer);
 		list.Items[row].Selected = true;
 		typeof(Control).GetMethod("OnKeyDown", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(list, new object[] { new KeyEventArgs(key) });
-	}
-
-	/// <summary>
-	/// Runs the action while a modal form of type T is open: the test answers the dialog.
-	/// </summary>
-	internal static void Answer<T>(Action<T> answer, Action action) where T : Form
-	{
-		EventHandler idle = delegate
-		{
-			T form = Application.OpenForms.OfType<T>().FirstOrDefault(open => open.Visible);
-			if (form != null)
-			{
-				answer(form);
-			}
-		};
-		Application.Idle += idle;
-		try
-		{
-			action();
-		}
-		finally
-		{
-			Application.Idle -= idle;
-		}
 	}
 
 	[Fact]
@@ -134,7 +97,7 @@ public class ViewCommandTests
 		{
 			program.Get<IBrowser>().GoToMember(typeof(Shape).GetMethod("Area"));
 			Press(program, Keys.F1);
-			string documentation = Find<DocumentationControl>(program.Window).Documentation;
+			string documentation = Driver.Find<DocumentationControl>(program.Window).Documentation;
 			Assert.StartsWith("<member name=\"M:ViewSamples.Shape.Area\">", documentation);
 			Assert.Contains("Computes the area of the shape.", documentation);
 		}
@@ -145,14 +108,15 @@ public class ViewCommandTests
 	{
 		using (ProgramFixture program = Start())
 		{
-			IAssemblyLoader loader = program.Get<IAssemblyLoader>();
-			program.Get<IAssemblyManager>().OpenAssembly(loader.LoadAssemblyFile(typeof(ApplicationHost).Assembly.Location));
+			Driver.Open(program, typeof(ApplicationHost).Assembly.Location);
 			program.Get<IBrowser>().GoToMember(typeof(BookmarkManager));
 
 			string asked = null;
-			Answer<DocumentationFileSelectorForm>(form => { asked = form.DocumentPath; form.DialogResult = DialogResult.Cancel; }, () => Press(program, Keys.F1));
+			new Driver()
+				.Then("Documentation File Selector", form => { asked = ((DocumentationFileSelectorForm) form).DocumentPath; form.DialogResult = DialogResult.Cancel; return true; })
+				.Run(() => Press(program, Keys.F1));
 			Assert.Equal(typeof(ApplicationHost).Assembly.FullName, asked);
-			Assert.Equal("<member><summary>XML documentation file &quot;&quot; not found.</summary></member>", Find<DocumentationControl>(program.Window).Documentation);
+			Assert.Equal("<member><summary>XML documentation file &quot;&quot; not found.</summary></member>", Driver.Find<DocumentationControl>(program.Window).Documentation);
 			program.Get<IToolWindow>().Close();
 		}
 	}
@@ -163,18 +127,17 @@ public class ViewCommandTests
 		using (ProgramFixture program = Start())
 		{
 			IBrowser browser = program.Get<IBrowser>();
-			CommandBarItemCollection contextMenu = ((CommandBarContextMenu) ((Control) browser).ContextMenu).Items;
 			browser.GoToMember(typeof(Circle));
-			Assert.True(contextMenu.PerformShortcut(Keys.Insert));
+			Driver.Key(program, Keys.Insert);
 			browser.GoToMember(typeof(Canvas).GetMethod("Measure"));
-			Assert.True(contextMenu.PerformShortcut(Keys.Insert));
+			Driver.Key(program, Keys.Insert);
 
 			Press(program, Keys.F2);
-			MemberListViewer viewer = Find<BookmarkListViewer>(program.Window);
+			MemberListViewer viewer = Driver.Find<BookmarkListViewer>(program.Window);
 			Assert.Equal(new string[] { "ViewSamples.Circle", "ViewSamples.Canvas.Measure()" }, Rows(viewer));
 			Enter(viewer, 0);
 			Assert.Equal(typeof(Circle), Active(program));
-			Assert.Null(Find<BookmarkListViewer>(program.Window));
+			Assert.Null(Driver.Find<BookmarkListViewer>(program.Window));
 
 			Press(program, Keys.F2);
 			Rows(viewer);
@@ -190,11 +153,11 @@ public class ViewCommandTests
 		using (ProgramFixture program = Start())
 		{
 			Press(program, Keys.F3);
-			MemberListViewer viewer = Find<MemberListViewer>(program.Window);
+			MemberListViewer viewer = Driver.Find<MemberListViewer>(program.Window);
 			Assert.Equal(new string[] { "Circle, ViewSamples" }, Search(viewer, "circle viewsamples"));
 			Enter(viewer, 0);
 			Assert.Equal(typeof(Circle), Active(program));
-			Assert.Null(Find<MemberListViewer>(program.Window));
+			Assert.Null(Driver.Find<MemberListViewer>(program.Window));
 		}
 	}
 
@@ -205,7 +168,7 @@ public class ViewCommandTests
 		{
 			program.Get<IBrowser>().GoToMember(typeof(Circle));
 			Press(program, Keys.F4);
-			MemberListViewer viewer = Find<MemberListViewer>(program.Window);
+			MemberListViewer viewer = Driver.Find<MemberListViewer>(program.Window);
 			string[] rows = Search(viewer, "area \"viewsamples\"");
 			Assert.Equal(new string[] { "Area, ViewSamples.Circle", "Area, ViewSamples.Shape" }, rows.OrderBy(row => row, StringComparer.Ordinal));
 			Enter(viewer, Array.IndexOf(rows, "Area, ViewSamples.Circle"));
@@ -220,7 +183,7 @@ public class ViewCommandTests
 		{
 			program.Get<IBrowser>().GoToMember(typeof(Shape));
 			Press(program, Keys.Shift | Keys.F3);
-			string[] rows = Rows(Find<MemberListViewer>(program.Window)).Where(row => row.Contains("ViewSamples")).ToArray();
+			string[] rows = Rows(Driver.Find<MemberListViewer>(program.Window)).Where(row => row.Contains("ViewSamples")).ToArray();
 			Assert.Equal(new string[] { "Circle, ViewSamples", "First, ViewSamples.Canvas", "Total, ViewSamples.Canvas" }, rows.OrderBy(row => row, StringComparer.Ordinal));
 		}
 	}
@@ -232,7 +195,7 @@ public class ViewCommandTests
 		{
 			program.Get<IBrowser>().GoToMember(typeof(Shape).GetMethod("Area"));
 			Press(program, Keys.Shift | Keys.F4);
-			MemberListViewer viewer = Find<MemberListViewer>(program.Window);
+			MemberListViewer viewer = Driver.Find<MemberListViewer>(program.Window);
 			Assert.Equal(new string[] { "Total, ViewSamples.Canvas" }, Rows(viewer));
 			Enter(viewer, 0);
 			Assert.Equal(typeof(Canvas).GetMethod("Total"), Active(program));
@@ -248,7 +211,7 @@ public class ViewCommandTests
 			IAssembly before = manager.Assemblies.Cast<IAssembly>().Single();
 			Press(program, Keys.F3);
 			Press(program, Keys.F5);
-			Assert.Null(Find<MemberListViewer>(program.Window));
+			Assert.Null(Driver.Find<MemberListViewer>(program.Window));
 			IAssembly after = manager.Assemblies.Cast<IAssembly>().Single();
 			Assert.NotSame(before, after);
 			Assert.Equal(before.CodeBase, after.CodeBase);
@@ -276,15 +239,14 @@ public class ViewCommandTests
 		using (ProgramFixture program = Start())
 		{
 			program.Get<IBrowser>().GoToMember(typeof(Canvas));
-			CommandBarMenu view = ((MainWindow) program.Window).MenuBar.Items.OfType<CommandBarMenu>().Single(menu => menu.Text == "&View");
-			CommandBarItem options = view.Items.Cast<CommandBarItem>().Single(item => item.Text == "&Options...");
-			Answer<OptionsForm>(form =>
+			new Driver().Then("Options", form =>
 			{
 				Control[] controls = form.Controls.OfType<GroupBox>().SelectMany(group => group.Controls.Cast<Control>()).ToArray();
 				controls.OfType<Button>().Single(button => button.Text == "&Default").PerformClick();
 				controls.OfType<CheckBox>().Single(check => check.Text == "Fla&tten Namespaces").Checked = true;
 				form.DialogResult = DialogResult.OK;
-			}, () => options.PerformClick(null, EventArgs.Empty));
+				return true;
+			}).Run(Driver.Menu(program.Window, "&View", "&Options...").PerformClick);
 
 			IConfigurationManager configuration = program.Get<IConfigurationManager>();
 			Assert.Equal("true", configuration.Open("Visibility").GetProperty("Family"));
