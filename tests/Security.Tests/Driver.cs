@@ -129,7 +129,7 @@ internal sealed class Driver
 	}
 
 	/// <summary>
-	/// Opens a title of the window's menu bar and returns its entry.
+	/// Opens a title of the window's menu bar and returns its first entry whose text starts with entry.
 	/// </summary>
 	public static MenuItem Menu(Form window, string title, string entry)
 	{
@@ -140,7 +140,7 @@ internal sealed class Driver
 				typeof(MenuItem).GetMethod("OnPopup", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(menu, new object[] { EventArgs.Empty });
 				foreach (MenuItem item in menu.MenuItems)
 				{
-					if (item.Text == entry)
+					if (item.Text.StartsWith(entry))
 					{
 						return item;
 					}

@@ -80,7 +80,7 @@ public class HelpMenuTests
 			string[] shown = null;
 			new Driver()
 				.Then("About", form => { shown = form.Controls.OfType<Label>().Select(label => label.Text).ToArray(); form.DialogResult = DialogResult.OK; return true; })
-				.Run(Driver.Menu(program.Window, "&Help", "&About .NET Reflector...").PerformClick);
+				.Run(Driver.Menu(program.Window, "&Help", "&About ").PerformClick);
 			Assert.Equal(new string[] { "Security, Version 4.0.0.0", "Copyright (C) Security developers", "http://www.security.example/" }, shown);
 		}
 	}
