@@ -175,13 +175,6 @@ public class CSharpLanguage : LanguageWriter
 		this.WriteProperties(formatter, fieldInfo);
 	}
 
-	public override void TypeView(IFormatter formatter, System.Type[] types)
-	{
-		// The outline lists many members, so their properties are left out.
-		formatter.AllowProperties = false;
-		base.TypeView(formatter, types);
-	}
-
 	protected override void WriteTypeView(IFormatter formatter, System.Type type)
 	{
 		this.TypeDeclaration(formatter, type);

@@ -26,12 +26,6 @@ public class DelphiLanguage : LanguageWriter
 	/// </summary>
 	private static readonly int[] typeAccess = { 0, 0, 6, 1, 4, 3, 2, 5 };
 
-	/// <summary>
-	/// The method whose body is being written, so that a division can tell integers (div) from
-	/// reals (/); null outside a body.
-	/// </summary>
-	private MethodBase method = null;
-
 	public DelphiLanguage()
 	{
 	}
@@ -80,6 +74,7 @@ public class DelphiLanguage : LanguageWriter
 		formatter.Write(": ");
 		this.Type(formatter, eventInfo.EventHandlerType);
 		formatter.Write(";");
+		this.WriteProperties(formatter, eventInfo);
 	}
 
 	public override void PropertyDeclaration(IFormatter formatter, PropertyInfo propertyInfo)
@@ -103,11 +98,13 @@ public class DelphiLanguage : LanguageWriter
 			this.WriteReference(formatter, setter.Name, setter);
 		}
 		formatter.Write(";");
+		this.WriteProperties(formatter, propertyInfo);
 	}
 
 	public override void FieldDeclaration(IFormatter formatter, FieldInfo fieldInfo)
 	{
 		this.CustomAttributes(formatter, fieldInfo, "", true, "[", "]");
+		this.WriteProperties(formatter, fieldInfo);
 		// An enum member is written as in the type's value list, "Red = 0".
 		if ((fieldInfo.DeclaringType != null) && fieldInfo.DeclaringType.IsEnum && fieldInfo.IsLiteral)
 		{
@@ -279,6 +276,7 @@ public class DelphiLanguage : LanguageWriter
 			formatter.Write(methodBase.IsAbstract ? " abstract;" : "");
 			formatter.Write(methodBase.IsFinal ? " final;" : "");
 		}
+		this.WriteProperties(formatter, methodBase);
 	}
 
 	/// <summary>
@@ -362,9 +360,7 @@ public class DelphiLanguage : LanguageWriter
 		formatter.Write("begin");
 		formatter.WriteLine();
 		formatter.WriteIndent();
-		this.method = methodBase;
 		this.WriteMethodBody(formatter, body, methodBase);
-		this.method = null;
 		formatter.WriteOutdent();
 		formatter.Write("end;");
 	}
@@ -772,22 +768,6 @@ public class DelphiLanguage : LanguageWriter
 			return;
 		}
 		base.WriteBinaryOperatorExpression(formatter, expression);
-	}
-
-	/// <summary>
-	/// An operand whose type cannot be worked out counts as not an integer.
-	/// </summary>
-	private bool IsInteger(Expression expression)
-	{
-		try
-		{
-			TypeCode code = System.Type.GetTypeCode(expression.GetExpressionType(this.method));
-			return (code >= TypeCode.SByte) && (code <= TypeCode.UInt64);
-		}
-		catch (Exception)
-		{
-			return false;
-		}
 	}
 
 	protected override void WriteBinaryOperator(IFormatter formatter, BinaryOperatorType operatorType)

@@ -18,6 +18,8 @@ public abstract class LanguageWriter : Language
 	/// </summary>
 	public override void TypeView(IFormatter formatter, System.Type[] types)
 	{
+		// The outline lists many members, so their properties are left out.
+		formatter.AllowProperties = false;
 		foreach (System.Type type in types)
 		{
 			if (this.Visibility.Type(type))
@@ -167,6 +169,24 @@ public abstract class LanguageWriter : Language
 		formatter.Write(keyword + "(");
 		this.WriteTypeReference(formatter, type);
 		formatter.Write(")");
+	}
+
+	/// <summary>
+	/// Whether the operand of a body being written is an integer, so that a division of integers
+	/// can be told from one of reals; an operand whose type cannot be worked out counts as not an
+	/// integer.
+	/// </summary>
+	protected bool IsInteger(Expression expression)
+	{
+		try
+		{
+			TypeCode code = System.Type.GetTypeCode(expression.GetExpressionType(this.m_methodBase));
+			return (code >= TypeCode.SByte) && (code <= TypeCode.UInt64);
+		}
+		catch (Exception)
+		{
+			return false;
+		}
 	}
 
 	/// <summary>

@@ -1963,13 +1963,13 @@ internal class MethodBodyTranslator {
                     // A finally handler is skipped when its try extends past the end of the catch
                     // handlers that share this start. Such a finally wraps a try/catch and is
                     // found later through GetFinallyHandler.
-                    if (((handler.TryOffset + handler.TryLength) > this.GetTryEnd(begin, (handler.TryOffset + handler.TryLength)))) {
+                    if (((handler.TryOffset + handler.TryLength) > this.GetTryEnd(begin, handler.TryLength))) {
                         continue;
                     }
                 }
                 // Among the candidates, the handler reaching furthest beyond the current
                 // selection's extended end wins, so the outermost try at this offset is chosen.
-                if (((selected == null) || ((handler.TryOffset + handler.TryLength) > this.GetTryEnd(begin, (selected.TryOffset + selected.TryLength))))) {
+                if (((selected == null) || ((handler.TryOffset + handler.TryLength) > this.GetTryEnd(begin, selected.TryLength)))) {
                     selected = handler;
                 }
             }

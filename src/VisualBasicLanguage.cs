@@ -108,6 +108,7 @@ public class VisualBasicLanguage : LanguageWriter
 		formatter.Write("Sub ");
 		this.WriteDeclaration(formatter, "New");
 		this.Parameters(formatter, constructorInfo.GetParameters());
+		this.WriteProperties(formatter, constructorInfo);
 	}
 
 	public override void ConstructorDeclaration(IFormatter formatter, ConstructorInfo constructorInfo, StatementCollection statements)
@@ -121,6 +122,7 @@ public class VisualBasicLanguage : LanguageWriter
 		this.CustomAttributes(formatter, methodInfo, string.Empty, true, "<", ">");
 		this.MethodModifiers(formatter, methodInfo);
 		this.Signature(formatter, methodInfo);
+		this.WriteProperties(formatter, methodInfo);
 	}
 
 	public override void MethodDeclaration(IFormatter formatter, MethodInfo methodInfo, StatementCollection statements)
@@ -141,6 +143,7 @@ public class VisualBasicLanguage : LanguageWriter
 		this.WriteDeclaration(formatter, eventInfo.Name);
 		formatter.Write(" As ");
 		this.Type(formatter, eventInfo.EventHandlerType);
+		this.WriteProperties(formatter, eventInfo);
 	}
 
 	public override void PropertyDeclaration(IFormatter formatter, PropertyInfo propertyInfo)
@@ -172,6 +175,7 @@ public class VisualBasicLanguage : LanguageWriter
 		}
 		formatter.Write(" As ");
 		this.Type(formatter, propertyInfo.PropertyType);
+		this.WriteProperties(formatter, propertyInfo);
 	}
 
 	/// <summary>
@@ -201,6 +205,7 @@ public class VisualBasicLanguage : LanguageWriter
 			this.Type(formatter, fieldInfo.FieldType);
 		}
 		this.FieldInitialValue(formatter, fieldInfo, " = ");
+		this.WriteProperties(formatter, fieldInfo);
 	}
 
 	/// <summary>
@@ -266,12 +271,17 @@ public class VisualBasicLanguage : LanguageWriter
 	}
 
 	/// <summary>
-	/// Only types write properties here; one without a full name, such as a generic parameter,
-	/// shows an empty name.
+	/// Members write their properties as LanguageWriter does; a type without a full name, such as
+	/// a generic parameter, shows an empty name.
 	/// </summary>
 	protected override void WriteProperties(IFormatter formatter, MemberInfo member)
 	{
-		System.Type type = (System.Type) member;
+		System.Type type = member as System.Type;
+		if (type == null)
+		{
+			base.WriteProperties(formatter, member);
+			return;
+		}
 		formatter.WriteProperty("Name", type.FullName + string.Empty);
 		formatter.WriteProperty("Assembly", type.Assembly.FullName);
 	}
@@ -591,7 +601,7 @@ public class VisualBasicLanguage : LanguageWriter
 
 	/// <summary>
 	/// A comparison with Nothing is written with Is and IsNot, since "=" is not defined for
-	/// references.
+	/// references. A division of integers is "\"; "/" always gives a floating-point number.
 	/// </summary>
 	protected override void WriteBinaryOperatorExpression(IFormatter formatter, BinaryOperatorExpression expression)
 	{
@@ -599,6 +609,10 @@ public class VisualBasicLanguage : LanguageWriter
 		if (identity && (IsNothing(expression.Left) || IsNothing(expression.Right)))
 		{
 			this.WriteOperation(formatter, expression.Left, (expression.Operator == BinaryOperatorType.IdentityEquality) ? " Is " : " IsNot ", expression.Right);
+		}
+		else if ((expression.Operator == BinaryOperatorType.Divide) && this.IsInteger(expression.Left))
+		{
+			this.WriteOperation(formatter, expression.Left, " \\ ", expression.Right);
 		}
 		else
 		{

@@ -458,9 +458,9 @@ internal class CopyCommand
 		{
 			name									= ((Module)node.Value).FullyQualifiedName;
 		}
-		else if (node.Value is string)
+		else if (node.Value is NamespaceInfo)
 		{
-			name									= (string)node.Value;
+			name									= ((NamespaceInfo)node.Value).Name;
 		}
 		System.Windows.Forms.Clipboard.SetDataObject(name);
 	}

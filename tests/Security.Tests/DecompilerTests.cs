@@ -61,6 +61,7 @@ public class DecompilerTests
 	[InlineData("Sum", "VariableDeclaration VariableDeclaration Assign Iteration {Assign} MethodReturn")]
 	[InlineData("Switch", "Switch {Assign MethodReturn} {Assign MethodReturn} {Assign MethodReturn} MethodReturn")]
 	[InlineData("Guarded", "VariableDeclaration VariableDeclaration TryCatchFinally {Assign} {Assign Assign} {Assign} MethodReturn")]
+	[InlineData("Divide", "VariableDeclaration Assign TryCatchFinally {Assign} {Expression Assign} {Expression} MethodReturn")]
 	public void BodiesComeOutStructured(string name, string shape)
 	{
 		Assert.Equal(shape, Shape(Decompile(name)));

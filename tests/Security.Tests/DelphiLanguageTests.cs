@@ -1,7 +1,9 @@
 using System;
 using System.Reflection;
+using System.Text.RegularExpressions;
 using Reflector.CodeModel;
 using Reflector.Disassembler;
+using Reflector.Library;
 using Reflector.Reflection;
 using Xunit;
 
@@ -60,6 +62,11 @@ public class DelphiLanguageTests
 	{
 		MethodInfo method = typeof(DelphiFixtures.Derived).GetMethod("Method");
 		Assert.Equal("public function Method(count: Integer; var text: string; out done: Boolean): Integer;", MethodInformation.GetText(method, this.language));
+
+		HtmlFormatter html = new HtmlFormatter();
+		this.language.MethodDeclaration(html, method);
+		// The Name and Assembly lines below the declaration, as C# writes them.
+		Assert.EndsWith("Name:DelphiFixtures.Derived.Method(Int32, String&, Boolean&) : Int32" + "Assembly:" + method.Module.Assembly.FullName, Regex.Replace(html.ToHtml(), "<[^>]*>", string.Empty));
 	}
 
 	[Fact]

@@ -78,5 +78,24 @@ namespace MethodFixtures
 				this.count++;
 			}
 		}
+
+		public int Divide(int a, int b)
+		{
+			int result = -1;
+			try
+			{
+				result = a / b;
+			}
+			catch (DivideByZeroException)
+			{
+				Console.WriteLine("division by zero");
+				result = 0;
+			}
+			finally
+			{
+				Console.WriteLine("done");
+			}
+			return result;
+		}
 	}
 }

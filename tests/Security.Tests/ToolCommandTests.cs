@@ -147,7 +147,7 @@ public class ToolCommandTests
 	}
 
 	[Fact]
-	public void CopyPutsTheMemberOrAssemblyNameOnTheClipboard()
+	public void CopyPutsTheMemberNamespaceOrAssemblyNameOnTheClipboard()
 	{
 		using (ProgramFixture program = new ProgramFixture(total))
 		{
@@ -155,6 +155,9 @@ public class ToolCommandTests
 			Assert.Equal("Total", Clipboard.GetText());
 
 			TreeNode node = (TreeNode) program.Get<IBrowser>().ActiveNode;
+			Driver.Select(program, node.Parent.Parent);
+			Execute(program, typeof(CopyCommand));
+			Assert.Equal("ToolFixtures", Clipboard.GetText());
 			while (node.Parent != null)
 			{
 				node = node.Parent;

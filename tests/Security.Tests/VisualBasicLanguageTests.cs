@@ -1,7 +1,9 @@
 using System;
 using System.Collections.Generic;
 using System.Reflection;
+using System.Text.RegularExpressions;
 using Reflector.Disassembler;
+using Reflector.Library;
 using Reflector.Reflection;
 using Xunit;
 
@@ -44,7 +46,7 @@ namespace VisualBasicFixtures
 			}
 			if (value > 100)
 			{
-				value = limit;
+				value = limit / 2;
 			}
 			else
 			{
@@ -74,6 +76,11 @@ public class VisualBasicLanguageTests
 	{
 		MethodInfo method = typeof(VisualBasicFixtures.Circle).GetMethod("Measure");
 		Assert.Equal("Public Function Measure(ByRef count As Integer, ByVal name As String) As Integer", MemberInformation.GetText(method, this.language));
+
+		HtmlFormatter html = new HtmlFormatter();
+		this.language.MethodDeclaration(html, method);
+		// The Name and Assembly lines below the declaration, as C# writes them.
+		Assert.EndsWith("Name:VisualBasicFixtures.Circle.Measure(Int32&, String) : Int32" + "Assembly:" + method.Module.Assembly.FullName, Regex.Replace(html.ToHtml(), "<[^>]*>", string.Empty));
 	}
 
 	[Fact]
@@ -95,7 +102,7 @@ public class VisualBasicLanguageTests
 		MethodInfo method = typeof(VisualBasicFixtures.Circle).GetMethod("Grow");
 		MethodBodyTranslator translator = new MethodBodyTranslator(method, new ModuleReader(method.Module, null).GetMethodBody(method));
 		ControlFlowRestructurer decompiler = new ControlFlowRestructurer(method, translator.Statements, translator.FlowGraph);
-		TextFormatter formatter = new TextFormatter();
+		TextFormatter formatter = LanguageSite.Text();
 		this.language.MethodDeclaration(formatter, method, decompiler.GetStatements());
 		string[] expected =
 		{
@@ -104,7 +111,7 @@ public class VisualBasicLanguageTests
 			"value = (value * 2)",
 			"Loop",
 			"If (value > 100) Then",
-			"value = limit",
+			"value = (limit \\ 2)",
 			"Else",
 			"value = -value",
 			"End If",

@@ -490,7 +490,7 @@ namespace Reflector.ComponentModel
 			}
 		}
 
-		MethodBase m_methodBase = null;
+		protected MethodBase m_methodBase = null;
 
 		protected void WriteStatement(IFormatter formatter, Statement statement)
 		{
