@@ -762,7 +762,7 @@ public class DelphiLanguage : LanguageWriter
 	/// </summary>
 	protected override void WriteBinaryOperatorExpression(IFormatter formatter, BinaryOperatorExpression expression)
 	{
-		if ((expression.Operator == BinaryOperatorType.Divide) && this.IsInteger(expression.Left))
+		if (this.IsIntegerDivision(expression))
 		{
 			this.WriteOperation(formatter, expression.Left, " div ", expression.Right);
 			return;

@@ -56,11 +56,12 @@ public abstract class LanguageWriter : Language
 	}
 
 	/// <summary>
-	/// The qualified name and the assembly go to the formatter's property table.
+	/// The qualified name and the assembly go to the formatter's property table. A type without a
+	/// full name, such as a generic parameter or a base type built on one, shows an empty name.
 	/// </summary>
 	protected virtual void WriteProperties(IFormatter formatter, MemberInfo member)
 	{
-		formatter.WriteProperty("Name", MemberInformation.GetQualifiedText(member));
+		formatter.WriteProperty("Name", MemberInformation.GetQualifiedText(member) + string.Empty);
 		formatter.WriteProperty("Assembly", member.Module.Assembly.FullName);
 	}
 
@@ -172,15 +173,19 @@ public abstract class LanguageWriter : Language
 	}
 
 	/// <summary>
-	/// Whether the operand of a body being written is an integer, so that a division of integers
-	/// can be told from one of reals; an operand whose type cannot be worked out counts as not an
-	/// integer.
+	/// Whether the expression, in a body being written, divides integers, which Visual Basic and
+	/// Delphi write with an operator of their own; a left operand whose type cannot be worked out
+	/// counts as not an integer.
 	/// </summary>
-	protected bool IsInteger(Expression expression)
+	protected bool IsIntegerDivision(BinaryOperatorExpression expression)
 	{
+		if (expression.Operator != BinaryOperatorType.Divide)
+		{
+			return false;
+		}
 		try
 		{
-			TypeCode code = System.Type.GetTypeCode(expression.GetExpressionType(this.m_methodBase));
+			TypeCode code = System.Type.GetTypeCode(expression.Left.GetExpressionType(this.m_methodBase));
 			return (code >= TypeCode.SByte) && (code <= TypeCode.UInt64);
 		}
 		catch (Exception)

@@ -271,22 +271,6 @@ public class VisualBasicLanguage : LanguageWriter
 	}
 
 	/// <summary>
-	/// Members write their properties as LanguageWriter does; a type without a full name, such as
-	/// a generic parameter, shows an empty name.
-	/// </summary>
-	protected override void WriteProperties(IFormatter formatter, MemberInfo member)
-	{
-		System.Type type = member as System.Type;
-		if (type == null)
-		{
-			base.WriteProperties(formatter, member);
-			return;
-		}
-		formatter.WriteProperty("Name", type.FullName + string.Empty);
-		formatter.WriteProperty("Assembly", type.Assembly.FullName);
-	}
-
-	/// <summary>
 	/// The word that opens and ("End " + word) closes the type.
 	/// </summary>
 	private static string TypeKind(System.Type type)
@@ -610,7 +594,7 @@ public class VisualBasicLanguage : LanguageWriter
 		{
 			this.WriteOperation(formatter, expression.Left, (expression.Operator == BinaryOperatorType.IdentityEquality) ? " Is " : " IsNot ", expression.Right);
 		}
-		else if ((expression.Operator == BinaryOperatorType.Divide) && this.IsInteger(expression.Left))
+		else if (this.IsIntegerDivision(expression))
 		{
 			this.WriteOperation(formatter, expression.Left, " \\ ", expression.Right);
 		}
