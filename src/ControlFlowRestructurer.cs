@@ -384,7 +384,7 @@ internal class ControlFlowRestructurer
 				{
 					for (int nestedIndex = index + 2; nestedIndex < statements.Count; nestedIndex++)
 					{
-						if (nestedIndex + 1 < statements.Count)
+						if (nestedIndex < statements.Count)
 						{
 							LabeledStatement lastLabeledStatement = statements[nestedIndex] as LabeledStatement;
 							if (lastLabeledStatement != null)
@@ -511,7 +511,8 @@ internal class ControlFlowRestructurer
 	}
 
 	/// <summary>
-	/// A goto to the label that immediately follows it does nothing, so it is removed.
+	/// A goto to the label that immediately follows it does nothing, so it is removed. A label
+	/// wrapping that goto stays, empty, for its own gotos.
 	/// </summary>
 	private void HandleJumps(StatementCollection statements)
 	{
@@ -522,7 +523,11 @@ internal class ControlFlowRestructurer
 			if (gotoStatement != null && labeledStatement != null && gotoStatement.Label == labeledStatement)
 			{
 				_blocks.RemoveGoto(gotoStatement);
-				statements.RemoveAt(index);
+				LabeledStatement outerStatement = statements[index] as LabeledStatement;
+				if (outerStatement != null)
+					outerStatement.Statement = null;
+				else
+					statements.RemoveAt(index);
 			}
 		}
 
@@ -596,6 +601,7 @@ internal class ControlFlowRestructurer
 														}
 
 														this.HandleJumps(switchCase.Statements);
+														break;
 													}
 												}
 											}

@@ -1647,8 +1647,8 @@ internal class MethodBodyTranslator {
             return this.TranslateBinaryOperator(BinaryOperatorType.IdentityInequality);
         }
         if ((target.IsSpecialName && (target.Name == "op_Explicit"))) {
-            // Conversion operators become a cast to the operator's declaring type.
-            return this.TranslateTypeConversion(target.DeclaringType, this.m_stack.Pop());
+            // Conversion operators become a cast to the operator's return type.
+            return this.TranslateTypeConversion(((MethodInfo)(target)).ReturnType, this.m_stack.Pop());
         }
         // 
         // This is a method invocation.

@@ -48,6 +48,7 @@ namespace MethodFixtures
 					return "one";
 				case 2:
 					this.count = 12;
+					this.count += value;
 					return "two";
 			}
 			return "many";
@@ -96,6 +97,26 @@ namespace MethodFixtures
 				Console.WriteLine("done");
 			}
 			return result;
+		}
+
+		public static int Truncate(decimal value)
+		{
+			return (int) value;
+		}
+
+		public void Settle(int n)
+		{
+			try
+			{
+				this.count = n;
+			}
+			finally
+			{
+				for (int i = 0; i < n; i++)
+				{
+					this.count++;
+				}
+			}
 		}
 	}
 }

@@ -53,7 +53,7 @@ public class ModuleReaderTests
 		body = Read("Switch");
 		Assert.Equal(OpCodes.Switch, At(body, 0x01).Code);
 		Assert.Equal(new int[] { 0x14, 0x22, 0x30 }, (int[]) At(body, 0x01).Operand);
-		Assert.Equal(0x3E, At(body, 0x12).Operand);
+		Assert.Equal(0x4C, At(body, 0x12).Operand);
 	}
 
 	[Fact]
