@@ -83,6 +83,8 @@ internal class LanguageManager : Container, ILanguageManager
             LanguageMenuItem item = (LanguageMenuItem)languageItems[i];
             if (item.Language() == language)
             {
+                // The item no longer follows the active language once it leaves the list.
+                this.ActiveLanguageChanged -= new EventHandler(item.ActiveLanguageChangedHandler);
                 languageItems.RemoveAt(i);
             }
         }
@@ -171,7 +173,7 @@ internal class LanguageManager : Container, ILanguageManager
             // state through the change event.
             this.languageManager.ActiveLanguage = this.language;
         }
-        private void ActiveLanguageChangedHandler(object sender, EventArgs e)
+        internal void ActiveLanguageChangedHandler(object sender, EventArgs e)
         {
             // The object casts force a reference comparison, whatever equality ILanguage might
             // define.

@@ -5,7 +5,7 @@ using System.Text;
 internal class TextFormatter : IFormatter
 {
 	StringBuilder _Code = new StringBuilder();
-	bool _AllowProperties = true;
+	bool _AllowProperties = false;
 	int _Indents = 0;
 
 	public override string ToString()
@@ -25,13 +25,10 @@ internal class TextFormatter : IFormatter
 
 	public void WriteIndent()
 	{
-		// The level goes up before padding is written, so the first indent writes four spaces and
-		// the second writes eight.
+		// The line already holds the padding of the levels below, so only the new level's four
+		// spaces are added.
 		this._Indents++;
-		for (int index = 0; index < this._Indents; index++)
-		{
-			this._Code.Append("    ");
-		}
+		this._Code.Append("    ");
 	}
 
 	public void WriteLine()
@@ -58,8 +55,8 @@ internal class TextFormatter : IFormatter
 	{
 		if (this._AllowProperties)
 		{
-			// Properties cannot be shown in plain text, so callers must set AllowProperties to
-			// false first.
+			// Properties cannot be shown in plain text, so AllowProperties starts false and
+			// WriteProperty throws only for a caller that turns it on.
 			throw new NotSupportedException();
 		}
 	}

@@ -711,8 +711,7 @@ public class VisualBasicLanguage : LanguageWriter
 	}
 
 	/// <summary>
-	/// "target.Member", the member as a link; without a target just the member. The tooltip can
-	/// quote a load error, and the HTML formatter does not escape tooltips.
+	/// "target.Member", the member as a link; without a target just the member.
 	/// </summary>
 	private void MemberAccess(IFormatter formatter, Expression target, MemberInfo member)
 	{
@@ -721,7 +720,7 @@ public class VisualBasicLanguage : LanguageWriter
 			this.WriteTargetExpression(formatter, target);
 			formatter.Write(".");
 		}
-		formatter.WriteReference(member.Name, MemberInformation.GetQualifiedText(member).Replace("\"", "&quot;"), member);
+		formatter.WriteReference(member.Name, MemberInformation.GetQualifiedText(member), member);
 	}
 
 	protected override void WriteFieldReferenceExpression(IFormatter formatter, FieldReferenceExpression expression)

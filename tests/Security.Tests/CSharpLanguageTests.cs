@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Reflection;
 using System.Text.RegularExpressions;
 using Reflector.CodeModel;
@@ -27,6 +28,9 @@ namespace CSharpFixtures
 		public override int Area() { return 4; }
 		public sealed override void Draw() { }
 		public void Grow(ref int amount, out bool done) { done = amount > 0; }
+		public void Label(string text = null) { }
+		public int First(List<bool> flags, int value) { if (flags[0]) { value = 1; } return value; }
+		public byte Add(byte a, byte b) { return (byte) (a + b); }
 
 		public static int Sum(int[] values)
 		{
@@ -66,11 +70,21 @@ public class CSharpLanguageTests
 	}
 
 	[Fact]
-	public void MethodDeclarationWritesRefAndOutParameters()
+	public void MethodDeclarationWritesRefOutAndDefaultParameters()
 	{
-		TextFormatter text = LanguageSite.Text();
+		TextFormatter text = new TextFormatter();
 		this.language.MethodDeclaration(text, typeof(CSharpFixtures.Square).GetMethod("Grow"));
 		Assert.Equal("public void Grow(ref int amount, out bool done);", text.ToString());
+		Assert.Equal("public void Label([optional] string text = null);", MemberInformation.GetText(typeof(CSharpFixtures.Square).GetMethod("Label"), this.language));
+	}
+
+	[Fact]
+	public void ModuleLoadedFromMemoryIsDeclared()
+	{
+		Module module = Assembly.Load(File.ReadAllBytes(typeof(Xunit.Abstractions.ITestOutputHelper).Assembly.Location)).ManifestModule;
+		HtmlFormatter html = new HtmlFormatter();
+		this.language.ModuleDeclaration(html, module);
+		Assert.Contains("<b>" + module.Name + "</b>", html.ToHtml());
 	}
 
 	[Fact]
@@ -128,17 +142,35 @@ public class CSharpLanguageTests
 	[Fact]
 	public void DecompiledBodyKeepsItsIfElseAndLoop()
 	{
-		// Joined as the decompiler command joins them.
-		MethodInfo method = typeof(CSharpFixtures.Square).GetMethod("Sum");
-		MethodBodyTranslator translator = new MethodBodyTranslator(method, new ModuleReader(method.Module, null).GetMethodBody(method));
-		ControlFlowRestructurer restructurer = new ControlFlowRestructurer(method, translator.Statements, translator.FlowGraph);
-		TextFormatter text = LanguageSite.Text();
-		this.language.MethodDeclaration(text, method, restructurer.GetStatements());
+		TextFormatter text = this.Decompiled("Sum");
+		// The if stands two levels in, at eight spaces.
+		Assert.Contains("\n        if ((values[num2] > 0))\n", text.ToString());
 		Assert.Equal(
 			"public static int Sum(int[] values) { int num1; int num2; num1 = 0; " +
 			"for (num2 = 0; (num2 < values.Length); num2 = (num2 + 1)) { " +
 			"if ((values[num2] > 0)) { num1 = (num1 + values[num2]); } else { num1 = (num1 - 1); } } " +
 			"return num1; }",
 			Regex.Replace(text.ToString(), @"\s+", " "));
+	}
+
+	[Fact]
+	public void DecompiledBodyKnowsTheTypesOfIndexersAndSums()
+	{
+		// A bool item is tested as it is, and a byte sum is an int that is cast back.
+		Assert.Contains("if (flags[0])\n", this.Decompiled("First").ToString());
+		Assert.Contains("return (byte) (a + b);", this.Decompiled("Add").ToString());
+	}
+
+	/// <summary>
+	/// The Square method's body, joined as the decompiler command joins it.
+	/// </summary>
+	private TextFormatter Decompiled(string name)
+	{
+		MethodInfo method = typeof(CSharpFixtures.Square).GetMethod(name);
+		MethodBodyTranslator translator = new MethodBodyTranslator(method, new ModuleReader(method.Module, null).GetMethodBody(method));
+		ControlFlowRestructurer restructurer = new ControlFlowRestructurer(method, translator.Statements, translator.FlowGraph);
+		TextFormatter text = LanguageSite.Text();
+		this.language.MethodDeclaration(text, method, restructurer.GetStatements());
+		return text;
 	}
 }

@@ -136,4 +136,19 @@ public class CommandBarTests
 		Assert.True(tree.PreProcessMessage(ref enter));
 		Assert.Equal("delegate", ran);
 	}
+
+	[Fact]
+	public void RemovedLanguageItemNoLongerFollowsTheActiveLanguage()
+	{
+		LanguageManager languages = new LanguageManager(new ConfigurationManager(), new ServiceContainer());
+		CSharpLanguage csharp = new CSharpLanguage();
+		languages.AddLanguage(csharp, "C#");
+		languages.AddLanguage(new DelphiLanguage(), "Delphi");
+		CommandBarItem removed = languages.GetLanguageMenuItems(false)[0];
+		int changes = 0;
+		removed.Changed += delegate { changes++; };
+		languages.RemoveLanguage(csharp);
+		languages.ActiveLanguage = languages.FindLanguage(typeof(DelphiLanguage));
+		Assert.Equal(0, changes);
+	}
 }

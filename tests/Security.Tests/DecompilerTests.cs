@@ -75,4 +75,16 @@ public class DecompilerTests
 		Assert.IsType<AssignStatement>(loop.IncrementStatement);
 		Assert.IsType<BinaryOperatorExpression>(loop.TestExpression);
 	}
+
+	[Fact]
+	public void ExpressionTypesOfNullConstructorCallsAndMixedSums()
+	{
+		MethodBase method = typeof(MethodFixtures.Methods).GetMethod("Parse");
+		MethodInvokeExpression constructorCall = new MethodInvokeExpression();
+		constructorCall.Method = new MethodReferenceExpression(typeof(object).GetConstructor(System.Type.EmptyTypes));
+		BinaryOperatorExpression sum = new BinaryOperatorExpression(new ArgumentReferenceExpression("a"), BinaryOperatorType.Add, new PrimitiveExpression(1L));
+		Assert.Equal(typeof(object), new PrimitiveExpression(null).GetExpressionType(method));
+		Assert.Equal(typeof(void), constructorCall.GetExpressionType(method));
+		Assert.Equal(typeof(long), sum.GetExpressionType(method));
+	}
 }

@@ -18,7 +18,7 @@ public class HtmlViewTests
 		formatter.Write("public ");
 		formatter.WriteReference("Add", "ArrayList.Add", method);
 		formatter.Write("(");
-		formatter.WriteReference("item", "a parameter", "not a member");
+		formatter.WriteReference("item", "<>f__am$cache0 : Func`2", "not a member");
 		formatter.Write(")");
 		formatter.WriteProperty("Name", "System.Collections.ArrayList.Add");
 

@@ -66,8 +66,8 @@ namespace Reflector.CodeModel
 		/// <value>The binary operator.</value>
 		public BinaryOperatorType Operator
 		{
-			// GetExpressionType gives bool for comparison and logical operators and the left type
-			// for arithmetic ones; any other operator throws.
+			// GetExpressionType gives bool for comparison and logical operators and the left type,
+			// widened as numbers are, for arithmetic ones; any other operator throws.
 			get { return this.binaryOperator; }
 			set { this.binaryOperator = value; }
 		}

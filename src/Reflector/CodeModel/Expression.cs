@@ -64,6 +64,13 @@ namespace Reflector.CodeModel
 			IndexerExpression indexer = expression as IndexerExpression;
 			if (indexer != null) {
 				Type targetType = this.GetExpressionType(indexer.Target, methodBase);
+				// A named indexed property is itself the target and already has the result type;
+				// any other target is indexed through its Item property.
+				PropertyReferenceExpression indexedProperty = indexer.Target as PropertyReferenceExpression;
+				if (indexedProperty != null && indexedProperty.Property.GetIndexParameters().Length != 0) return targetType;
+				foreach (PropertyInfo property in targetType.GetProperties(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)) {
+					if (property.Name == "Item" && property.GetIndexParameters().Length == indexer.Indices.Count) return property.PropertyType;
+				}
 				if (!targetType.IsArray) return targetType;
 				if (targetType.GetArrayRank() != 1 || indexer.Indices.Count != 1) throw new NotSupportedException();
 				return targetType.GetElementType();
@@ -84,8 +91,9 @@ namespace Reflector.CodeModel
 			if (propertyReference != null) return propertyReference.Property.PropertyType;
 			
 			MethodInvokeExpression methodInvoke = expression as MethodInvokeExpression;
-			// The cast fails for constructors, because only MethodInfo has a ReturnType.
-			if (methodInvoke != null) return ((MethodInfo) methodInvoke.Method.Method).ReturnType;
+			// Only MethodInfo has a ReturnType; a constructor call, such as a base constructor
+			// call, gives void.
+			if (methodInvoke != null) return (methodInvoke.Method.Method is MethodInfo) ? ((MethodInfo) methodInvoke.Method.Method).ReturnType : typeof(void);
 			
 			TypeReferenceExpression typeReference = expression as TypeReferenceExpression;
 			if (typeReference != null) return typeReference.Type.Type;
@@ -98,7 +106,8 @@ namespace Reflector.CodeModel
 			if (variableReference != null) return variableReference.Variable.Type.Type;
 			
 			PrimitiveExpression primitive = expression as PrimitiveExpression;
-			if (primitive != null) return primitive.Value.GetType();
+			// The null literal has no value to ask, so it is taken as an object.
+			if (primitive != null) return (primitive.Value != null) ? primitive.Value.GetType() : typeof(object);
 			
 			UnaryOperatorExpression unaryOperator = expression as UnaryOperatorExpression;
 			if (unaryOperator != null) {
@@ -133,9 +142,17 @@ namespace Reflector.CodeModel
 					case BinaryOperatorType.BitwiseOr:
 					case BinaryOperatorType.BitwiseAnd:
 					case BinaryOperatorType.BitwiseExclusiveOr:
-						// Arithmetic and bitwise results take the left operand's type, so mixed
-						// operands such as int plus long give int.
-						return this.GetExpressionType(binaryOperator.Left, methodBase);
+						// Arithmetic and bitwise results take the left operand's type, widened as the
+						// evaluation stack widens numbers: to at least int and, unless this is a shift,
+						// to a wider right operand, so int plus long gives long.
+						Type leftType = this.GetExpressionType(binaryOperator.Left, methodBase);
+						TypeCode leftCode = Type.GetTypeCode(leftType);
+						if (leftCode < TypeCode.Char || leftCode > TypeCode.Double || !leftType.IsPrimitive) return leftType;
+						Type type = (leftCode < TypeCode.Int32) ? typeof(int) : leftType;
+						if (binaryOperator.Operator == BinaryOperatorType.ShiftLeft || binaryOperator.Operator == BinaryOperatorType.ShiftRight) return type;
+						Type rightType = this.GetExpressionType(binaryOperator.Right, methodBase);
+						TypeCode rightCode = Type.GetTypeCode(rightType);
+						return (rightCode > Type.GetTypeCode(type) && rightCode <= TypeCode.Double && rightType.IsPrimitive) ? rightType : type;
 						
 					default:
 						throw new NotSupportedException(binaryOperator.ToString());

@@ -8,8 +8,7 @@ namespace Reflector.CodeModel
 	{
 		public MethodReferenceExpression Method 
 		{
-			// GetExpressionType casts the referenced member to MethodInfo, so a constructor here
-			// makes it throw.
+			// GetExpressionType gives the method's return type, and void for a constructor.
 			get { return this.method; }
 			set { this.method = value; }
 		}

@@ -50,11 +50,11 @@ namespace Reflector.ComponentModel
 			formatter.Write(" ");
 			formatter.WriteBold(moduleObj.Name);
 			formatter.WriteProperty("File", moduleObj.FullyQualifiedName);
-			// The module's file on disk is opened just to report its length. If the file is
-			// missing or locked, this throws out of the declaration.
-			using (FileStream fileStream = new FileStream(moduleObj.FullyQualifiedName, FileMode.Open, FileAccess.Read))
+			// The length is read from the file's entry, so a locked file still reports it; a
+			// module with no file on disk, such as one loaded from memory, reports no size.
+			if (File.Exists(moduleObj.FullyQualifiedName))
 			{
-				formatter.WriteProperty("Size", fileStream.Length + " Bytes");
+				formatter.WriteProperty("Size", new FileInfo(moduleObj.FullyQualifiedName).Length + " Bytes");
 			}
 		}
 
@@ -183,7 +183,7 @@ namespace Reflector.ComponentModel
 
 		protected void ParameterDefaultValue(IFormatter formatter, ParameterInfo parameterInfo)
 		{
-			object foo = null;
+			object foo = Missing.Value;
 			try
 			{
 				// Reading DefaultValue can throw for some metadata. Any failure is swallowed and
@@ -194,12 +194,20 @@ namespace Reflector.ComponentModel
 			{
 			}
 			
-			// If there is no default, or the default is Missing, " = ?" is written rather than
-			// nothing, which marks the default as unknown.
+			// A null default is written with the language's null keyword. If there is no default,
+			// or reading it failed, " = ?" is written rather than nothing, which marks the default
+			// as unknown.
 			if ((foo == null) || (foo is Missing))
 			{
 				formatter.Write(" = ");
-				formatter.Write("?");
+				if (foo == null)
+				{
+					WriteNull(formatter);
+				}
+				else
+				{
+					formatter.Write("?");
+				}
 				return;
 			}
 			
@@ -404,10 +412,10 @@ namespace Reflector.ComponentModel
 					object propertyValue = property.GetValue(attribute, null);
 					if (propertyValue != null)
 					{
-						// String values are wrapped in the entity form of the quote rather than a
-						// raw quote character. NUL characters become spaces so the description
+						// String values are wrapped in quotes, which the formatter encodes with the
+						// rest of the tooltip. NUL characters become spaces so the description
 						// stays printable.
-						string decorator = propertyValue is string ? "&quot;" : string.Empty;
+						string decorator = propertyValue is string ? "\"" : string.Empty;
 						description += decorator + propertyValue.ToString().Replace('\0', ' ') + decorator;
 					}
 					else

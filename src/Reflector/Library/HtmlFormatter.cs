@@ -1,3 +1,4 @@
+using System.Net;
 using System.Text;
 using System.Collections;
 
@@ -73,8 +74,8 @@ namespace Reflector.Library
 			{
 				this._Code.Append("href=\"" + this._Add(reference) + "\" ");
 			}
-			// The tooltip is written into the attribute without escaping.
-			this._Code.Append("title=\"" + toolTip + "\">" + text.Replace("<", "&lt;").Replace(">", "&gt;") + "</a>");
+			// The tooltip is encoded, so its quotes and angle brackets stay inside the attribute.
+			this._Code.Append("title=\"" + WebUtility.HtmlEncode(toolTip) + "\">" + text.Replace("<", "&lt;").Replace(">", "&gt;") + "</a>");
 		}
 
 		public void WriteProperty(string propertyName, string propertyValue)
