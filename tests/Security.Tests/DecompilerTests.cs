@@ -101,4 +101,16 @@ public class DecompilerTests
 		Instruction[] instructions = Enumerable.Range(0, code.GetLength(0)).Select(line => new Instruction(null, null, (int) code[line, 0], (OpCode) code[line, 1], code[line, 2], null)).ToArray();
 		Assert.Equal("Condition {MethodReturn} {} MethodReturn", Shape(Decompile("Branch", new MethodBody(instructions, new ExceptionHandler[0], new Type[0], 0x14))));
 	}
+
+	[Fact]
+	public void ExpressionTypesOfNullConstructorCallsAndMixedSums()
+	{
+		MethodBase method = typeof(MethodFixtures.Methods).GetMethod("Parse");
+		MethodInvokeExpression constructorCall = new MethodInvokeExpression();
+		constructorCall.Method = new MethodReferenceExpression(typeof(object).GetConstructor(System.Type.EmptyTypes));
+		BinaryOperatorExpression sum = new BinaryOperatorExpression(new ArgumentReferenceExpression("a"), BinaryOperatorType.Add, new PrimitiveExpression(1L));
+		Assert.Equal(typeof(object), new PrimitiveExpression(null).GetExpressionType(method));
+		Assert.Equal(typeof(void), constructorCall.GetExpressionType(method));
+		Assert.Equal(typeof(long), sum.GetExpressionType(method));
+	}
 }
