@@ -5,8 +5,8 @@ using System.Reflection;
 using Reflector.ComponentModel;
 
 /// <summary>
-/// Wraps a plug-in assembly; every type assignable to IPackage is created and loaded when
-/// constructed.
+/// Wraps a plug-in assembly; every class assignable to IPackage that is not abstract is created
+/// and loaded when constructed.
 /// </summary>
 internal class AddIn : IAddIn
 {
@@ -21,9 +21,10 @@ internal class AddIn : IAddIn
 
 		foreach(Type type in this.assembly.GetTypes())
 		{
-			if (typeof(IPackage).IsAssignableFrom(type))
+			if (typeof(IPackage).IsAssignableFrom(type) && !type.IsAbstract)
 			{
-				// Each package type needs a public parameterless constructor.
+				// Each package class needs a public parameterless constructor; abstract classes and
+				// interfaces are skipped, as they cannot be created.
 				IPackage package = (IPackage) Activator.CreateInstance(type);
 				package.Load(serviceProvider);
 

@@ -72,7 +72,16 @@ internal class AddInManager : IAddInManager
 				if (configuration.HasProperty("Location") == true)
 				{
 					string location = configuration.GetProperty("Location");
-					this.Load(location);
+					// Any other failure is reported as Load reports a missing file, and the rest
+					// still load.
+					try
+					{
+						this.Load(location);
+					}
+					catch (Exception)
+					{
+						MessageBox.Show("Add-in '" + location + "' can not be loaded.", ResourceStrings.GetString("ApplicationName"));
+					}
 				}
 			}
 		}

@@ -26,7 +26,7 @@ internal class AssemblyLoader : IAssemblyLoader, IAssemblyProvider
 		// Both handlers stay attached for the life of the AppDomain, so this loader is never
 		// released once constructed.
 		AppDomain.CurrentDomain.AssemblyResolve += new ResolveEventHandler(OnAssemblyResolve);
-		AppDomain.CurrentDomain.TypeResolve += new ResolveEventHandler(OnAssemblyResolve);
+		AppDomain.CurrentDomain.TypeResolve += new ResolveEventHandler(OnTypeResolve);
 	}
 
 	public Assembly[] GetAssemblies()
@@ -162,6 +162,17 @@ internal class AssemblyLoader : IAssemblyLoader, IAssemblyProvider
 		return null;
 	}
 
+	private Assembly OnTypeResolve(object sender, ResolveEventArgs e)
+	{
+		// The request names a type, so the answer is the loaded assembly that defines it.
+		foreach (Assembly assembly in this.GetAssemblies())
+		{
+			if (assembly.GetType(e.Name, false) != null)
+				return assembly;
+		}
+		return null;
+	}
+
 	private class AssemblyEntry : IAssembly
 	{
 		private string _FullName;
@@ -250,9 +261,10 @@ internal class AssemblyLoader : IAssemblyLoader, IAssemblyProvider
 				{
 					this._Exception = exception;
 				}
-				// Not in a finally, so an exception other than the three caught types leaves the
-				// entry locked.
-				this._Locked = false;
+				finally
+				{
+					this._Locked = false;
+				}
 			}
 		}
 
@@ -353,9 +365,11 @@ internal class AssemblyLoader : IAssemblyLoader, IAssemblyProvider
 			{
 				do
 				{
-					// If a remembered path no longer yields the right assembly, the dialog opens
-					// again, since the loop repeats until the full name matches.
+					// A remembered path is taken out as it is tried, so if it no longer yields the
+					// right assembly, the dialog opens again, since the loop repeats until the full
+					// name matches; the name is stored again once it matches.
 					location = (string)this._ResolvedAssemblies[assemblyFullName];
+					this._ResolvedAssemblies.Remove(assemblyFullName);
 					if (location == null || location.Length == 0)
 					{
 						AssemblyFileSelectorForm fileSelector = new AssemblyFileSelectorForm();
@@ -383,8 +397,6 @@ internal class AssemblyLoader : IAssemblyLoader, IAssemblyProvider
 					}
 				} while (assembly == null || assembly.GetName().FullName != assemblyFullName);
 
-				// Add throws if the name is already stored, which happens when a remembered path
-				// is resolved a second time.
 				this._ResolvedAssemblies.Add(assemblyFullName, location);
 			}
 			return assembly;

@@ -73,28 +73,35 @@ internal sealed class DocumentationManager : IDocumentationManager
 				this.SavePreferences();
 			}
 
+			// The cached assembly is cleared first and set last, so a parse failure leaves no
+			// assembly pointing at the partly filled table.
+			this._assembly = null;
 			this._documentation = new Hashtable();
 			XmlTextReader xmlReader = new XmlTextReader(xmlDocFile);
-			// With no resolver, external DTDs and entities in the documentation file are not
-			// fetched.
-			xmlReader.XmlResolver = null;
-			do
+			try
 			{
-				// Each member element is stored whole as raw XML, keyed by its name attribute,
-				// such as "M:Ns.Type.Method". Add throws if a name appears twice in the file.
-				if (xmlReader.NodeType == System.Xml.XmlNodeType.Element && xmlReader.LocalName == "member")
+				// With no resolver, external DTDs and entities in the documentation file are not
+				// fetched.
+				xmlReader.XmlResolver = null;
+				do
 				{
-					string memberName = xmlReader.GetAttribute("name");
-					// ReadOuterXml already moves past the element, so the following Read can skip
-					// the node right after it.
-					string memberDocumentation = xmlReader.ReadOuterXml();
-					this._documentation.Add(memberName, memberDocumentation);
-				}
-			} while (xmlReader.Read());
-			xmlReader.Close();
+					// Each member element is stored whole as raw XML, keyed by its name attribute,
+					// such as "M:Ns.Type.Method". Add throws if a name appears twice in the file.
+					while (xmlReader.NodeType == System.Xml.XmlNodeType.Element && xmlReader.LocalName == "member")
+					{
+						string memberName = xmlReader.GetAttribute("name");
+						// ReadOuterXml already moves past the element, so the node it stops on is
+						// tested again before the loop's Read moves on.
+						string memberDocumentation = xmlReader.ReadOuterXml();
+						this._documentation.Add(memberName, memberDocumentation);
+					}
+				} while (xmlReader.Read());
+			}
+			finally
+			{
+				xmlReader.Close();
+			}
 
-			// The cached assembly is set last, so a parse failure leaves the cache pointing at the
-			// previous one.
 			this._assembly = assembly;
 		}
 		return this._documentation;
@@ -116,6 +123,10 @@ internal sealed class DocumentationManager : IDocumentationManager
 			return true;
 		}
 		catch (FileNotFoundException) /* handled */
+		{
+			return false;
+		}
+		catch (DirectoryNotFoundException) /* handled */
 		{
 			return false;
 		}

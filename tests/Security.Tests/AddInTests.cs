@@ -6,11 +6,13 @@ using Xunit;
 public class AddInTests
 {
 	/// <summary>
-	/// A package that adds a Tools command when loaded and removes it when unloaded.
+	/// A package that adds a Tools command when loaded and removes it when unloaded, through an
+	/// interface of its own that cannot be created.
 	/// </summary>
 	private const string Source =
 		"using System; using System.Windows.Forms; using Reflector.ComponentModel;" +
-		"public class HelloPackage : IPackage { private ICommandManager manager; private HelloCommand command = new HelloCommand();" +
+		"public interface IHelloPackage : IPackage { }" +
+		"public class HelloPackage : IHelloPackage { private ICommandManager manager; private HelloCommand command = new HelloCommand();" +
 		" public void Load(IServiceProvider provider) { this.manager = (ICommandManager) provider.GetService(typeof(ICommandManager));" +
 		"  this.manager.AddCommand(this.command, \"&Hello\", null, Keys.None); }" +
 		" public void Unload() { this.manager.RemoveCommand(this.command); } }" +
@@ -36,7 +38,12 @@ public class AddInTests
 		}
 		Assert.Contains("<AddIn Location=\"" + file + "\"", File.ReadAllText(ProgramFixture.ConfigurationFile));
 
-		using (ProgramFixture program = new ProgramFixture(false))
+		// A saved add-in that is no longer an assembly is reported, and the next still loads.
+		string text = Path.Combine(Sample.Directory, "resources", "readme.txt");
+		File.WriteAllText(ProgramFixture.ConfigurationFile, File.ReadAllText(ProgramFixture.ConfigurationFile).Replace("<AddIn ", "<AddIn Location=\"" + text + "\" /><AddIn "));
+		ProgramFixture restarted = null;
+		new Driver().Then("Security", Driver.Click("OK")).Run(delegate { restarted = new ProgramFixture(false); });
+		using (ProgramFixture program = restarted)
 		{
 			Assert.NotNull(Driver.Menu(program.Window, "&Tools", "&Hello"));
 			AddIns(program, new Driver().Then("Add-Ins", delegate(Form form)

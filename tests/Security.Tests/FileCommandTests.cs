@@ -105,6 +105,12 @@ public class FileCommandTests
 
 			Assert.Equal("Lost, Version=0.0.0.0, Culture=neutral, PublicKeyToken=null", asked);
 			Assert.NotNull(Find(program.Get<IAssemblyLoader>().Assemblies, moved));
+
+			// A type the runtime cannot find by its name alone comes from the loaded assembly
+			// that defines it, and no file is asked for.
+			Type tag = null;
+			new Driver().Run(delegate { tag = Type.GetType("Shapes.Tag"); });
+			Assert.NotNull(tag);
 		}
 	}
 }

@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Threading;
@@ -117,6 +118,46 @@ public class ViewCommandTests
 				.Run(() => Press(program, Keys.F1));
 			Assert.Equal(typeof(ApplicationHost).Assembly.FullName, asked);
 			Assert.Equal("<member><summary>XML documentation file &quot;&quot; not found.</summary></member>", Driver.Find<DocumentationControl>(program.Window).Documentation);
+			program.Get<IToolWindow>().Close();
+		}
+	}
+
+	/// <summary>
+	/// Hand-written files beside two copies of the sample library: members that follow each other
+	/// with no space between them, a file that ends early and is then mended, and a folder that
+	/// is gone, after which the program asks for the file.
+	/// </summary>
+	[Fact]
+	public void DocumentationReadsEachMemberAndRecoversFromABrokenOrMissingFile()
+	{
+		string directory = Directory.CreateDirectory(Path.Combine(Sample.Directory, "docs")).FullName;
+		string members = "<doc><members><member name=\"T:Shapes.Box\"/><member name=\"T:Shapes.Tag\"/>";
+		File.WriteAllText(Path.Combine(directory, "Adjacent.xml"), members + "</members></doc>");
+		File.WriteAllText(Path.Combine(directory, "Broken.xml"), members);
+		Sample.Compile(Path.Combine(directory, "Adjacent.dll"), Sample.LibSource, new string[0]);
+		Sample.Compile(Path.Combine(directory, "Broken.dll"), Sample.LibSource, new string[0]);
+		using (ProgramFixture program = Start())
+		{
+			Func<string, string> show = delegate(string name)
+			{
+				string file = Path.Combine(directory, name + ".dll");
+				Driver.Open(program, file);
+				program.Get<IBrowser>().GoToMember(program.Get<IAssemblyLoader>().LoadAssemblyFile(file).Assembly.GetType("Shapes.Tag"));
+				Press(program, Keys.F1);
+				return Driver.Find<DocumentationControl>(program.Window).Documentation;
+			};
+			Assert.Equal("<member name=\"T:Shapes.Tag\" />", show("Adjacent"));
+			Assert.StartsWith("<member><summary>", show("Broken"));
+			Assert.Equal("<member name=\"T:Shapes.Tag\" />", show("Adjacent"));
+			File.WriteAllText(Path.Combine(directory, "Broken.xml"), members + "</members></doc>");
+			Assert.Equal("<member name=\"T:Shapes.Tag\" />", show("Broken"));
+
+			// Closed, so that only F1 looks the member up.
+			program.Get<IToolWindow>().Close();
+			Directory.Delete(directory, true);
+			new Driver()
+				.Then("Documentation File Selector", Driver.Click("Cancel"))
+				.Run(() => show("Adjacent"));
 			program.Get<IToolWindow>().Close();
 		}
 	}
