@@ -90,8 +90,12 @@ internal class AddInsDialog : BaseForm
 			{
 				try 
 				{
+					// The manager has already shown why a file it returns null for did not load.
 					IAddIn addIn = _addInManager.Load(fileName);
-					this.treeView.Nodes.Add(new AddInNode(addIn));
+					if (addIn != null)
+					{
+						this.treeView.Nodes.Add(new AddInNode(addIn));
+					}
 				} 
 				catch (Exception exception)
 				{
@@ -99,6 +103,7 @@ internal class AddInsDialog : BaseForm
 				}
 			}
 		}
+		fileDialog.Dispose();
 	}
 
 	private void OnRemoveButtonClick(object sender, EventArgs e)

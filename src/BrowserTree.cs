@@ -158,16 +158,16 @@ internal class BrowserTree
             if ((assemblyWrapper != null) && (assemblyWrapper.Assembly != null))
             {
                 this.BeginUpdate();
-                // If GetTypes throws ReflectionTypeLoadException, the empty array stays, so this
-                // assembly adds no namespace types. Its module-level methods and fields are still
-                // added.
+                // If GetTypes throws ReflectionTypeLoadException, the types that did load are
+                // listed. Its module-level methods and fields are still added.
                 Type[] types = new Type[0];
                 try
                 {
                     types = assemblyWrapper.Assembly.GetTypes();
                 }
-                catch (System.Reflection.ReflectionTypeLoadException)
+                catch (System.Reflection.ReflectionTypeLoadException ex)
                 {
+                    types = Array.FindAll(ex.Types, delegate(Type type) { return type != null; });
                 } 
                 NamespaceList namespaces = new NamespaceList(types);
                 foreach (NamespaceInfo ns in namespaces.Namespaces)
@@ -623,11 +623,21 @@ internal class BrowserTree
             else
             {
                 // Members with no declaring type are module-level, so every module of every
-                // assembly is searched. This loop assumes each root node is an AssemblyRootNode.
+                // assembly is searched. In the flat layout they are root nodes themselves.
                 if (memberInfo.DeclaringType == null)
                 {
-                    foreach (AssemblyRootNode assemblyNode in this.Nodes)
+                    foreach (TreeNode root in this.Nodes)
                     {
+                        AssemblyRootNode assemblyNode = root as AssemblyRootNode;
+                        if (assemblyNode == null)
+                        {
+                            node = (root is MemberNode) ? ((MemberNode)root).FindNode(memberInfo) : null;
+                            if (node != null)
+                            {
+                                break;
+                            }
+                            continue;
+                        }
                         assemblyNode.Populate();
                         foreach (TreeNodeBase x in assemblyNode.Nodes)
                         {

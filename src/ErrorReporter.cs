@@ -27,6 +27,7 @@ internal sealed class ErrorReporter {
             if (form.ShowDialog() == System.Windows.Forms.DialogResult.OK) {
                 FeedbackSender.SendFeedback(form.Email, form.Subject, form.Message);
             }
+            form.Dispose();
         }
 
         private static string GetEnvironmentInfo() {

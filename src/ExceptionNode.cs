@@ -23,7 +23,11 @@ internal sealed class ExceptionNode : TreeNodeBase
             System.Reflection.ReflectionTypeLoadException e = exception as System.Reflection.ReflectionTypeLoadException; 
             foreach(Exception temp in e.LoaderExceptions)
             {
-                this.Nodes.Add(new ExceptionNode(temp));
+                // The list can hold empty entries, which are skipped.
+                if (temp != null)
+                {
+                    this.Nodes.Add(new ExceptionNode(temp));
+                }
             }
         }
     }

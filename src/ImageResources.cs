@@ -22,7 +22,6 @@ internal sealed class ImageResources
 		{
 			Stream stream = typeof(ImageResources).Assembly.GetManifestResourceStream("Reflector.Resources.Application.png");
 			applicationIcon = new Bitmap(stream);
-			stream.Close();
 		}
 		return applicationIcon;
 	}

@@ -152,6 +152,11 @@ internal sealed class ModuleNode : TreeNodeBase
             catch (Exception exception)
             {
                 this.Nodes.Add(new ExceptionNode(exception));
+                // The types that did load are still listed.
+                if (exception is ReflectionTypeLoadException)
+                {
+                    types = Array.FindAll(((ReflectionTypeLoadException) exception).Types, delegate(Type type) { return type != null; });
+                }
             }
 
             NamespaceList namespaceList = new NamespaceList(types);

@@ -182,9 +182,11 @@ internal class MsdnHelpCommand : Command
 					string name = s.ToLower(CultureInfo.InvariantCulture);
 					if (name.StartsWith(this.propertyName) == true)
 					{
+						key.Close();
 						return s + this.urlSuffix;
 					}
 				}
+				key.Close();
 			}
 			
 			return null;

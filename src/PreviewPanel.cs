@@ -32,10 +32,14 @@ internal sealed class PreviewPanel : Panel {
                 this.ShowImage(new Bitmap(stream));
                 return;
             case ".ico":
-                this.ShowIcon(new Icon(stream));
+                using (Icon icon = new Icon(stream)) {
+                    this.ShowIcon(icon);
+                }
                 return;
             case ".cur":
-                this.ShowCursor(new Cursor(stream));
+                using (Cursor cursor = new Cursor(stream)) {
+                    this.ShowCursor(cursor);
+                }
                 return;
             case ".txt":
             case ".xml":
@@ -90,7 +94,7 @@ internal sealed class PreviewPanel : Panel {
         frame.Size = new Size(pictureBox.Size.Width + 2, pictureBox.Size.Height + 2);
         frame.Controls.Add(pictureBox);
         // Each call replaces whatever was shown before, so only one view exists at a time.
-        contentPanel.Controls.Clear();
+        this.ClearContent();
         contentPanel.Controls.Add(frame);
     }
     
@@ -100,10 +104,12 @@ internal sealed class PreviewPanel : Panel {
     
     public void ShowCursor(Cursor cursor) {
         Bitmap bitmap = new Bitmap(cursor.Size.Width, cursor.Size.Height);
-        Graphics graphics = Graphics.FromImage(bitmap);
-        // The solid fill shows the transparent parts of the cursor against a known color.
-        graphics.FillRectangle(new SolidBrush(Color.DarkCyan), 0, 0, bitmap.Width, bitmap.Height);
-        cursor.Draw(graphics, new Rectangle(0, 0, bitmap.Width, bitmap.Height));
+        using (Graphics graphics = Graphics.FromImage(bitmap))
+        using (SolidBrush brush = new SolidBrush(Color.DarkCyan)) {
+            // The solid fill shows the transparent parts of the cursor against a known color.
+            graphics.FillRectangle(brush, 0, 0, bitmap.Width, bitmap.Height);
+            cursor.Draw(graphics, new Rectangle(0, 0, bitmap.Width, bitmap.Height));
+        }
         this.ShowImage(bitmap);
     }
     
@@ -145,7 +151,7 @@ internal sealed class PreviewPanel : Panel {
         textBox.Font = new Font("Courier New", 8.25f);
         textBox.BackColor = Color.FromArgb(255, 255, 225);
         textBox.Dock = DockStyle.Fill;
-        contentPanel.Controls.Clear();
+        this.ClearContent();
         contentPanel.Controls.Add(textBox);
         // Text is set after the box is added so the caret reset and scroll below act on the live
         // control.
@@ -153,5 +159,16 @@ internal sealed class PreviewPanel : Panel {
         textBox.Select(0, 0);
         textBox.ScrollToCaret();
         textBox.Focus();
+    }
+    
+    /// <summary>
+    /// Disposes the views shown before, which frees their window handles. A shown image stays
+    /// with its caller, which may show it again.
+    /// </summary>
+    private void ClearContent() {
+        for (int i = contentPanel.Controls.Count - 1; i >= 0; i--) {
+            contentPanel.Controls[i].Dispose();
+        }
+        contentPanel.Controls.Clear();
     }
 }

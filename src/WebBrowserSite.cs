@@ -35,11 +35,10 @@ internal class WebBrowserSite : HostInterop.IClientSite, HostInterop.IHostWindow
         this.embeddedObject = (HostInterop.IEmbeddedObject) new HostInterop.EmbeddedObjectClass();
         this.embeddedControl = (HostInterop.IEmbeddedControl) this.embeddedObject;
         this.embeddedControl.SetClientSite(this);
+        // inPlaceObject is set before the two verbs run, so the resize on activation takes effect.
+        this.inPlaceObject = (HostInterop.IInPlaceObjectRects) this.embeddedControl;
         this.DoObjectVerb(-5);
         this.DoObjectVerb(-1);
-        // inPlaceObject is still null while the two verbs run, so any SetObjectBounds call they
-        // cause returns without effect.
-        this.inPlaceObject = (HostInterop.IInPlaceObjectRects) this.embeddedControl;
         this.keyboardTranslator = (HostInterop.IKeyboardTranslator) this.embeddedControl;
     }
 
@@ -102,12 +101,12 @@ internal class WebBrowserSite : HostInterop.IClientSite, HostInterop.IHostWindow
     public void DoObjectVerb(int a)
     {
         HostInterop.NativeRect rect = new HostInterop.NativeRect();
-        // Uses Bounds, which is in parent coordinates, while the other callbacks use
+        // The object sits in the browser's own window, so like the other callbacks this uses
         // ClientRectangle.
-        rect.Left = this.browser.Bounds.Left;
-        rect.Top = this.browser.Bounds.Top;
-        rect.Bottom = this.browser.Bounds.Bottom;
-        rect.Right = this.browser.Bounds.Right;
+        rect.Left = this.browser.ClientRectangle.Left;
+        rect.Top = this.browser.ClientRectangle.Top;
+        rect.Bottom = this.browser.ClientRectangle.Bottom;
+        rect.Right = this.browser.ClientRectangle.Right;
         // Requires CreateEmbeddedObject to have set embeddedControl, and the browser's handle
         // becomes the parent window.
         this.embeddedControl.DoVerb(a, IntPtr.Zero, this, 0, this.browser.Handle, rect);

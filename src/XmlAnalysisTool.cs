@@ -121,6 +121,7 @@ internal sealed class DocumentationFileSelectorForm : BaseForm
 		{
 			this.documentationFileText.Text = dialog.FileName;
 		}
+		dialog.Dispose();
 	}
 }
 

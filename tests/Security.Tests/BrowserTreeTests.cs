@@ -31,6 +31,11 @@ public class BrowserTreeTests
 			Driver.Select(program, "Lib", "Resources", "Strings.resources", "Greeting : String");
 			Driver.Key(program, Keys.Enter);
 			Assert.Equal("Hello, resources", ViewerText(program));
+			// The view a viewer shows next takes the place of the one before, which goes.
+			PreviewPanel viewer = Driver.Find<PreviewPanel>(program.Window);
+			TextBox shown = Driver.Find<TextBox>(viewer);
+			viewer.ShowBytes(new byte[1]);
+			Assert.True(shown.IsDisposed);
 
 			string saved = "saved-" + Guid.NewGuid().ToString("N") + ".txt";
 			Driver.Select(program, "Lib", "Resources", "readme.txt");

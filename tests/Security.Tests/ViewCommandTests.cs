@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Threading;
@@ -260,6 +261,15 @@ public class ViewCommandTests
 			Assert.Contains("Canvas", types);
 			Assert.DoesNotContain("Helper", types);
 			Assert.Equal(typeof(Canvas), Active(program));
+
+			// An assembly whose reference is gone (its prompt cancelled) lists the types that load.
+			string directory = Directory.CreateDirectory(Path.Combine(Sample.Directory, "flat")).FullName;
+			string gone = Path.Combine(directory, "Gone.dll");
+			Sample.Compile(gone, Sample.LibSource, new string[0]);
+			Sample.Compile(Path.Combine(directory, "Partial.exe"), Sample.AppSource, new string[0], gone);
+			File.Delete(gone);
+			new Driver().Then("Assembly File Selector", Driver.Click("Cancel")).Run(() => Driver.Open(program, Path.Combine(directory, "Partial.exe")));
+			Driver.Select(program, "App", "Program");
 		}
 	}
 }
