@@ -119,8 +119,8 @@ internal class DocumentationCommand : Command
 		catch (Exception e)
 		{
 			// A lookup failure is shown in the documentation pane as a summary element rather than
-			// propagated.
-			this.documentationControl.Documentation = "<member><summary>" + e.Message + "</summary></member>";
+			// propagated; its message is escaped, as it may quote a path holding markup characters.
+			this.documentationControl.Documentation = "<member><summary>" + System.Net.WebUtility.HtmlEncode(e.Message) + "</summary></member>";
 		}
 
 		statusBar.Text = string.Empty;

@@ -64,7 +64,7 @@ internal sealed class DocumentationManager : IDocumentationManager
 				xmlDocFile = this._PathResolver.GetDocumentationPath(assembly);
 				if (xmlDocFile.Length == 0 || !this._Exists(xmlDocFile))
 				{
-					throw new InvalidOperationException("XML documentation file &quot;" + xmlDocFile + "&quot; not found.");
+					throw new InvalidOperationException("XML documentation file \"" + xmlDocFile + "\" not found.");
 				}
 
 				// Only a path the user picked is saved, so the default next-to-assembly guess is
