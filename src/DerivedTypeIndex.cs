@@ -23,8 +23,10 @@ class DerivedTypeIndex
 				{
 					types = module.GetTypes();
 				}
-				catch (ReflectionTypeLoadException)
+				catch (ReflectionTypeLoadException exception)
 				{
+					// The types that did load are indexed; the others are null.
+					types = exception.Types;
 				}
 				catch (Exception exception)
 				{
@@ -35,7 +37,7 @@ class DerivedTypeIndex
 				{
 					Type type = types[index];
 					// A null visibility filter indexes every type.
-					if (visibility == null || visibility.Type(type))
+					if (type != null && (visibility == null || visibility.Type(type)))
 					{
 						Type[] baseTypes = TypeInformation.GetBaseAndInterfaces(type);
 						foreach (Type baseType in baseTypes)

@@ -69,7 +69,17 @@ internal sealed class ModuleMemberEnumerator : IMetaDataEnumerator
 		_members.Clear();
 		_members.AddRange(_module.GetMethods());
 		_members.AddRange(_module.GetFields());
-		foreach (Type type in _module.GetTypes())
+		Type[] types;
+		try
+		{
+			types = _module.GetTypes();
+		}
+		catch (ReflectionTypeLoadException exception)
+		{
+			// The members of the types that did load are kept; the other types are null.
+			types = Array.FindAll(exception.Types, delegate(Type type) { return type != null; });
+		}
+		foreach (Type type in types)
 		{
 			_members.AddRange(type.GetMembers(BindingFlags.DeclaredOnly | BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic));
 		}
@@ -78,6 +88,8 @@ internal sealed class ModuleMemberEnumerator : IMetaDataEnumerator
 
 	public void Reset()
 	{
+		// The last item's members go too, so they are not yielded again before the first item's.
+		_members.Clear();
 		_memberIndex = -1;
 		_itemIndex = -1;
 	}
@@ -125,6 +137,11 @@ internal sealed class ModuleMemberEnumerator : IMetaDataEnumerator
 			if (position >= total)
 			{
 				position = total;
+			}
+			// No members in the last item loaded means the enumeration has ended.
+			if (total == 0)
+			{
+				return 100;
 			}
 			return position * 100 / total;
 		}

@@ -43,6 +43,7 @@ public class MemberKeyTests
 	[Fact]
 	public void KeysResolveBackToTheirMembers()
 	{
+		// MemberKeyTests is in the global namespace.
 		Assembly[] assemblies = new Assembly[] { typeof(string).Assembly, outer.Assembly };
 		MemberInfo[] members = new MemberInfo[]
 		{
@@ -54,6 +55,8 @@ public class MemberKeyTests
 			outer.GetEvent("Changed"),
 			outer.GetProperty("Item"),
 			typeof(string).GetMethod("Format", new Type[] { typeof(string), typeof(object[]) }),
+			typeof(MemberKeyTests),
+			typeof(MemberKeyTests).GetMethod("NamesAreSplitFromKeys"),
 		};
 		foreach (MemberInfo member in members)
 		{
@@ -67,6 +70,8 @@ public class MemberKeyTests
 		Assert.Equal("Method", MemberKey.GetName("M:KeyFixtures.Outer.Method(System.Int32@)"));
 		Assert.Equal("Outer", MemberKey.GetName("KeyFixtures.Outer"));
 		Assert.Equal("System.Collections", MemberKey.GetName("N:System.Collections"));
+		Assert.Equal("MemberKeyTests", MemberKey.GetFullName("T:MemberKeyTests"));
+		Assert.Equal("MemberKeyTests.NamesAreSplitFromKeys()", MemberKey.GetFullName("M:MemberKeyTests.NamesAreSplitFromKeys"));
 		Assert.Null(MemberKey.GetMemberInfo("M:KeyFixtures.Outer.Method", new Assembly[] { outer.Assembly }));
 	}
 
@@ -91,5 +96,12 @@ public class MemberKeyTests
 		{
 			Assert.Same(member, MemberKey.GetMemberInfo(MemberKey.GetMemberKey(member), new Assembly[] { outer.Assembly }));
 		}
+	}
+
+	[Fact]
+	public void TypesBesideOneThatFailsToLoadResolve()
+	{
+		Assembly broken = Assembly.LoadFrom(Sample.Broken);
+		Assert.Same(broken.GetType("Broken.Good"), MemberKey.GetMemberInfo("T:Broken.Good", new Assembly[] { broken }));
 	}
 }

@@ -25,9 +25,18 @@ internal static class Sample
 		"  static void Main() { Shared = new Shapes.Box(); Shared.Label = new Shapes.Tag(); } }" +
 		" public class Special : Shapes.Tag { } }";
 
+	/// <summary>
+	/// Broken.dll: Good, Bad deriving from a type of Dep.dll, which is deleted, and User, whose Hold
+	/// keeps one in a local and calls Run.
+	/// </summary>
+	public const string BrokenSource =
+		"namespace Broken { public class Good { } public class Bad : Dep.Missing { }" +
+		" public class User { void Run() { } public void Hold() { Dep.Missing missing = null; System.GC.KeepAlive(missing); this.Run(); } } }";
+
 	public static readonly string Directory = Path.Combine(Path.GetTempPath(), "security-sample-" + Guid.NewGuid().ToString("N"));
 	public static readonly string Lib = Path.Combine(Directory, "Lib.dll");
 	public static readonly string App = Path.Combine(Directory, "App.exe");
+	public static readonly string Broken = Path.Combine(Directory, "broken", "Broken.dll");
 
 	static Sample()
 	{
@@ -48,6 +57,10 @@ internal static class Sample
 		}
 		Compile(Lib, LibSource, new string[] { image, text, resources });
 		Compile(App, AppSource, new string[0], Lib);
+		string dep = Path.Combine(System.IO.Directory.CreateDirectory(Path.GetDirectoryName(Broken)).FullName, "Dep.dll");
+		Compile(dep, "namespace Dep { public class Missing { } }", new string[0]);
+		Compile(Broken, BrokenSource, new string[0], dep);
+		File.Delete(dep);
 	}
 
 	/// <summary>

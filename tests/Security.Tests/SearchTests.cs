@@ -55,7 +55,8 @@ public class SearchTests
 	}
 
 	/// <summary>
-	/// The samples' members the references search lists for the target, as Type.Member.
+	/// The members of the samples and of Sample.Broken the references search lists for the
+	/// target, as Type.Member.
 	/// </summary>
 	private static string[] References(MemberInfo target)
 	{
@@ -69,7 +70,7 @@ public class SearchTests
 		{
 			MemberListViewItem item = (MemberListViewItem) filter.Current;
 			Type type = (item == null) ? null : (item.Member as Type) ?? item.Member.DeclaringType;
-			if ((type != null) && (type.Namespace == "ViewSamples"))
+			if ((type != null) && ((type.Namespace == "ViewSamples") || (type.Namespace == "Broken")))
 			{
 				found.Add(type.Name + ((item.Member is Type) ? "" : "." + item.Member.Name));
 			}
@@ -93,5 +94,35 @@ public class SearchTests
 		Assert.Equal(new string[] { "Canvas.Bump" }, References(typeof(Canvas).GetProperty("Count")));
 		// Raise and the accessors use the event's field, Listen calls its add accessor.
 		Assert.Equal(new string[] { "Canvas.Listen", "Canvas.Raise", "Canvas.add_Changed", "Canvas.remove_Changed" }, References(typeof(Canvas).GetEvent("Changed")));
+	}
+
+	[Fact]
+	public void MethodWhoseBodyCannotBeReadIsListed()
+	{
+		// Hold calls Run, but its local is of a type whose assembly is missing.
+		Assert.Equal(new string[] { "User.Hold" }, References(Assembly.LoadFrom(Sample.Broken).GetType("Broken.User").GetMethod("Run", BindingFlags.Instance | BindingFlags.NonPublic)));
+	}
+
+	private interface INothing
+	{
+	}
+
+	[Fact]
+	public void MemberEnumerationStartsOverOnResetAndEndsAtFullProgress()
+	{
+		ModuleMemberEnumerator members = new ModuleMemberEnumerator(typeof(Shape.Unit));
+		for (int pass = 0; pass < 2; pass++)
+		{
+			List<object> found = new List<object>();
+			while (members.MoveNext())
+			{
+				found.Add(members.Current);
+			}
+			Assert.Equal(new object[] { typeof(Shape.Unit).GetMethod("Size") }, found);
+			members.Reset();
+		}
+		ModuleMemberEnumerator none = new ModuleMemberEnumerator(typeof(INothing));
+		Assert.False(none.MoveNext());
+		Assert.Equal(100, none.Progress);
 	}
 }

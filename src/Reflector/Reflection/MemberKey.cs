@@ -112,6 +112,11 @@ namespace Reflector.Reflection
 					this.name = memberKey.Substring(0, index);
 					typeName = memberKey.Substring(index + 1);
 				}
+				else
+				{
+					// A type of the global namespace has no container.
+					this.name = String.Empty;
+				}
 
 				if (this.type == "T:")
 				{
@@ -129,6 +134,12 @@ namespace Reflector.Reflection
 						this.declaringType = this.name.Substring(typeIndex + 1);
 						this.name = this.name.Substring(0, typeIndex);
 					}
+					else
+					{
+						// "Foo.Bar" is member Bar of type Foo in the global namespace.
+						this.declaringType = this.name;
+						this.name = String.Empty;
+					}
 				}
 			}
 		}
@@ -145,8 +156,10 @@ namespace Reflector.Reflection
 			{
 				types = assembly.GetTypes();
 			}
-			catch (ReflectionTypeLoadException)
+			catch (ReflectionTypeLoadException exception)
 			{
+				// The types that did load are kept; the others are null.
+				types = exception.Types;
 			}
 			catch (Exception exception)
 			{
@@ -155,7 +168,7 @@ namespace Reflector.Reflection
 
 			foreach (Type type in types)
 			{
-				if (type.Name == typeName)
+				if ((type != null) && (type.Name == typeName))
 				{
 					if (type.DeclaringType == null)
 					{

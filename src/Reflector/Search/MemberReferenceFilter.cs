@@ -394,8 +394,13 @@ namespace Reflector.Search
 					}
 				}
 			}
-			catch 
+			catch (Exception exception)
 			{
+				// A method whose body cannot be read is listed with the error, as it may hold a
+				// reference.
+				this._currentView = new MemberListViewItem(method);
+				this._currentView.Text = exception.Message;
+				this._currentView.ImageIndex = 138;
 			}
 			return false;
 		}

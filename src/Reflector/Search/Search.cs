@@ -361,7 +361,7 @@ namespace Reflector.Search
 		private ListView listView = new MemberListView();
 		private IStatusBar statusBar = null;
 		private IFilter dataSource = null;
-		private IAsyncResult task = null;
+		protected IAsyncResult task = null;
 		private IAsyncResult drawTask = null;
 		private string currentPattern = null;
 
@@ -727,9 +727,14 @@ internal sealed class BookmarkListViewer : MemberListViewer
 			BookmarkListViewItem item = (BookmarkListViewItem) this.ListView.SelectedItems[0];
 			string bookmark = item.MemberKey; 
 			
-			// The search is cancelled before the bookmark list changes, then restarted to show the
-			// new list.
+			// The search is cancelled and its end awaited before the bookmark list changes, then
+			// restarted to show the new list. Waiting pumps messages, as the search may wait on
+			// this thread to clear the list.
 			this.Cancel();
+			while ((this.task != null) && !this.task.AsyncWaitHandle.WaitOne(10))
+			{
+				Application.DoEvents();
+			}
 
 			// DataSource must be a BookmarkSearchFilter here or the cast throws.
 			BookmarkSearchFilter bookmarkSource = (BookmarkSearchFilter) this.DataSource;

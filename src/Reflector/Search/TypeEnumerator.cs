@@ -47,8 +47,10 @@ namespace Reflector.Search
 				{
 					types = module.GetTypes();
 				}
-				catch (ReflectionTypeLoadException)
+				catch (ReflectionTypeLoadException exception)
 				{
+					// The types that did load are searched; the others are null and left out.
+					types = Array.FindAll(exception.Types, delegate(Type type) { return type != null; });
 				}
 				catch (System.Threading.ThreadAbortException)
 				{
