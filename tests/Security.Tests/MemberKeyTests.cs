@@ -17,6 +17,7 @@ namespace KeyFixtures
 		public class Inner
 		{
 			public void Run(int count) { }
+			public class Deep { }
 		}
 	}
 
@@ -83,12 +84,14 @@ public class MemberKeyTests
 		// The arity stays in a generic type's name; nested types are joined by dots.
 		Assert.Equal("T:KeyFixtures.Generic`1.Node", MemberKey.GetMemberKey(generic.GetNestedType("Node")));
 		Assert.Equal("M:KeyFixtures.Outer.Inner.Run(System.Int32)", MemberKey.GetMemberKey(inner.GetMethod("Run")));
+		Assert.Equal("T:KeyFixtures.Outer.Inner.Deep", MemberKey.GetMemberKey(typeof(KeyFixtures.Outer.Inner.Deep)));
 		MemberInfo[] members = new MemberInfo[]
 		{
 			generic,
 			generic.GetNestedType("Node"),
 			generic.GetField("Value"),
 			inner.GetMethod("Run"),
+			typeof(KeyFixtures.Outer.Inner.Deep),
 			outer.GetMethod("Fill"),
 			outer.GetMethod("Echo"),
 		};

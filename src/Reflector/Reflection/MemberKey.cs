@@ -38,7 +38,8 @@ namespace Reflector.Reflection
 
 				if (declaringType != null)
 				{
-					this.name = TypeInformation.GetContainerName(declaringType);
+					// Nested types are joined by dots at every depth, as the parser and lookup expect.
+					this.name = TypeInformation.GetContainerName(declaringType).Replace('+', '.');
 					this.declaringType = declaringType.Name;
 
 					// Only members reach here; a Type has already set type to "T:" and is keyed by
