@@ -17,6 +17,7 @@ namespace KeyFixtures
 		public class Inner
 		{
 			public void Run(int count) { }
+			public class Deep { }
 		}
 	}
 
@@ -43,6 +44,7 @@ public class MemberKeyTests
 	[Fact]
 	public void KeysResolveBackToTheirMembers()
 	{
+		// MemberKeyTests is in the global namespace.
 		Assembly[] assemblies = new Assembly[] { typeof(string).Assembly, outer.Assembly };
 		MemberInfo[] members = new MemberInfo[]
 		{
@@ -54,6 +56,8 @@ public class MemberKeyTests
 			outer.GetEvent("Changed"),
 			outer.GetProperty("Item"),
 			typeof(string).GetMethod("Format", new Type[] { typeof(string), typeof(object[]) }),
+			typeof(MemberKeyTests),
+			typeof(MemberKeyTests).GetMethod("NamesAreSplitFromKeys"),
 		};
 		foreach (MemberInfo member in members)
 		{
@@ -67,6 +71,8 @@ public class MemberKeyTests
 		Assert.Equal("Method", MemberKey.GetName("M:KeyFixtures.Outer.Method(System.Int32@)"));
 		Assert.Equal("Outer", MemberKey.GetName("KeyFixtures.Outer"));
 		Assert.Equal("System.Collections", MemberKey.GetName("N:System.Collections"));
+		Assert.Equal("MemberKeyTests", MemberKey.GetFullName("T:MemberKeyTests"));
+		Assert.Equal("MemberKeyTests.NamesAreSplitFromKeys()", MemberKey.GetFullName("M:MemberKeyTests.NamesAreSplitFromKeys"));
 		Assert.Null(MemberKey.GetMemberInfo("M:KeyFixtures.Outer.Method", new Assembly[] { outer.Assembly }));
 	}
 
@@ -78,12 +84,14 @@ public class MemberKeyTests
 		// The arity stays in a generic type's name; nested types are joined by dots.
 		Assert.Equal("T:KeyFixtures.Generic`1.Node", MemberKey.GetMemberKey(generic.GetNestedType("Node")));
 		Assert.Equal("M:KeyFixtures.Outer.Inner.Run(System.Int32)", MemberKey.GetMemberKey(inner.GetMethod("Run")));
+		Assert.Equal("T:KeyFixtures.Outer.Inner.Deep", MemberKey.GetMemberKey(typeof(KeyFixtures.Outer.Inner.Deep)));
 		MemberInfo[] members = new MemberInfo[]
 		{
 			generic,
 			generic.GetNestedType("Node"),
 			generic.GetField("Value"),
 			inner.GetMethod("Run"),
+			typeof(KeyFixtures.Outer.Inner.Deep),
 			outer.GetMethod("Fill"),
 			outer.GetMethod("Echo"),
 		};
@@ -91,5 +99,12 @@ public class MemberKeyTests
 		{
 			Assert.Same(member, MemberKey.GetMemberInfo(MemberKey.GetMemberKey(member), new Assembly[] { outer.Assembly }));
 		}
+	}
+
+	[Fact]
+	public void TypesBesideOneThatFailsToLoadResolve()
+	{
+		Assembly broken = Assembly.LoadFrom(Sample.Broken);
+		Assert.Same(broken.GetType("Broken.Good"), MemberKey.GetMemberInfo("T:Broken.Good", new Assembly[] { broken }));
 	}
 }

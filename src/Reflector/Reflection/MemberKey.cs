@@ -38,7 +38,8 @@ namespace Reflector.Reflection
 
 				if (declaringType != null)
 				{
-					this.name = TypeInformation.GetContainerName(declaringType);
+					// Nested types are joined by dots at every depth, as the parser and lookup expect.
+					this.name = TypeInformation.GetContainerName(declaringType).Replace('+', '.');
 					this.declaringType = declaringType.Name;
 
 					// Only members reach here; a Type has already set type to "T:" and is keyed by
@@ -112,6 +113,11 @@ namespace Reflector.Reflection
 					this.name = memberKey.Substring(0, index);
 					typeName = memberKey.Substring(index + 1);
 				}
+				else
+				{
+					// A type of the global namespace has no container.
+					this.name = String.Empty;
+				}
 
 				if (this.type == "T:")
 				{
@@ -129,6 +135,12 @@ namespace Reflector.Reflection
 						this.declaringType = this.name.Substring(typeIndex + 1);
 						this.name = this.name.Substring(0, typeIndex);
 					}
+					else
+					{
+						// "Foo.Bar" is member Bar of type Foo in the global namespace.
+						this.declaringType = this.name;
+						this.name = String.Empty;
+					}
 				}
 			}
 		}
@@ -145,8 +157,10 @@ namespace Reflector.Reflection
 			{
 				types = assembly.GetTypes();
 			}
-			catch (ReflectionTypeLoadException)
+			catch (ReflectionTypeLoadException exception)
 			{
+				// The types that did load are kept; the others are null.
+				types = exception.Types;
 			}
 			catch (Exception exception)
 			{
@@ -155,7 +169,7 @@ namespace Reflector.Reflection
 
 			foreach (Type type in types)
 			{
-				if (type.Name == typeName)
+				if ((type != null) && (type.Name == typeName))
 				{
 					if (type.DeclaringType == null)
 					{
