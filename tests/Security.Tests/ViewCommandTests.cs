@@ -133,9 +133,9 @@ public class ViewCommandTests
 		string directory = Directory.CreateDirectory(Path.Combine(Sample.Directory, "docs")).FullName;
 		string members = "<doc><members><member name=\"T:Shapes.Box\"/><member name=\"T:Shapes.Tag\"/>";
 		File.WriteAllText(Path.Combine(directory, "Adjacent.xml"), members + "</members></doc>");
-		File.WriteAllText(Path.Combine(directory, "Broken.xml"), members);
+		File.WriteAllText(Path.Combine(directory, "Unclosed.xml"), members);
 		Sample.Compile(Path.Combine(directory, "Adjacent.dll"), Sample.LibSource, new string[0]);
-		Sample.Compile(Path.Combine(directory, "Broken.dll"), Sample.LibSource, new string[0]);
+		Sample.Compile(Path.Combine(directory, "Unclosed.dll"), Sample.LibSource, new string[0]);
 		using (ProgramFixture program = Start())
 		{
 			Func<string, string> show = delegate(string name)
@@ -147,10 +147,10 @@ public class ViewCommandTests
 				return Driver.Find<DocumentationControl>(program.Window).Documentation;
 			};
 			Assert.Equal("<member name=\"T:Shapes.Tag\" />", show("Adjacent"));
-			Assert.StartsWith("<member><summary>", show("Broken"));
+			Assert.StartsWith("<member><summary>", show("Unclosed"));
 			Assert.Equal("<member name=\"T:Shapes.Tag\" />", show("Adjacent"));
-			File.WriteAllText(Path.Combine(directory, "Broken.xml"), members + "</members></doc>");
-			Assert.Equal("<member name=\"T:Shapes.Tag\" />", show("Broken"));
+			File.WriteAllText(Path.Combine(directory, "Unclosed.xml"), members + "</members></doc>");
+			Assert.Equal("<member name=\"T:Shapes.Tag\" />", show("Unclosed"));
 
 			// Closed, so that only F1 looks the member up.
 			program.Get<IToolWindow>().Close();
