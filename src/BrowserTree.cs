@@ -167,7 +167,7 @@ internal class BrowserTree
                 }
                 catch (System.Reflection.ReflectionTypeLoadException ex)
                 {
-                    types = Array.FindAll(ex.Types, delegate(Type type) { return type != null; });
+                    types = TypeInformation.GetLoadedTypes(ex);
                 } 
                 NamespaceList namespaces = new NamespaceList(types);
                 foreach (NamespaceInfo ns in namespaces.Namespaces)

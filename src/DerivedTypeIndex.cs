@@ -25,8 +25,7 @@ class DerivedTypeIndex
 				}
 				catch (ReflectionTypeLoadException exception)
 				{
-					// The types that did load are indexed; the others are null.
-					types = exception.Types;
+					types = TypeInformation.GetLoadedTypes(exception);
 				}
 				catch (Exception exception)
 				{
@@ -37,7 +36,7 @@ class DerivedTypeIndex
 				{
 					Type type = types[index];
 					// A null visibility filter indexes every type.
-					if (type != null && (visibility == null || visibility.Type(type)))
+					if (visibility == null || visibility.Type(type))
 					{
 						Type[] baseTypes = TypeInformation.GetBaseAndInterfaces(type);
 						foreach (Type baseType in baseTypes)

@@ -1,6 +1,7 @@
 using System;
 using System.Reflection;
 using System.Collections;
+using Reflector.Reflection;
 using Reflector.Search;
 
 /// <summary>
@@ -76,8 +77,8 @@ internal sealed class ModuleMemberEnumerator : IMetaDataEnumerator
 		}
 		catch (ReflectionTypeLoadException exception)
 		{
-			// The members of the types that did load are kept; the other types are null.
-			types = Array.FindAll(exception.Types, delegate(Type type) { return type != null; });
+			// The members of the types that did load are kept.
+			types = TypeInformation.GetLoadedTypes(exception);
 		}
 		foreach (Type type in types)
 		{

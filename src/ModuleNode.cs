@@ -155,7 +155,7 @@ internal sealed class ModuleNode : TreeNodeBase
                 // The types that did load are still listed.
                 if (exception is ReflectionTypeLoadException)
                 {
-                    types = Array.FindAll(((ReflectionTypeLoadException) exception).Types, delegate(Type type) { return type != null; });
+                    types = TypeInformation.GetLoadedTypes((ReflectionTypeLoadException) exception);
                 }
             }
 

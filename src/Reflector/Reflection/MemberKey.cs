@@ -159,8 +159,7 @@ namespace Reflector.Reflection
 			}
 			catch (ReflectionTypeLoadException exception)
 			{
-				// The types that did load are kept; the others are null.
-				types = exception.Types;
+				types = TypeInformation.GetLoadedTypes(exception);
 			}
 			catch (Exception exception)
 			{
@@ -169,7 +168,7 @@ namespace Reflector.Reflection
 
 			foreach (Type type in types)
 			{
-				if ((type != null) && (type.Name == typeName))
+				if (type.Name == typeName)
 				{
 					if (type.DeclaringType == null)
 					{

@@ -132,6 +132,13 @@ namespace Reflector.Reflection
 			types.CopyTo(output);
 			return output;
 		}
+		/// <summary>
+		/// The types that did load, when loading some of them failed; the others are left out.
+		/// </summary>
+		internal static Type[] GetLoadedTypes(ReflectionTypeLoadException exception)
+		{
+			return Array.FindAll(exception.Types, delegate(Type type) { return type != null; });
+		}
 		internal static string GetContainerName(Type type)
 		{
 			// A nested type's container is its declaring type's full name, which uses "+" for

@@ -1,6 +1,7 @@
 using System;
 using System.Reflection;
 using System.Collections;
+using Reflector.Reflection;
 
 namespace Reflector.Search
 {
@@ -49,8 +50,8 @@ namespace Reflector.Search
 				}
 				catch (ReflectionTypeLoadException exception)
 				{
-					// The types that did load are searched; the others are null and left out.
-					types = Array.FindAll(exception.Types, delegate(Type type) { return type != null; });
+					// The types that did load are searched.
+					types = TypeInformation.GetLoadedTypes(exception);
 				}
 				catch (System.Threading.ThreadAbortException)
 				{
