@@ -21,7 +21,7 @@ using CodeLanguage = Reflector.ComponentModel.ILanguage;
 
 #endregion
 
-#region AssemblyBrowser
+#region TypeNode
 
 /// <summary>
 /// Tree node for one type; expanding it shows its base types, derived types, nested types and
