@@ -87,7 +87,7 @@ internal sealed class ResourceNode : TreeNodeBase
                     }
                     while (e.MoveNext())
                     {
-                        this.Nodes.Add(new ResourceNode2((string) e.Key, e.Value));
+                        this.Nodes.Add(new ResourceEntryNode((string) e.Key, e.Value));
                     }
                 }
                 catch (ArgumentException)

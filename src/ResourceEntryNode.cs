@@ -9,11 +9,11 @@ using Reflector.UserInterface;
 /// Leaf node for one named resource. Value holds the name, so the resource object is kept in a
 /// separate field.
 /// </summary>
-internal sealed class ResourceNode2
+internal sealed class ResourceEntryNode
 : TreeNodeBase
 {
     private object resourceValue;
-    public ResourceNode2(string name, object value)
+    public ResourceEntryNode(string name, object value)
     {
         this.ResourceName = name;
         this.resourceValue = value;
