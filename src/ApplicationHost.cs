@@ -107,9 +107,9 @@ internal class ApplicationHost : System.IServiceProvider {
             this.mainWindow.Load += new System.EventHandler(this.MainWindow_Load);
             this.mainWindow.Closed += new System.EventHandler(this.MainWindow_Closed);
             this.mainWindow.Browser.ServiceProvider = this;
-            ((System.Windows.Forms.Control)this.mainWindow.Browser).KeyDown += new System.Windows.Forms.KeyEventHandler(this.Browser_KeyDown);
+            this.mainWindow.Browser.KeyDown += new System.Windows.Forms.KeyEventHandler(this.Browser_KeyDown);
             this.mainWindow.Browser.ActiveNodeChanged += new System.EventHandler(this.UpdateActiveNode);
-            ((System.Windows.Forms.Control)this.mainWindow.Browser).ContextMenu = new Reflector.UserInterface.CommandBarContextMenu();
+            this.mainWindow.Browser.ContextMenu = new Reflector.UserInterface.CommandBarContextMenu();
             this.mainWindow.DocumentView.Navigate += new Reflector.UserInterface.MemberEventHandler(this.DocumentView_Navigate);
 
             this.viewCommandManager = new CommandManager(this);
@@ -454,7 +454,7 @@ internal class ApplicationHost : System.IServiceProvider {
 
             // The context menu set up in the constructor is reused. It is cleared and refilled
             // instead of replaced.
-            Reflector.UserInterface.CommandBarContextMenu contextMenu = ((System.Windows.Forms.Control)this.mainWindow.Browser).ContextMenu as Reflector.UserInterface.CommandBarContextMenu;
+            Reflector.UserInterface.CommandBarContextMenu contextMenu = this.mainWindow.Browser.ContextMenu as Reflector.UserInterface.CommandBarContextMenu;
             contextMenu.Items.Clear();
             contextMenu.Items.AddRange(items);
         }
@@ -523,13 +523,13 @@ internal class ApplicationHost : System.IServiceProvider {
         private void CloseAllAssemblies() {
             // Walks from the end because each CloseAssembly removes an entry, so indices below i
             // stay valid. Going forward would skip every other assembly.
-            for (int i = ((System.Collections.ICollection)this.assemblyManager.Assemblies).Count - 1; i >= 0; i--) {
+            for (int i = this.assemblyManager.Assemblies.Count - 1; i >= 0; i--) {
                 this.assemblyManager.CloseAssembly(this.assemblyManager.Assemblies[i]);
             }
 
             // Same reverse walk for the loader. This runs after the manager loop so nothing open
             // still refers to an assembly that has been unloaded.
-            for (int i = ((System.Collections.ICollection)this.assemblyLoader.Assemblies).Count - 1; i >= 0; i--) {
+            for (int i = this.assemblyLoader.Assemblies.Count - 1; i >= 0; i--) {
                 this.assemblyLoader.UnloadAssembly(this.assemblyLoader.Assemblies[i]);
             }
         }

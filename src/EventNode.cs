@@ -49,7 +49,7 @@ internal sealed class EventNode : MemberNode
             this.needsPopulate = false;
             this.Nodes.Clear();
 
-            IVisibility visibility = (IVisibility) ((TreeNodeBase) this).GetServiceProvider().GetService(typeof(IVisibility));
+            IVisibility visibility = (IVisibility) this.GetServiceProvider().GetService(typeof(IVisibility));
 
             MethodInfo methodInfo = this.EventInfo.GetAddMethod(true);
             if (methodInfo != null && visibility.Method(methodInfo))

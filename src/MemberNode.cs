@@ -94,7 +94,7 @@ internal class MethodNodeBase : MemberNode
 
     public override void Activate()
     {
-        ICommandManager commandManager = (ICommandManager) (((TreeNodeBase) this).GetServiceProvider().GetService(typeof(ICommandManager)));
+        ICommandManager commandManager = (ICommandManager) this.GetServiceProvider().GetService(typeof(ICommandManager));
         ICommand command = commandManager.FindCommand(typeof(DefaultNodeCommand));
         command.Execute();
     }

@@ -114,8 +114,8 @@ internal sealed class TypeNode : MemberNode
 			base.Nodes.Add(subTypesNode);
 			subTypesNode.Expandable();
 
-			IVisibility conditions = (IVisibility) ((TreeNodeBase) this).GetServiceProvider().GetService(typeof(IVisibility));
-			ISettings settings = (ISettings) ((TreeNodeBase) this).GetServiceProvider().GetService(typeof(ISettings));
+			IVisibility conditions = (IVisibility) this.GetServiceProvider().GetService(typeof(IVisibility));
+			ISettings settings = (ISettings) this.GetServiceProvider().GetService(typeof(ISettings));
 			BindingFlags bindings = BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public 
 					| BindingFlags.NonPublic;
 
