@@ -34,9 +34,9 @@ internal sealed class AssemblyRootNode : TreeNodeBase
         this.SetLoadedIcon(assemblyManager.Assemblies.Contains(this.Assembly));
     }
 
-    public void SetLoadedIcon(bool refresh)
+    public void SetLoadedIcon(bool loaded)
     {
-        int imageIndex = refresh ? 139 : 140;
+        int imageIndex = loaded ? 139 : 140;
         this.ImageIndex = this.SelectedImageIndex = this.Assembly.CanLoad ? imageIndex : 138;
     }
 

@@ -21,12 +21,12 @@ internal sealed class ExceptionNode : TreeNodeBase
         if (exception is System.Reflection.ReflectionTypeLoadException)
         {
             System.Reflection.ReflectionTypeLoadException e = exception as System.Reflection.ReflectionTypeLoadException; 
-            foreach(Exception temp in e.LoaderExceptions)
+            foreach(Exception loaderException in e.LoaderExceptions)
             {
                 // The list can hold empty entries, which are skipped.
-                if (temp != null)
+                if (loaderException != null)
                 {
-                    this.Nodes.Add(new ExceptionNode(temp));
+                    this.Nodes.Add(new ExceptionNode(loaderException));
                 }
             }
         }

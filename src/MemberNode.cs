@@ -33,10 +33,10 @@ internal class MemberNode : TreeNodeBase
             MemberNode node = this.Nodes[i] as MemberNode;
             if (node != null)
             {
-                MemberNode temp = node.FindNode(member);
-                if (temp != null)
+                MemberNode found = node.FindNode(member);
+                if (found != null)
                 {
-                    return temp;
+                    return found;
                 }
             }
         }

@@ -106,9 +106,9 @@ internal sealed class ModuleNode : TreeNodeBase
                 IAssemblyLoader assemblyLoader = (IAssemblyLoader) this.GetServiceProvider().GetService(typeof(IAssemblyLoader));
                 Reflector.Disassembler.ModuleReader moduleReader = new Reflector.Disassembler.ModuleReader(this.module, assemblyLoader);
 
-                foreach(AssemblyName temp in moduleReader.GetReferencedAssemblies())
+                foreach(AssemblyName assemblyName in moduleReader.GetReferencedAssemblies())
                 {
-                    AssemblyNode assemblyNode = new AssemblyNode(temp, this.module);
+                    AssemblyNode assemblyNode = new AssemblyNode(assemblyName, this.module);
                     this.Nodes.Add(assemblyNode);
                     assemblyNode.Expandable();
                 }

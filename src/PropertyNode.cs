@@ -100,13 +100,13 @@ internal sealed class PropertyNode
     }
     public override CommandBarItem[] GetContextMenu()
     {
-        CommandBarItem[] surface = new CommandBarItem[1];
-        surface[0] = new CommandBarButton(
+        CommandBarItem[] commandBarItems = new CommandBarItem[1];
+        commandBarItems[0] = new CommandBarButton(
             "Go To Property Type",
             new EventHandler(this.OnGoToPropertyType),
             Keys.Return
             );
-        return surface;
+        return commandBarItems;
     }
     /// <summary>
     /// Activating jumps to the property's type, not to the property. The context menu item and the

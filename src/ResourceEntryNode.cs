@@ -36,13 +36,13 @@ internal sealed class ResourceEntryNode
     }
     public override CommandBarItem[] GetContextMenu()
     {
-        CommandBarItem[] surface = new CommandBarItem[1];
-        surface[0] = new CommandBarButton(
+        CommandBarItem[] commandBarItems = new CommandBarItem[1];
+        commandBarItems[0] = new CommandBarButton(
             "Resource Viewer",
             new EventHandler(this.OnResourceViewerClick),
             Keys.Return
             );
-        return surface;
+        return commandBarItems;
     }
     public void OnResourceViewerClick(object sender, EventArgs e)
     {

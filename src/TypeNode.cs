@@ -375,8 +375,8 @@ internal sealed class TypeReferenceNode : MemberNode
 		
 		// A null root makes the name check compare against null, so only types with no namespace
 		// show their simple name.
-		string mama = root != null ? root.Namespace : null;
-		this.Text = type.Namespace == mama ? TypeInformation.GetSimpleName(type) : TypeInformation.GetFullName(type);
+		string rootNamespace = root != null ? root.Namespace : null;
+		this.Text = type.Namespace == rootNamespace ? TypeInformation.GetSimpleName(type) : TypeInformation.GetFullName(type);
 		
 		this.SelectedImageIndex = this.ImageIndex = MemberInformation.GetImageIndex(type);
 		this.ForeColor = MemberInformation.GetColor(type);
