@@ -15,10 +15,10 @@ internal sealed class MainWindow : Form, IToolWindow
 	CommandBar _toolCommandBar;
 	BrowserTree _treeViewer;
 	Splitter _splitterVertical;
-	HtmlFormatterViewer _statusViewer;
+	HtmlFormatterViewer _documentViewer;
 	Splitter _splitterHorizontal;
 	Panel _pane;
-	CaptionPanel _cellar;
+	CaptionPanel _toolWindowPanel;
 	StatusBarProgress _statusBar;
 
 	public MainWindow(IConfigurationManager configurationManager)
@@ -35,10 +35,10 @@ internal sealed class MainWindow : Form, IToolWindow
 		_treeViewer.Dock = DockStyle.Fill;
 		_treeViewer.TabIndex = 0;
 
-		_statusViewer = new HtmlFormatterViewer();
-		_statusViewer.Dock = DockStyle.Bottom;
-		_statusViewer.Font = new Font("Tahoma", 10);
-		_statusViewer.Size = new Size(100, 120);
+		_documentViewer = new HtmlFormatterViewer();
+		_documentViewer.Dock = DockStyle.Bottom;
+		_documentViewer.Font = new Font("Tahoma", 10);
+		_documentViewer.Size = new Size(100, 120);
 
 		_splitterVertical = new Splitter();
 		_splitterVertical.Dock = DockStyle.Bottom;
@@ -51,8 +51,8 @@ internal sealed class MainWindow : Form, IToolWindow
 		_splitterHorizontal.Dock = DockStyle.Right;
 		_splitterHorizontal.BorderStyle = BorderStyle.None;
 
-		_cellar = new CaptionPanel();
-		_cellar.Dock = DockStyle.Right;
+		_toolWindowPanel = new CaptionPanel();
+		_toolWindowPanel.Dock = DockStyle.Right;
 
 		_commandBarManager = new CommandBarManager();
 		_menuCommandBar = new CommandBar(CommandBarStyle.Menu);
@@ -63,10 +63,10 @@ internal sealed class MainWindow : Form, IToolWindow
 
 		// Later controls in a collection dock first. So the status viewer takes the bottom edge,
 		// the splitter sits above it, and the tree fills what remains.
-		_pane.Controls.AddRange(new Control[] { _treeViewer, _splitterVertical, _statusViewer });
+		_pane.Controls.AddRange(new Control[] { _treeViewer, _splitterVertical, _documentViewer });
 		// Same rule here: the side panel takes the right edge, its splitter lies to its left, and
 		// the pane fills the rest.
-		this.Controls.AddRange(new Control[] { _pane, _splitterHorizontal, _cellar });
+		this.Controls.AddRange(new Control[] { _pane, _splitterHorizontal, _toolWindowPanel });
 		this.Controls.Add(_commandBarManager);
 		this.Controls.Add(_statusBar);
 	}
@@ -76,7 +76,7 @@ internal sealed class MainWindow : Form, IToolWindow
 		base.OnVisibleChanged(e);
 		// Every visibility change starts with the side panel hidden, so the next Open widens the
 		// window.
-		_cellar.Visible = false;
+		_toolWindowPanel.Visible = false;
 		_splitterHorizontal.Visible = false;
 	}
 
@@ -109,7 +109,7 @@ internal sealed class MainWindow : Form, IToolWindow
 
 	public HtmlFormatterViewer DocumentView
 	{
-		get { return _statusViewer; }
+		get { return _documentViewer; }
 	}
 
 	public IToolWindow ToolWindow
@@ -125,43 +125,43 @@ internal sealed class MainWindow : Form, IToolWindow
 	void IToolWindow.Open(Control control, string text)
 	{
 		this.SuspendLayout();
-		_cellar.Text = text;
-		_cellar.Controls.Clear();
-		_cellar.Controls.Add(control);
+		_toolWindowPanel.Text = text;
+		_toolWindowPanel.Controls.Clear();
+		_toolWindowPanel.Controls.Add(control);
 
-		if (!_cellar.Visible)
+		if (!_toolWindowPanel.Visible)
 		{
 			// Widen the window by panel plus splitter so the pane keeps its width. Close subtracts
 			// the same amount.
-			this.Width += _cellar.Width + _splitterHorizontal.Width;
-			_cellar.Visible = true;
+			this.Width += _toolWindowPanel.Width + _splitterHorizontal.Width;
+			_toolWindowPanel.Visible = true;
 			_splitterHorizontal.Visible = true;
 		}
 
 		this.ResumeLayout(true);
-		_cellar.Invalidate();
+		_toolWindowPanel.Invalidate();
 		Application.DoEvents();
 	}
 
 	void IToolWindow.Close()
 	{
 		this.SuspendLayout();
-		_cellar.Text = null;
+		_toolWindowPanel.Text = null;
 
-		if (_cellar.Visible)
+		if (_toolWindowPanel.Visible)
 		{
-			_cellar.Visible = false;
+			_toolWindowPanel.Visible = false;
 			_splitterHorizontal.Visible = false;
 
 			// Uses the panel's current width, so a splitter drag since opening is taken back too.
-			this.Width -= _cellar.Width + _splitterHorizontal.Width;
+			this.Width -= _toolWindowPanel.Width + _splitterHorizontal.Width;
 		}
 
 		this.StatusBar.ShowProgressBar = false;
 		this.StatusBar.Text = string.Empty;
 
-		_cellar.Controls.Clear();
-		_cellar.Invalidate();
+		_toolWindowPanel.Controls.Clear();
+		_toolWindowPanel.Invalidate();
 		this.ResumeLayout(true);
 		_treeViewer.Focus();
 		Application.DoEvents();
@@ -188,7 +188,7 @@ internal sealed class MainWindow : Form, IToolWindow
 
 			if (configuration.HasProperty("ToolWindow"))
 			{
-				_cellar.Width = int.Parse(configuration.GetProperty("ToolWindow"), CultureInfo.InvariantCulture);
+				_toolWindowPanel.Width = int.Parse(configuration.GetProperty("ToolWindow"), CultureInfo.InvariantCulture);
 			}
 		}
 	}
@@ -204,7 +204,7 @@ internal sealed class MainWindow : Form, IToolWindow
 			configuration.SetProperty("Y", this.DesktopLocation.Y.ToString(CultureInfo.InvariantCulture));
 			configuration.SetProperty("Width", this.Size.Width.ToString(CultureInfo.InvariantCulture));
 			configuration.SetProperty("Height", this.Size.Height.ToString(CultureInfo.InvariantCulture));
-			configuration.SetProperty("ToolWindow", _cellar.Size.Width.ToString(CultureInfo.InvariantCulture));
+			configuration.SetProperty("ToolWindow", _toolWindowPanel.Size.Width.ToString(CultureInfo.InvariantCulture));
 		}
 	}
 
