@@ -148,11 +148,11 @@ internal class BrowserTree
     }
     private void OnAssemblyLoaded(object sender, AssemblyEventArgs e)
     {
-        ISettings m_iSettings = (ISettings)
+        ISettings settings = (ISettings)
             this.ServiceProvider.GetService(typeof(ISettings));
-        IVisibility m_iVisibility = (IVisibility)
+        IVisibility visibility = (IVisibility)
             this.ServiceProvider.GetService(typeof(IVisibility));
-        if (m_iSettings.FlattenNamespaces)
+        if (settings.FlattenNamespaces)
         {
             IAssembly assemblyWrapper = e.Assembly;
             if ((assemblyWrapper != null) && (assemblyWrapper.Assembly != null))
@@ -199,14 +199,14 @@ internal class BrowserTree
                 }
 
 
-                ArrayList toolTipNodes = new ArrayList();
+                ArrayList memberNodeList = new ArrayList();
 
-                foreach (System.Reflection.Module m_module in assemblyWrapper.Assembly.GetModules())
+                foreach (System.Reflection.Module module in assemblyWrapper.Assembly.GetModules())
                 {
                     System.Reflection.MethodInfo[] methods = new System.Reflection.MethodInfo[0];
                     try
                     {
-                        methods = m_module.GetMethods();
+                        methods = module.GetMethods();
                     }
                     catch (Exception ex)
                     {
@@ -214,9 +214,9 @@ internal class BrowserTree
                     }
                     for (int i = 0; i < methods.Length; i++)
                     {
-                        if (m_iVisibility.Method(methods[i]))
+                        if (visibility.Method(methods[i]))
                         {
-                            MethodNode m_nodeMethod = new MethodNode(methods[i]);                                                        
+                            MethodNode methodNode = new MethodNode(methods[i]);                                                        
                             // The root is grouped as namespaces, then methods, then fields, with
                             // each group sorted by text. The insert position is found by skipping
                             // the earlier groups.
@@ -231,27 +231,27 @@ internal class BrowserTree
                             while ((j < this.Nodes.Count) &&
                                 this.Nodes[j] is MethodNode &&
                                 this.Nodes[j].Text.CompareTo(
-                                m_nodeMethod.Text
+                                methodNode.Text
                                 ) < 0)
                             {
                                 j++;
                             }
-                            this.Nodes.Insert(j, m_nodeMethod);
-                            m_nodeMethod.Expandable();
-                            toolTipNodes.Add(m_nodeMethod);                            
+                            this.Nodes.Insert(j, methodNode);
+                            methodNode.Expandable();
+                            memberNodeList.Add(methodNode);                            
                             if (
                                 (this.SelectedNode == null) ||
                                 (this.Nodes.Count == 0)
                                 )
                             {
-                                this.SelectedNode = m_nodeMethod;
+                                this.SelectedNode = methodNode;
                             }
                         }                        
                     }
                     System.Reflection.FieldInfo[] fields = new System.Reflection.FieldInfo[0];
                     try
                     {
-                        fields = m_module.GetFields();
+                        fields = module.GetFields();
                     }
                     catch (Exception ex)
                     {
@@ -259,9 +259,9 @@ internal class BrowserTree
                     }
                     for (int i = 0; i < fields.Length; i++)
                     {
-                        if (m_iVisibility.Field(fields[i]))
+                        if (visibility.Field(fields[i]))
                         {
-                            FieldNode m_nodeField = new FieldNode(fields[i]);
+                            FieldNode fieldNode = new FieldNode(fields[i]);
                             int j = 0;
                             // skip namespaces
                             while ((j < this.Nodes.Count) &&
@@ -279,28 +279,28 @@ internal class BrowserTree
                             while ((j < this.Nodes.Count) &&
                                 this.Nodes[j] is FieldNode &&
                                 this.Nodes[j].Text.CompareTo(
-                                m_nodeField.Text
+                                fieldNode.Text
                                 ) < 0)
                             {
                                 j++;
                             }
-                            this.Nodes.Insert(j, m_nodeField);
-                            m_nodeField.Expandable();
-                            toolTipNodes.Add(m_nodeField);     
+                            this.Nodes.Insert(j, fieldNode);
+                            fieldNode.Expandable();
+                            memberNodeList.Add(fieldNode);     
                             if (
                                 (this.SelectedNode == null) ||
                                 (this.Nodes.Count == 0)
                                 )
                             {
-                                this.SelectedNode = m_nodeField;
+                                this.SelectedNode = fieldNode;
                             }
                         }
                     }                    
                 }
-                MemberNode[] tooltipNodes = new MemberNode[toolTipNodes.Count];
-                toolTipNodes.CopyTo(tooltipNodes, 0);
+                MemberNode[] memberNodes = new MemberNode[memberNodeList.Count];
+                memberNodeList.CopyTo(memberNodes, 0);
                 // Recorded so that unloading removes only this assembly's root-level nodes.
-                this.flatMemberNodes[assemblyWrapper] = tooltipNodes;
+                this.flatMemberNodes[assemblyWrapper] = memberNodes;
                 this.EndUpdate();
             }
         }
@@ -323,9 +323,9 @@ internal class BrowserTree
 
     private void OnAssemblyUnloading(object sender, AssemblyEventArgs e)
     {
-        ISettings m_iSettings = (ISettings)
+        ISettings settings = (ISettings)
             this.ServiceProvider.GetService(typeof(ISettings));
-        if (m_iSettings.FlattenNamespaces)
+        if (settings.FlattenNamespaces)
         {               
             IAssembly assemblyWrapper = e.Assembly;
             if (
@@ -353,12 +353,12 @@ internal class BrowserTree
                     }
                 }
 
-                MemberNode[] tooltipNodes = 
+                MemberNode[] memberNodes = 
                     (MemberNode[])this.flatMemberNodes[assemblyWrapper];
                 this.flatMemberNodes.Remove(assemblyWrapper);
-                foreach (TreeNode tooltipNode in tooltipNodes)
+                foreach (TreeNode memberNode in memberNodes)
                 {
-                    tooltipNode.Remove();
+                    memberNode.Remove();
                 }
 
                 // When the tree becomes empty no selection event fires, so listeners are told
@@ -404,10 +404,10 @@ internal class BrowserTree
         {
             for (int pos = 0; pos < this.Nodes.Count; pos++)
             {
-                AssemblyRootNode m_assemblyNode = (AssemblyRootNode)this.Nodes[pos];
-                if (m_assemblyNode.Assembly == e.Assembly)
+                AssemblyRootNode assemblyNode = (AssemblyRootNode)this.Nodes[pos];
+                if (assemblyNode.Assembly == e.Assembly)
                 {
-                    m_assemblyNode.SetLoadedIcon(false);
+                    assemblyNode.SetLoadedIcon(false);
                 }
             }
         }
@@ -415,16 +415,16 @@ internal class BrowserTree
 
     private void OnAssemblyOpened(object sender, AssemblyEventArgs e)
     {
-        ISettings m_iSettings = (ISettings)
+        ISettings settings = (ISettings)
             this.ServiceProvider.GetService(typeof(ISettings));
-        if (m_iSettings.FlattenNamespaces == false)
+        if (settings.FlattenNamespaces == false)
         {
             for (int pos = 0; pos < this.Nodes.Count; pos++)
             {
-                AssemblyRootNode m_assemblyNode = (AssemblyRootNode)this.Nodes[pos];
-                if (m_assemblyNode.Assembly == e.Assembly)
+                AssemblyRootNode assemblyNode = (AssemblyRootNode)this.Nodes[pos];
+                if (assemblyNode.Assembly == e.Assembly)
                 {
-                    m_assemblyNode.SetLoadedIcon(true);
+                    assemblyNode.SetLoadedIcon(true);
                 }
             }
         }
@@ -528,53 +528,53 @@ internal class BrowserTree
     /// <summary>
     /// Nested types are found by first finding their declaring type's node, recursively.
     /// </summary>
-    private TypeNode FindTypeNode(Type m_type)
+    private TypeNode FindTypeNode(Type type)
     {
-        if (m_type.DeclaringType != null)
+        if (type.DeclaringType != null)
         {
-            TypeNode node = this.FindTypeNode(m_type.DeclaringType);
+            TypeNode node = this.FindTypeNode(type.DeclaringType);
             if (node == null)
             {
                 return null;
             }
-            return node.FindNode(m_type);
+            return node.FindNode(type);
         }
         else
         {
-            ISettings m_iSettings = (ISettings)
+            ISettings settings = (ISettings)
                 this.ServiceProvider.GetService(typeof(ISettings));
-            if (m_iSettings.FlattenNamespaces)
+            if (settings.FlattenNamespaces)
             {
-                NamespaceNode nsNode = this.FindNamespaceNode(m_type.Namespace);
+                NamespaceNode nsNode = this.FindNamespaceNode(type.Namespace);
                 if (nsNode == null)
                 {
                     return null;
                 }
                 else
                 {
-                    return nsNode.FindType(m_type);
+                    return nsNode.FindType(type);
                 }
             }
             else
             {
-                AssemblyRootNode assemblyNode = this.FindAssemblyNode(m_type.Module.Assembly);
+                AssemblyRootNode assemblyNode = this.FindAssemblyNode(type.Module.Assembly);
                 if (assemblyNode == null)
                 {
                     return null;
                 }
-                ModuleNode moduleNode = assemblyNode.FindModuleNode(m_type.Module);
+                ModuleNode moduleNode = assemblyNode.FindModuleNode(type.Module);
                 if (moduleNode == null)
                 {
                     return null;
                 }
-                NamespaceNode nsNode = moduleNode.FindNamespaceNode(m_type.Namespace);
+                NamespaceNode nsNode = moduleNode.FindNamespaceNode(type.Namespace);
                 if (nsNode == null)
                 {
                     return null;
                 }
                 else
                 {
-                    return nsNode.FindType(m_type);
+                    return nsNode.FindType(type);
                 }
             }
         }
