@@ -33,10 +33,10 @@ internal class MemberNode : TreeNodeBase
             MemberNode node = this.Nodes[i] as MemberNode;
             if (node != null)
             {
-                MemberNode temp = node.FindNode(member);
-                if (temp != null)
+                MemberNode found = node.FindNode(member);
+                if (found != null)
                 {
-                    return temp;
+                    return found;
                 }
             }
         }
@@ -94,7 +94,7 @@ internal class MethodNodeBase : MemberNode
 
     public override void Activate()
     {
-        ICommandManager commandManager = (ICommandManager) (((TreeNodeBase) this).GetServiceProvider().GetService(typeof(ICommandManager)));
+        ICommandManager commandManager = (ICommandManager) this.GetServiceProvider().GetService(typeof(ICommandManager));
         ICommand command = commandManager.FindCommand(typeof(DefaultNodeCommand));
         command.Execute();
     }

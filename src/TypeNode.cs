@@ -21,7 +21,7 @@ using CodeLanguage = Reflector.ComponentModel.ILanguage;
 
 #endregion
 
-#region AssemblyBrowser
+#region TypeNode
 
 /// <summary>
 /// Tree node for one type; expanding it shows its base types, derived types, nested types and
@@ -114,8 +114,8 @@ internal sealed class TypeNode : MemberNode
 			base.Nodes.Add(subTypesNode);
 			subTypesNode.Expandable();
 
-			IVisibility conditions = (IVisibility) ((TreeNodeBase) this).GetServiceProvider().GetService(typeof(IVisibility));
-			ISettings settings = (ISettings) ((TreeNodeBase) this).GetServiceProvider().GetService(typeof(ISettings));
+			IVisibility conditions = (IVisibility) this.GetServiceProvider().GetService(typeof(IVisibility));
+			ISettings settings = (ISettings) this.GetServiceProvider().GetService(typeof(ISettings));
 			BindingFlags bindings = BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public 
 					| BindingFlags.NonPublic;
 
@@ -375,8 +375,8 @@ internal sealed class TypeReferenceNode : MemberNode
 		
 		// A null root makes the name check compare against null, so only types with no namespace
 		// show their simple name.
-		string mama = root != null ? root.Namespace : null;
-		this.Text = type.Namespace == mama ? TypeInformation.GetSimpleName(type) : TypeInformation.GetFullName(type);
+		string rootNamespace = root != null ? root.Namespace : null;
+		this.Text = type.Namespace == rootNamespace ? TypeInformation.GetSimpleName(type) : TypeInformation.GetFullName(type);
 		
 		this.SelectedImageIndex = this.ImageIndex = MemberInformation.GetImageIndex(type);
 		this.ForeColor = MemberInformation.GetColor(type);
