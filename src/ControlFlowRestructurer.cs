@@ -7,24 +7,24 @@ using System.Reflection;
 
 /// <summary>
 /// Rebuilds structured statements from a flat statement list by repeatedly rewriting goto/label
-/// patterns. The statement collection passed in is modified in place, and _blocks must track every
+/// patterns. The statement collection passed in is modified in place, and _labels must track every
 /// goto that remains so that label usage counts stay correct.
 /// </summary>
 internal class ControlFlowRestructurer
 {
 	private MethodBase _methodBase;
-	private BranchTargetMap _blocks;
+	private BranchTargetMap _labels;
 	private StatementCollection _statements;
 
-	public ControlFlowRestructurer(MethodBase methodBase, StatementCollection statements, BranchTargetMap blockTable)
+	public ControlFlowRestructurer(MethodBase methodBase, StatementCollection statements, BranchTargetMap labels)
 	{
 		_methodBase = methodBase;
-		_blocks = blockTable;
+		_labels = labels;
 		// Order matters here. A trailing void return is removed only after structuring, because
-		// the passes in Simplify1 still use a return statement to mark where a switch case body
+		// the passes in Restructure still use a return statement to mark where a switch case body
 		// ends.
-		this.Simplify1(statements);
-		this.Simplify2(statements);
+		this.Restructure(statements);
+		this.RemoveTrailingReturn(statements);
 		_statements = statements;
 	}
 
@@ -47,7 +47,7 @@ internal class ControlFlowRestructurer
 	/// enables others; for example, removing a goto can leave a label unused, which lets
 	/// HandleJumps unwrap it, which in turn exposes a new adjacent pattern.
 	/// </summary>
-	private void Simplify1(StatementCollection statements)
+	private void Restructure(StatementCollection statements)
 	{
 		int count = 0;
 		do
@@ -62,8 +62,8 @@ internal class ControlFlowRestructurer
 				this.HandleLocals(statements);
 				this.HandlePushPop(statements);
 				this.MergeConditions(statements);
-				this.HandleConditions2(statements);
-				this.HandleConditions3(statements);
+				this.HandleInvertedConditions(statements);
+				this.HandleElseBranches(statements);
 				this.HandleLoops(statements);
 				this.HandleTryCatchs(statements);
 				this.HandleJumps(statements);
@@ -98,7 +98,7 @@ internal class ControlFlowRestructurer
 	/// Drops a final "return;" with no value, since it is implied at the end of a method body. An
 	/// empty list is left untouched.
 	/// </summary>
-	private void Simplify2(StatementCollection statements)
+	private void RemoveTrailingReturn(StatementCollection statements)
 	{
 		if (statements.Count > 0)
 		{
@@ -110,12 +110,12 @@ internal class ControlFlowRestructurer
 
 	/// <summary>
 	/// Merges conditions that jump to the same place or nest directly. Every goto that gets dropped
-	/// is also removed from _blocks, so the target label's goto count stays accurate.
+	/// is also removed from _labels, so the target label's goto count stays accurate.
 	/// </summary>
 	internal void MergeConditions(StatementCollection statements)
 	{
 		// "if (a) goto L; if (b) goto L;" becomes "if (a || b) goto L;". The index is not stepped
-		// back, so a run of three such statements needs another pass; the repeat loop in Simplify1
+		// back, so a run of three such statements needs another pass; the repeat loop in Restructure
 		// provides it.
 		for (int index = 0; index < statements.Count - 1; index++)
 		{
@@ -129,7 +129,7 @@ internal class ControlFlowRestructurer
 
 				if (goto1 != null && goto2 != null && goto1.Label == goto2.Label)
 				{
-					_blocks.RemoveGoto(goto2);
+					_labels.RemoveGoto(goto2);
 					statement1.Condition = new BinaryOperatorExpression(statement1.Condition, BinaryOperatorType.BooleanOr, statement2.Condition);
 					statements.RemoveAt(index + 1);
 				}
@@ -149,7 +149,7 @@ internal class ControlFlowRestructurer
 					statement.Condition = new BinaryOperatorExpression(statement.Condition, BinaryOperatorType.BooleanAnd, nestedStatement.Condition);
 					statement.TrueStatements.Clear();
 					statement.TrueStatements.AddRange(nestedStatement.TrueStatements);
-					this.Simplify1(statement.TrueStatements);
+					this.Restructure(statement.TrueStatements);
 				}
 			}
 		}
@@ -170,7 +170,7 @@ internal class ControlFlowRestructurer
 					Expression condition = this.Negate(statement1.Condition);
 					if (condition != null)
 					{
-						_blocks.RemoveGoto(gotoStatement);
+						_labels.RemoveGoto(gotoStatement);
 						statement1.TrueStatements.Clear();
 						statement1.Condition = new BinaryOperatorExpression(condition, BinaryOperatorType.BooleanAnd, statement2.Condition);
 						statement1.TrueStatements.AddRange(statement2.TrueStatements);
@@ -184,7 +184,7 @@ internal class ControlFlowRestructurer
 	/// <summary>
 	/// Turns forward jumps over a block into an if with the condition inverted.
 	/// </summary>
-	private void HandleConditions2(StatementCollection statements)
+	private void HandleInvertedConditions(StatementCollection statements)
 	{
 		// "if (c) goto L; S1..Sn; L:" becomes "if (!c) { S1..Sn }". The scan stops at the first
 		// label it meets. If that label is not L, jumps into the block could exist, so the pattern
@@ -210,7 +210,7 @@ internal class ControlFlowRestructurer
 								break;
 
 							statement1.Condition = nestedCondition;
-							_blocks.RemoveGoto(statement);
+							_labels.RemoveGoto(statement);
 							statement1.TrueStatements.Remove(statement);
 
 							// Statements are moved backward and each one is inserted at the front,
@@ -221,7 +221,7 @@ internal class ControlFlowRestructurer
 								statement1.TrueStatements.Insert(0, statements[trueIndex]);
 								statements.RemoveAt(trueIndex);
 							}
-							this.Simplify1(statement1.TrueStatements);
+							this.Restructure(statement1.TrueStatements);
 							break;
 						}
 					}
@@ -246,7 +246,7 @@ internal class ControlFlowRestructurer
 						Expression condition = this.Negate(statement2.Condition);
 						if (condition != null)
 						{
-							_blocks.RemoveGoto(statement);
+							_labels.RemoveGoto(statement);
 							statement1.Condition = new BinaryOperatorExpression(statement1.Condition, BinaryOperatorType.BooleanAnd, condition);
 							statement1.TrueStatements.RemoveAt(0);
 						}
@@ -281,7 +281,7 @@ internal class ControlFlowRestructurer
 							{
 								statement2.Condition = condition;
 								statement2.TrueStatements.Clear();
-								_blocks.RemoveGoto(statement);
+								_labels.RemoveGoto(statement);
 
 								for (int trueIndex = statement1.TrueStatements.Count - 1; trueIndex > nestedIndex; trueIndex--)
 								{
@@ -300,7 +300,7 @@ internal class ControlFlowRestructurer
 	/// Builds else branches: a block that ends by jumping past the statements that follow it
 	/// becomes the true branch, and those skipped statements become the else branch.
 	/// </summary>
-	private void HandleConditions3(StatementCollection statements)
+	private void HandleElseBranches(StatementCollection statements)
 	{
 		// "if (c) { ...; goto L; } S...; L:" becomes "if (c) { ... } else { S... }". As above, any
 		// other label in between stops the rewrite.
@@ -321,7 +321,7 @@ internal class ControlFlowRestructurer
 							if (nestedLabeledStatement != statement.Label)
 								break;
 
-							_blocks.RemoveGoto(statement);
+							_labels.RemoveGoto(statement);
 							statement1.TrueStatements.Remove(statement);
 
 							for (int falseIndex = nestedIndex - 1; falseIndex > index; falseIndex--)
@@ -329,8 +329,8 @@ internal class ControlFlowRestructurer
 								statement1.FalseStatements.Insert(0, statements[falseIndex]);
 								statements.RemoveAt(falseIndex);
 							}
-							this.Simplify1(statement1.TrueStatements);
-							this.Simplify1(statement1.FalseStatements);
+							this.Restructure(statement1.TrueStatements);
+							this.Restructure(statement1.FalseStatements);
 							break;
 						}
 					}
@@ -352,15 +352,15 @@ internal class ControlFlowRestructurer
 					GotoStatement statement = statement2.TrueStatements[statement2.TrueStatements.Count - 1] as GotoStatement;
 					if (statement != null && labeledStatement == statement.Label)
 					{
-						_blocks.RemoveGoto(statement);
+						_labels.RemoveGoto(statement);
 						statement2.TrueStatements.RemoveAt(statement2.TrueStatements.Count - 1);
 						for (int trueIndex = statement1.TrueStatements.Count - 1; trueIndex > 0; trueIndex--)
 						{
 							statement2.FalseStatements.Insert(0, statement1.TrueStatements[trueIndex]);
 							statement1.TrueStatements.RemoveAt(trueIndex);
 						}
-						this.Simplify1(statement2.TrueStatements);
-						this.Simplify1(statement2.FalseStatements);
+						this.Restructure(statement2.TrueStatements);
+						this.Restructure(statement2.FalseStatements);
 					}
 				}
 			}
@@ -380,7 +380,7 @@ internal class ControlFlowRestructurer
 			{
 				GotoStatement gotoStatement = statements[index] as GotoStatement;
 				LabeledStatement labeledStatement = statements[index + 1] as LabeledStatement;
-				if (gotoStatement != null && labeledStatement != null && _blocks.GetGotos(labeledStatement).Length == 1)
+				if (gotoStatement != null && labeledStatement != null && _labels.GetGotos(labeledStatement).Length == 1)
 				{
 					for (int nestedIndex = index + 2; nestedIndex < statements.Count; nestedIndex++)
 					{
@@ -390,15 +390,15 @@ internal class ControlFlowRestructurer
 							if (lastLabeledStatement != null)
 							{
 								ConditionStatement condition = lastLabeledStatement.Statement as ConditionStatement;
-								if (_blocks.GetGotos(lastLabeledStatement).Length != 1 || lastLabeledStatement != gotoStatement.Label || condition == null || condition.TrueStatements.Count != 1 || condition.FalseStatements.Count != 0)
+								if (_labels.GetGotos(lastLabeledStatement).Length != 1 || lastLabeledStatement != gotoStatement.Label || condition == null || condition.TrueStatements.Count != 1 || condition.FalseStatements.Count != 0)
 									break;
 
 								GotoStatement nestedGotoStatement = condition.TrueStatements[0] as GotoStatement;
 								if (nestedGotoStatement == null || nestedGotoStatement.Label != labeledStatement)
 									break;
 
-								_blocks.RemoveGoto(gotoStatement);
-								_blocks.RemoveGoto(nestedGotoStatement);
+								_labels.RemoveGoto(gotoStatement);
+								_labels.RemoveGoto(nestedGotoStatement);
 
 								IterationStatement iteration = new IterationStatement();
 								iteration.TestExpression = condition.Condition;
@@ -414,7 +414,7 @@ internal class ControlFlowRestructurer
 								}
 
 								statements[index] = iteration;
-								this.Simplify1(iteration.Statements);
+								this.Restructure(iteration.Statements);
 							}
 						}
 					}
@@ -426,20 +426,20 @@ internal class ControlFlowRestructurer
 		// condition tests.
 		for (int index = 0; index < statements.Count - 1; index++)
 		{
-			IterationStatement iterationStatement1 = statements[index + 1] as IterationStatement;
-			if (iterationStatement1 != null && iterationStatement1.InitStatement == null && iterationStatement1.IncrementStatement == null && iterationStatement1.Statements.Count > 0)
+			IterationStatement iterationStatement = statements[index + 1] as IterationStatement;
+			if (iterationStatement != null && iterationStatement.InitStatement == null && iterationStatement.IncrementStatement == null && iterationStatement.Statements.Count > 0)
 			{
 				AssignStatement assignStatement1 = statements[index] as AssignStatement;
-				AssignStatement assignStatement2 = iterationStatement1.Statements[iterationStatement1.Statements.Count - 1] as AssignStatement;
+				AssignStatement assignStatement2 = iterationStatement.Statements[iterationStatement.Statements.Count - 1] as AssignStatement;
 				if (assignStatement1 != null && assignStatement2 != null)
 				{
 					VariableReferenceExpression leftReference1 = assignStatement1.Left as VariableReferenceExpression;
 					VariableReferenceExpression leftReference2 = assignStatement2.Left as VariableReferenceExpression;
 					if (leftReference1 != null && leftReference2 != null && leftReference1.Variable == leftReference2.Variable)
 					{
-						iterationStatement1.IncrementStatement = assignStatement2;
-						iterationStatement1.Statements.RemoveAt(iterationStatement1.Statements.Count - 1);
-						iterationStatement1.InitStatement = assignStatement1;
+						iterationStatement.IncrementStatement = assignStatement2;
+						iterationStatement.Statements.RemoveAt(iterationStatement.Statements.Count - 1);
+						iterationStatement.InitStatement = assignStatement1;
 						statements.RemoveAt(index);
 					}
 				}
@@ -459,10 +459,10 @@ internal class ControlFlowRestructurer
 			TryCatchFinallyStatement tryCatch = this.GetStatement(statements, index) as TryCatchFinallyStatement;
 			if (tryCatch != null)
 			{
-				this.Simplify1(tryCatch.TryStatements);
-				this.Simplify1(tryCatch.FinallyStatements);
+				this.Restructure(tryCatch.TryStatements);
+				this.Restructure(tryCatch.FinallyStatements);
 				foreach (CatchClause clause in tryCatch.CatchClauses)
-					this.Simplify1(clause.Statements);
+					this.Restructure(clause.Statements);
 
 				if (index + 1 < statements.Count)
 				{
@@ -475,7 +475,7 @@ internal class ControlFlowRestructurer
 							GotoStatement gotoStatement = tryCatch.TryStatements[statementIndex] as GotoStatement;
 							if (gotoStatement != null && gotoStatement.Label == statement)
 							{
-								_blocks.RemoveGoto(gotoStatement);
+								_labels.RemoveGoto(gotoStatement);
 								tryCatch.TryStatements.RemoveAt(statementIndex);
 							}
 						}
@@ -488,7 +488,7 @@ internal class ControlFlowRestructurer
 								GotoStatement gotoStatement = clause.Statements[statementIndex] as GotoStatement;
 								if (gotoStatement != null && gotoStatement.Label == statement)
 								{
-									_blocks.RemoveGoto(gotoStatement);
+									_labels.RemoveGoto(gotoStatement);
 									clause.Statements.RemoveAt(statementIndex);
 								}
 							}
@@ -500,7 +500,7 @@ internal class ControlFlowRestructurer
 							GotoStatement gotoStatement = tryCatch.FinallyStatements[statementIndex] as GotoStatement;
 							if (gotoStatement != null && gotoStatement.Label == statement)
 							{
-								_blocks.RemoveGoto(gotoStatement);
+								_labels.RemoveGoto(gotoStatement);
 								tryCatch.FinallyStatements.RemoveAt(statementIndex);
 							}
 						}
@@ -522,7 +522,7 @@ internal class ControlFlowRestructurer
 			LabeledStatement labeledStatement = statements[index + 1] as LabeledStatement;
 			if (gotoStatement != null && labeledStatement != null && gotoStatement.Label == labeledStatement)
 			{
-				_blocks.RemoveGoto(gotoStatement);
+				_labels.RemoveGoto(gotoStatement);
 				LabeledStatement outerStatement = statements[index] as LabeledStatement;
 				if (outerStatement != null)
 					outerStatement.Statement = null;
@@ -537,7 +537,7 @@ internal class ControlFlowRestructurer
 		for (int index = statements.Count - 1; index >= 0; index--)
 		{
 			LabeledStatement labeledStatement = statements[index] as LabeledStatement;
-			if (labeledStatement != null && _blocks.GetGotos(labeledStatement).Length == 0)
+			if (labeledStatement != null && _labels.GetGotos(labeledStatement).Length == 0)
 			{
 				if (labeledStatement.Statement != null)
 					statements[index] = labeledStatement.Statement;
@@ -557,12 +557,12 @@ internal class ControlFlowRestructurer
 	{
 		for (int index = 0; index < statements.Count; index++)
 		{
-			SwitchStatement swichStatement = this.GetStatement(statements, index) as SwitchStatement;
-			if (swichStatement != null)
+			SwitchStatement switchStatement = this.GetStatement(statements, index) as SwitchStatement;
+			if (switchStatement != null)
 			{
-				for (int nestedIndex = 0; nestedIndex < swichStatement.Cases.Count; nestedIndex++)
+				for (int nestedIndex = 0; nestedIndex < switchStatement.Cases.Count; nestedIndex++)
 				{
-					SwitchCase switchCase = swichStatement.Cases[nestedIndex];
+					SwitchCase switchCase = switchStatement.Cases[nestedIndex];
 					if (switchCase.Statements.Count == 1)
 					{
 						GotoStatement statement = switchCase.Statements[0] as GotoStatement;
@@ -579,7 +579,7 @@ internal class ControlFlowRestructurer
 									{
 										if (lastLabeledStatement == statement.Label)
 										{
-											if (_blocks.GetGotos(lastLabeledStatement).Length == 1)
+											if (_labels.GetGotos(lastLabeledStatement).Length == 1)
 											{
 												for (int targetIndex = lastIndex + 1; targetIndex < statements.Count; targetIndex++)
 												{
@@ -591,7 +591,7 @@ internal class ControlFlowRestructurer
 													MethodReturnStatement targetReturnStatement = statements[targetIndex] as MethodReturnStatement;
 													if (targetGotoStatement != null || targetReturnStatement != null)
 													{
-														_blocks.RemoveGoto(statement);
+														_labels.RemoveGoto(statement);
 														switchCase.Statements.Clear();
 
 														for (int statementIndex = targetIndex; statementIndex >= lastIndex; statementIndex--)
