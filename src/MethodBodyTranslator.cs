@@ -688,7 +688,7 @@ internal class MethodBodyTranslator {
                 // 
                 // ldlen
                 // 
-                return this.TranslateMethodCall(((MethodBase)(this.GetDotNetType("System.Array").GetMethod("get_Length"))));
+                return this.TranslateMethodCall(this.GetDotNetType("System.Array").GetMethod("get_Length"));
             }
             case 143:
             {
@@ -1272,7 +1272,7 @@ internal class MethodBodyTranslator {
                     // 
                     // cpobj
                     // 
-                    return this.TranslateInitObjectStatement();
+                    return this.TranslateCopyObjectStatement();
                 }
                 case 40:
                 case 111:
@@ -1304,8 +1304,7 @@ internal class MethodBodyTranslator {
                     // 
                     // throw
                     // 
-                    Expression exception = this.m_stack.Pop();
-                    return new ThrowExceptionStatement(exception);
+                    return new ThrowExceptionStatement(this.m_stack.Pop());
                 }
                 case 125:
                 {
@@ -1313,14 +1312,14 @@ internal class MethodBodyTranslator {
                     // stfld
                     // 
                     Expression value = this.m_stack.Pop();
-                    return new AssignStatement(this.TranslateMember(((MemberInfo)(((FieldInfo)(instruction.Operand))))), value);
+                    return new AssignStatement(this.TranslateMember(((FieldInfo)(instruction.Operand))), value);
                 }
                 case 128:
                 {
                     // 
                     // stsfld
                     // 
-                    return new AssignStatement(this.TranslateMember(((MemberInfo)(((FieldInfo)(instruction.Operand))))), this.m_stack.Pop());
+                    return new AssignStatement(this.TranslateMember(((FieldInfo)(instruction.Operand))), this.m_stack.Pop());
                 }
                 case 129:
                 {
@@ -1392,7 +1391,7 @@ internal class MethodBodyTranslator {
                     // then reusing the plain target = value assignment.
                     this.m_stack.Push(target);
                     this.m_stack.Push(new PrimitiveExpression(this.DefaultValue(target)));
-                    return this.TranslateArrayAssign();
+                    return this.TranslateAssign();
                 }
                 case 65050:
                 {
@@ -1428,8 +1427,8 @@ internal class MethodBodyTranslator {
         }
     }
     
-    private object DefaultValue(Expression right) {
-        System.Type type = right.GetExpressionType(this.m_method);
+    private object DefaultValue(Expression expression) {
+        System.Type type = expression.GetExpressionType(this.m_method);
         // Boolean is tested first because it is itself a value type and would otherwise map to 0.
         if ((type == this.GetDotNetType("System.Boolean"))) {
             return false;
@@ -1487,13 +1486,13 @@ internal class MethodBodyTranslator {
         }
     }
     
-    private Statement TranslateArrayAssign() {
+    private Statement TranslateAssign() {
         Expression value = this.m_stack.Pop();
         Expression target = this.m_stack.Pop();
         return new AssignStatement(target, value);
     }
     
-    private Statement TranslateInitObjectStatement() {
+    private Statement TranslateCopyObjectStatement() {
         // The source address is on top of the stack and the destination below it. Both are
         // dereferenced, so the copy reads as *dest = *src.
         Expression source = this.TranslateAddressDereference(this.m_stack.Pop());
@@ -1534,8 +1533,7 @@ internal class MethodBodyTranslator {
             condition.FalseExpression = this.m_stack.Pop();
             // The ?: is wrapped in an ExpressionStatement. TranslateConditionEnd later detects
             // this wrapper and merges it with the preceding condition.
-            ExpressionStatement statement = new ExpressionStatement(condition);
-            return statement;
+            return new ExpressionStatement(condition);
         }
         return this.m_labels.CreateGoto(offset);
     }
@@ -1750,7 +1748,7 @@ internal class MethodBodyTranslator {
         return this.TranslateArgument(parameters[index]);
     }
     
-    private Statement TranslateBinaryOperator(BinaryOperatorType type, int length, int offset, bool signed, bool unordered) {
+    private Statement TranslateBinaryOperator(BinaryOperatorType type, int length, int offset, bool shortForm, bool unordered) {
         if ((length == 2)) {
             Expression right = this.m_stack.Pop();
             Expression left = this.m_stack.Pop();
@@ -1779,8 +1777,7 @@ internal class MethodBodyTranslator {
     }
     
     private Expression TranslateUnaryOperator(UnaryOperatorType type) {
-        Expression operand = this.m_stack.Pop();
-        return new UnaryOperatorExpression(type, operand);
+        return new UnaryOperatorExpression(type, this.m_stack.Pop());
     }
     
     private Expression TranslateBinaryOperator(BinaryOperatorType type) {
@@ -1812,8 +1809,7 @@ internal class MethodBodyTranslator {
         // Instance members pop their receiver, which must have been pushed before the member's
         // arguments were popped.
         if ((((method != null) && method.IsStatic) || ((field != null) && field.IsStatic))) {
-            TypeReferenceExpression typeReference = new TypeReferenceExpression(this.TranslateType(info.DeclaringType));
-            return typeReference;
+            return new TypeReferenceExpression(this.TranslateType(info.DeclaringType));
         }
         else {
             // 
@@ -1824,8 +1820,7 @@ internal class MethodBodyTranslator {
             // Access through this to a member declared on another type is shown as base. This also
             // applies to members inherited without override.
             if (((thisReference != null) && (info.DeclaringType != this.m_method.DeclaringType))) {
-                BaseReferenceExpression baseReference = new BaseReferenceExpression();
-                return baseReference;
+                return new BaseReferenceExpression();
             }
             else {
                 return target;
@@ -1834,13 +1829,11 @@ internal class MethodBodyTranslator {
     }
     
     private Expression TranslateAddressOf(Expression expression) {
-        AddressOfExpression addressOf = new AddressOfExpression(expression);
-        return addressOf;
+        return new AddressOfExpression(expression);
     }
     
     private Expression TranslateAddressDereference(Expression expression) {
-        AddressDereferenceExpression dereference = new AddressDereferenceExpression(expression);
-        return dereference;
+        return new AddressDereferenceExpression(expression);
     }
     
     private Instruction FetchNextInstruction() {
@@ -2129,7 +2122,7 @@ internal class MethodBodyTranslator {
         private System.Reflection.ParameterInfo[] m_parameters;
         private System.Collections.Hashtable m_types = new System.Collections.Hashtable();
         private System.Collections.ArrayList m_locals = new System.Collections.ArrayList();
-        private System.Collections.ArrayList m_used = new System.Collections.ArrayList();
+        private System.Collections.ArrayList m_excluded = new System.Collections.ArrayList();
         
         public LocalVariables(Type[] locals, System.Reflection.ParameterInfo[] parameters, MethodBodyTranslator translator) {
             this.m_translator = translator;
@@ -2149,7 +2142,7 @@ internal class MethodBodyTranslator {
             // A name is drawn until it does not collide with a parameter name. Each draw bumps the
             // prefix counter, so a clash with a parameter named num1 yields num2.
             do {
-                variable.Name = this.CreateTypeName(type);
+                variable.Name = this.CreateVariableName(type);
             }
             while (this.IsNameAvailable(variable.Name, this.m_parameters) == false);
             this.m_locals.Add(variable);
@@ -2165,7 +2158,7 @@ internal class MethodBodyTranslator {
             return true;
         }
         
-        private string CreateTypeName(Type type) {
+        private string CreateVariableName(Type type) {
             // The lookup table is filled once and shared through LookupTables.
             if ((LookupTables.NameLookup == null)) {
                 System.Collections.Hashtable lookup = new System.Collections.Hashtable(20, 0.5f);
@@ -2257,8 +2250,8 @@ internal class MethodBodyTranslator {
         }
         
         public void ExcludeVariable(VariableDeclarationStatement variable) {
-            if ((this.m_used.Contains(variable) == false)) {
-                this.m_used.Add(variable);
+            if ((this.m_excluded.Contains(variable) == false)) {
+                this.m_excluded.Add(variable);
             }
         }
         
@@ -2274,9 +2267,9 @@ internal class MethodBodyTranslator {
             get {
                 StatementCollection statements = new StatementCollection();
                 foreach (VariableDeclarationStatement variable in this.m_locals) {
-                    // Declarations marked used by ExcludeVariable are left out. The rest are
+                    // Declarations marked excluded by ExcludeVariable are left out. The rest are
                     // returned in reverse order.
-                    if ((this.m_used.Contains(variable) == false)) {
+                    if ((this.m_excluded.Contains(variable) == false)) {
                         statements.Insert(0, variable);
                     }
                 }
