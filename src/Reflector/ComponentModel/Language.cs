@@ -183,12 +183,12 @@ namespace Reflector.ComponentModel
 
 		protected void ParameterDefaultValue(IFormatter formatter, ParameterInfo parameterInfo)
 		{
-			object foo = Missing.Value;
+			object defaultValue = Missing.Value;
 			try
 			{
 				// Reading DefaultValue can throw for some metadata. Any failure is swallowed and
 				// treated the same as having no default.
-				foo = parameterInfo.DefaultValue;
+				defaultValue = parameterInfo.DefaultValue;
 			}
 			catch
 			{
@@ -197,10 +197,10 @@ namespace Reflector.ComponentModel
 			// A null default is written with the language's null keyword. If there is no default,
 			// or reading it failed, " = ?" is written rather than nothing, which marks the default
 			// as unknown.
-			if ((foo == null) || (foo is Missing))
+			if ((defaultValue == null) || (defaultValue is Missing))
 			{
 				formatter.Write(" = ");
-				if (foo == null)
+				if (defaultValue == null)
 				{
 					WriteNull(formatter);
 				}
@@ -211,14 +211,14 @@ namespace Reflector.ComponentModel
 				return;
 			}
 			
-			string text = foo.ToString();
-			if (foo is string)
+			string text = defaultValue.ToString();
+			if (defaultValue is string)
 			{
 				// Unlike field constants, parameter string defaults are quoted without escaping,
 				// and a NUL char gets no special treatment.
 				text = "\"" + text + "\"";
 			}
-			else if (foo is char)
+			else if (defaultValue is char)
 			{
 				text = "'" + text + "'";
 			}
@@ -295,16 +295,16 @@ namespace Reflector.ComponentModel
 				Array.Sort(lPropertyInfo, comparer);
 				Array.Sort(lFieldInfo, comparer);
 
-				ArrayList foo = new ArrayList();
+				ArrayList sortedMembers = new ArrayList();
 				// The sorted listing follows a fixed order: events, constructors, methods,
 				// properties, then fields. Each group is alphabetised by the comparer. Changing
 				// the AddRange order changes the order of the written output.
-				foo.AddRange(lEventInfo);
-				foo.AddRange(lConstructorInfo);
-				foo.AddRange(lMethodInfo);
-				foo.AddRange(lPropertyInfo);
-				foo.AddRange(lFieldInfo);
-				members = (MemberInfo[]) foo.ToArray(typeof(MemberInfo));
+				sortedMembers.AddRange(lEventInfo);
+				sortedMembers.AddRange(lConstructorInfo);
+				sortedMembers.AddRange(lMethodInfo);
+				sortedMembers.AddRange(lPropertyInfo);
+				sortedMembers.AddRange(lFieldInfo);
+				members = (MemberInfo[]) sortedMembers.ToArray(typeof(MemberInfo));
 			}
 			else
 			{
@@ -868,8 +868,7 @@ namespace Reflector.ComponentModel
 
 		protected virtual void WriteUnaryOperator(IFormatter formatter, UnaryOperatorType operatorType)
 		{
-			UnaryOperatorType key = operatorType;
-			switch (key)
+			switch (operatorType)
 			{
 				case UnaryOperatorType.Not:
 				{
@@ -892,8 +891,7 @@ namespace Reflector.ComponentModel
 
 		protected virtual void WriteBinaryOperator(IFormatter formatter, BinaryOperatorType operatorType)
 		{
-			BinaryOperatorType key = operatorType;
-			switch (key)
+			switch (operatorType)
 			{
 				case BinaryOperatorType.Add:
 				{
