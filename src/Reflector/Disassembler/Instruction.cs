@@ -53,8 +53,7 @@ namespace Reflector.Disassembler
                     case OperandType.InlineType:
                         // For a constructor, methodBase is not a MethodInfo, so null is passed
                         // here.
-                        object resolved = this.moduleReader.ResolveToken((int) this.operand, this.methodBase.DeclaringType, this.methodBase as MethodInfo);
-                        return resolved;
+                        return this.moduleReader.ResolveToken((int) this.operand, this.methodBase.DeclaringType, this.methodBase as MethodInfo);
                 }
                 return this.operand;
             }

@@ -14,7 +14,7 @@ namespace Reflector.Library
 		StringBuilder _Properties = new StringBuilder();
 		bool _AllowProperties = true;
 		Hashtable _Objects = new Hashtable();
-		int _Event = 0;
+		int _ObjectCount = 0;
 
 		public string ToHtml()
 		{
@@ -72,7 +72,7 @@ namespace Reflector.Library
 			this._Code.Append("<a ");
 			if (reference != null)
 			{
-				this._Code.Append("href=\"" + this._Add(reference) + "\" ");
+				this._Code.Append("href=\"" + this.AddObject(reference) + "\" ");
 			}
 			// The tooltip is encoded, so its quotes and angle brackets stay inside the attribute.
 			this._Code.Append("title=\"" + WebUtility.HtmlEncode(toolTip) + "\">" + text.Replace("<", "&lt;").Replace(">", "&gt;") + "</a>");
@@ -104,10 +104,10 @@ namespace Reflector.Library
 		/// Each reference gets a new counter-based key, so the same object written twice yields two
 		/// links, such as urn:object:1 and urn:object:2.
 		/// </summary>
-		private string _Add(object reference)
+		private string AddObject(object reference)
 		{
-			this._Event++;
-			string text = "urn:object:" + this._Event;
+			this._ObjectCount++;
+			string text = "urn:object:" + this._ObjectCount;
 			this._Objects[text] = reference;
 			return text;
 		}
