@@ -6,9 +6,9 @@ using System.Reflection.Emit;
 /// </summary>
 internal class LookupTables
 {
-	internal static Hashtable NameLookup;
+	internal static Hashtable VariablePrefixKinds;
 
-	internal static Hashtable KeyRegistry;
+	internal static Hashtable DocumentationTagKinds;
 
 	internal static Hashtable ValueIndex;
 }

@@ -2160,7 +2160,7 @@ internal class MethodBodyTranslator {
         
         private string CreateVariableName(Type type) {
             // The lookup table is filled once and shared through LookupTables.
-            if ((LookupTables.NameLookup == null)) {
+            if ((LookupTables.VariablePrefixKinds == null)) {
                 System.Collections.Hashtable lookup = new System.Collections.Hashtable(20, 0.5f);
                 lookup.Add("int", 0);
                 lookup.Add("uint", 1);
@@ -2172,7 +2172,7 @@ internal class MethodBodyTranslator {
                 lookup.Add("char", 7);
                 lookup.Add("string", 8);
                 lookup.Add("object", 9);
-                LookupTables.NameLookup = lookup;
+                LookupTables.VariablePrefixKinds = lookup;
             }
             string typeName = type.Name;
             string prefix = string.Empty;
@@ -2209,7 +2209,7 @@ internal class MethodBodyTranslator {
             // 
             // Convert common dotnet type names.
             // 
-            object kind = LookupTables.NameLookup[prefix];
+            object kind = LookupTables.VariablePrefixKinds[prefix];
             if ((kind != null)) {
                 switch (((int)(kind))) {
                     case 0:

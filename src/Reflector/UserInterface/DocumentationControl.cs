@@ -212,7 +212,7 @@ namespace Reflector.UserInterface
                 // The name-to-kind table is built once and then cached in a shared static, so
                 // later calls reuse it; the integer values must stay in step with the TagKind
                 // enum.
-                if (LookupTables.KeyRegistry == null)
+                if (LookupTables.DocumentationTagKinds == null)
                 {
                     // root
                     Hashtable namesArray = new Hashtable(36, 0.5f);
@@ -238,7 +238,7 @@ namespace Reflector.UserInterface
                     namesArray.Add("seealso", (int)TagKind.seealso);
                     namesArray.Add("note", (int)TagKind.note);
                     namesArray.Add("list", (int)TagKind.list);
-                    LookupTables.KeyRegistry = namesArray;
+                    LookupTables.DocumentationTagKinds = namesArray;
                 }
 
                 foreach (XmlNode node in nodes)
@@ -249,7 +249,7 @@ namespace Reflector.UserInterface
                         string name = element.Name;
                         // Element names are case-sensitive here, so "Summary" does not match and
                         // is silently dropped.
-                        object kind = LookupTables.KeyRegistry[name];
+                        object kind = LookupTables.DocumentationTagKinds[name];
                         if (kind != null)
                         {
                             switch ((TagKind)(int)kind)
