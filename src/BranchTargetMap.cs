@@ -22,8 +22,7 @@ internal class BranchTargetMap
             // For these opcode values the operand is cast to a single int target offset.
             if ((code >= 43) && (code <= 68) || ((code == 222) || (code == 221)))
             {
-                int offset = (int)instruction.Operand;
-                this.AddLabel(offset);
+                this.AddLabel((int)instruction.Operand);
             }
             if (code == 69)
             {
