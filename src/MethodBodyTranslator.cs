@@ -25,7 +25,7 @@ internal class MethodBodyTranslator {
         }
     }
     
-    public BranchTargetMap FlowGraph {
+    public BranchTargetMap Labels {
         get {
             return this.m_labels;
         }

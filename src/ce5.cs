@@ -609,7 +609,7 @@ internal class DecompilerCommand
 						// A method yields either a MethodInfo or a ConstructorInfo declaration;
 						// any other MethodBase writes nothing.
 						MethodBodyTranslator					translator			= new MethodBodyTranslator(method, body);
-						ControlFlowRestructurer					decompiler			= new ControlFlowRestructurer(method, translator.Statements, translator.FlowGraph);
+						ControlFlowRestructurer					decompiler			= new ControlFlowRestructurer(method, translator.Statements, translator.Labels);
 						MethodInfo								methodInfo			= method as MethodInfo;
 						if (methodInfo != null)
 						{

@@ -168,7 +168,7 @@ public class CSharpLanguageTests
 	{
 		MethodInfo method = typeof(CSharpFixtures.Square).GetMethod(name);
 		MethodBodyTranslator translator = new MethodBodyTranslator(method, new ModuleReader(method.Module, null).GetMethodBody(method));
-		ControlFlowRestructurer restructurer = new ControlFlowRestructurer(method, translator.Statements, translator.FlowGraph);
+		ControlFlowRestructurer restructurer = new ControlFlowRestructurer(method, translator.Statements, translator.Labels);
 		TextFormatter text = LanguageSite.Text();
 		this.language.MethodDeclaration(text, method, restructurer.GetStatements());
 		return text;

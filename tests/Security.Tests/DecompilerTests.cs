@@ -59,7 +59,7 @@ public class DecompilerTests
 		// Joined as the decompiler command joins them.
 		MethodBase method = typeof(MethodFixtures.Methods).GetMethod(name);
 		MethodBodyTranslator translator = new MethodBodyTranslator(method, body ?? ModuleReaderTests.Read(name));
-		return new ControlFlowRestructurer(method, translator.Statements, translator.FlowGraph).GetStatements();
+		return new ControlFlowRestructurer(method, translator.Statements, translator.Labels).GetStatements();
 	}
 
 	[Theory]

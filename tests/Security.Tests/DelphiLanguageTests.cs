@@ -74,7 +74,7 @@ public class DelphiLanguageTests
 	{
 		MethodInfo method = typeof(DelphiFixtures.Derived).GetMethod("Count");
 		MethodBodyTranslator translator = new MethodBodyTranslator(method, new ModuleReader(method.Module, null).GetMethodBody(method));
-		ControlFlowRestructurer restructurer = new ControlFlowRestructurer(method, translator.Statements, translator.FlowGraph);
+		ControlFlowRestructurer restructurer = new ControlFlowRestructurer(method, translator.Statements, translator.Labels);
 		TextFormatter formatter = LanguageSite.Text();
 		this.language.MethodDeclaration(formatter, method, restructurer.GetStatements());
 		Assert.Equal(new string[] {

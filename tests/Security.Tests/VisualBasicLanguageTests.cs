@@ -101,7 +101,7 @@ public class VisualBasicLanguageTests
 		// Joined as the decompiler command joins them.
 		MethodInfo method = typeof(VisualBasicFixtures.Circle).GetMethod("Grow");
 		MethodBodyTranslator translator = new MethodBodyTranslator(method, new ModuleReader(method.Module, null).GetMethodBody(method));
-		ControlFlowRestructurer decompiler = new ControlFlowRestructurer(method, translator.Statements, translator.FlowGraph);
+		ControlFlowRestructurer decompiler = new ControlFlowRestructurer(method, translator.Statements, translator.Labels);
 		TextFormatter formatter = LanguageSite.Text();
 		this.language.MethodDeclaration(formatter, method, decompiler.GetStatements());
 		string[] expected =
