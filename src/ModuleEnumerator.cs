@@ -9,7 +9,7 @@ using Reflector.Search;
 /// </summary>
 internal sealed class ModuleEnumerator : IMetaDataEnumerator
 {
-    private ArrayList _assemblies = new ArrayList();
+    private ArrayList _modules = new ArrayList();
     private int _currentIndex = -1;
 
     public ModuleEnumerator(Assembly[] assemblies)
@@ -25,14 +25,14 @@ internal sealed class ModuleEnumerator : IMetaDataEnumerator
 			{
 				ErrorReporter.ReportException(exception);
 			}
-            this._assemblies.AddRange(modules);
+            this._modules.AddRange(modules);
         }
         this.Reset();
     }
     
     public ModuleEnumerator(Module[] modules)
     {
-        this._assemblies.AddRange(modules);
+        this._modules.AddRange(modules);
         this.Reset();
     }
 
@@ -44,10 +44,10 @@ internal sealed class ModuleEnumerator : IMetaDataEnumerator
     public bool MoveNext()
     {
         // The index stops at Count, so calls after the end keep returning false.
-        if (this._currentIndex < this._assemblies.Count)
+        if (this._currentIndex < this._modules.Count)
         {
             this._currentIndex++;
-            return (this._currentIndex < this._assemblies.Count);
+            return (this._currentIndex < this._modules.Count);
         }
         return false;
     }
@@ -56,7 +56,7 @@ internal sealed class ModuleEnumerator : IMetaDataEnumerator
     {
         get
         {
-            return this._assemblies[this._currentIndex];
+            return this._modules[this._currentIndex];
         }
     }
 
@@ -64,13 +64,13 @@ internal sealed class ModuleEnumerator : IMetaDataEnumerator
 	{
 		get 
 		{
-			if (_currentIndex < 0 || this._assemblies.Count == 0)
+			if (_currentIndex < 0 || this._modules.Count == 0)
 			{
 				return 0;
 			}
 			// Counts modules before the current one. At index 3 of 4 it reports 75, so it never
 			// reaches 100.
-			return (_currentIndex * 100) / this._assemblies.Count;
+			return (_currentIndex * 100) / this._modules.Count;
 		}
 	}
 }

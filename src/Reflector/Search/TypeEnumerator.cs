@@ -7,12 +7,12 @@ namespace Reflector.Search
 {
 	public sealed class TypeEnumerator : IMetaDataEnumerator
 	{
-		private IMetaDataEnumerator _assemblyEnumerator = null;
+		private IMetaDataEnumerator _moduleEnumerator = null;
 		private IEnumerator _typeEnumerator = null;
 
 		public TypeEnumerator(Assembly[] assemblies)
 		{
-			this._assemblyEnumerator = new ModuleEnumerator(assemblies);
+			this._moduleEnumerator = new ModuleEnumerator(assemblies);
 			this.Reset();
 		}
 		
@@ -23,12 +23,12 @@ namespace Reflector.Search
 		public TypeEnumerator(Module rootModule)
 		{
 			Module[] modules = new Module[] { rootModule };
-			this._assemblyEnumerator = new ModuleEnumerator(modules);			
+			this._moduleEnumerator = new ModuleEnumerator(modules);			
 		}
 
 		public void Reset()
 		{
-			this._assemblyEnumerator.Reset();
+			this._moduleEnumerator.Reset();
 			this._typeEnumerator = null;
 		}
 
@@ -37,11 +37,11 @@ namespace Reflector.Search
 			// Modules with no types are skipped.
 			while (this._typeEnumerator == null || !this._typeEnumerator.MoveNext())
 			{
-				if (!this._assemblyEnumerator.MoveNext())
+				if (!this._moduleEnumerator.MoveNext())
 				{
 					return false;
 				}
-				Module module = (Module) this._assemblyEnumerator.Current;
+				Module module = (Module) this._moduleEnumerator.Current;
 
 				Type[] types = new Type[] {};
 				try
@@ -80,7 +80,7 @@ namespace Reflector.Search
 		{
 			get 
 			{
-				return this._assemblyEnumerator.Progress;
+				return this._moduleEnumerator.Progress;
 			}
 		}
 	}
