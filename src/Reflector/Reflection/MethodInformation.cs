@@ -14,10 +14,10 @@ namespace Reflector.Reflection
 		/// One-entry caches of the last declaring type's properties and events, so repeated checks
 		/// on one type query reflection once; not thread-safe.
 		/// </summary>
-		static Type m_method = null;
+		static Type m_propertiesType = null;
 		static PropertyInfo[] m_properties = null;
 
-		static Type m_event = null;
+		static Type m_eventsType = null;
 		static EventInfo[] m_events = null;
 		
 		private MethodInformation()
@@ -34,14 +34,14 @@ namespace Reflector.Reflection
 				if (properties == null)
 				{
 					if (methodInfo.DeclaringType == null) return false;
-					if (methodInfo.DeclaringType != m_method)
+					if (methodInfo.DeclaringType != m_propertiesType)
 					{
-						m_method = methodInfo.DeclaringType;
+						m_propertiesType = methodInfo.DeclaringType;
 						m_properties = new PropertyInfo[0];
 						
 						try
 						{
-							m_properties = m_method.GetProperties(BindingFlags.Instance | BindingFlags.Public | BindingFlags.Static | BindingFlags.NonPublic);
+							m_properties = m_propertiesType.GetProperties(BindingFlags.Instance | BindingFlags.Public | BindingFlags.Static | BindingFlags.NonPublic);
 						}
 						catch (Exception exception)
 						{
@@ -78,14 +78,14 @@ namespace Reflector.Reflection
 				if (events == null)
 				{
 					if (methodInfo.DeclaringType == null) return false;
-					if (methodInfo.DeclaringType != m_event)
+					if (methodInfo.DeclaringType != m_eventsType)
 					{
-						m_event = methodInfo.DeclaringType;
+						m_eventsType = methodInfo.DeclaringType;
 						m_events = new EventInfo[0];
 
 						try
 						{
-							m_events = m_event.GetEvents(BindingFlags.Instance | BindingFlags.Public | BindingFlags.Static | BindingFlags.NonPublic);
+							m_events = m_eventsType.GetEvents(BindingFlags.Instance | BindingFlags.Public | BindingFlags.Static | BindingFlags.NonPublic);
 						}
 						catch (Exception exception)
 						{
