@@ -51,7 +51,7 @@ internal sealed class AssemblyCollection : IAssemblyCollection, ICollection, IEn
 		this._Assemblies.CopyTo(array, index);
 	}
 
-	public void CopyTo3(IAssembly[] array, int index)
+	public void CopyTo(IAssembly[] array, int index)
 	{
 		this._Assemblies.CopyTo(array, index);
 	}

@@ -121,7 +121,7 @@ internal class BookmarkManager : IBookmarkManager
 			this._Bookmarks.CopyTo(array, index);
 		}
 
-		public void CopyTo2(string[] array, int index)
+		public void CopyTo(string[] array, int index)
 		{
 			this._Bookmarks.CopyTo(array, index);
 		}
