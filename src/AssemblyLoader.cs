@@ -62,16 +62,14 @@ internal class AssemblyLoader : IAssemblyLoader, IAssemblyProvider
 	public IAssembly LoadAssembly(string assemblyName)
 	{
 		AssemblyEntry assemblyEntry = new AssemblyEntry(assemblyName);
-		IAssembly assemblyInstance = this._LoadAssembly(assemblyEntry);
-		return assemblyInstance;
+		return this._LoadAssembly(assemblyEntry);
 	}
 
 	public IAssembly LoadAssemblyFile(string location)
 	{
 		// The second argument only selects the location constructor; the value itself is not used.
 		AssemblyEntry assemblyEntry = new AssemblyEntry(location, ".");
-		IAssembly assemblyInstance = this._LoadAssembly(assemblyEntry);
-		return assemblyInstance;
+		return this._LoadAssembly(assemblyEntry);
 	}
 
 	public void UnloadAssembly(IAssembly assemblyInstance)
