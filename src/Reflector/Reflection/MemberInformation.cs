@@ -237,8 +237,7 @@ namespace Reflector.Reflection
 				}
 				// A field whose type is its own declaring enum is an enum value and gets its own
 				// icon base without a static offset.
-				isDelegate = (fieldInfo.DeclaringType == fieldInfo.FieldType && fieldInfo.DeclaringType.IsEnum);
-				if (isDelegate)
+				if (fieldInfo.DeclaringType == fieldInfo.FieldType && fieldInfo.DeclaringType.IsEnum)
 				{
 					return 84 + fieldIndex;
 				}
