@@ -121,7 +121,7 @@ internal class ApplicationHost : System.IServiceProvider {
             this.viewCommandManager.AddCommand(new MemberReferencesCommand(), "M&ember References", null, System.Windows.Forms.Keys.Shift | System.Windows.Forms.Keys.F4);
 
             this.toolsCommandManager = new CommandManager(this);
-            this.toolsCommandManager.AddCommand(new DefaultNodeCommand(), "&Disassembler", CommandBarImages.Image30, System.Windows.Forms.Keys.Control | System.Windows.Forms.Keys.D);
+            this.toolsCommandManager.AddCommand(new DisassemblerCommand(), "&Disassembler", CommandBarImages.Image30, System.Windows.Forms.Keys.Control | System.Windows.Forms.Keys.D);
             this.toolsCommandManager.AddCommand(new DecompilerCommand(), "Decom&piler", null, System.Windows.Forms.Keys.Space);
             this.toolsCommandManager.AddCommand(new OutlineCommand(), "&Outline", null, System.Windows.Forms.Keys.Space);
             this.toolsCommandManager.AddCommand(new CallTreeCommand(), "Call &Tree", null, System.Windows.Forms.Keys.Control | System.Windows.Forms.Keys.T);

@@ -95,7 +95,7 @@ internal class MethodNodeBase : MemberNode
     public override void Activate()
     {
         ICommandManager commandManager = (ICommandManager) (((TreeNodeBase) this).GetServiceProvider().GetService(typeof(ICommandManager)));
-        ICommand command = commandManager.FindCommand(typeof(DefaultNodeCommand));
+        ICommand command = commandManager.FindCommand(typeof(DisassemblerCommand));
         command.Execute();
     }
 }

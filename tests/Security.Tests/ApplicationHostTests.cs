@@ -64,7 +64,7 @@ public class ApplicationHostTests
 	{
 		using (ProgramFixture program = new ProgramFixture(guarded))
 		{
-			program.Get<ICommandManager>().FindCommand(typeof(DefaultNodeCommand)).Execute();
+			program.Get<ICommandManager>().FindCommand(typeof(DisassemblerCommand)).Execute();
 			HtmlFormatterViewer viewer = Driver.Find<CaptionPanel>(program.Window).Controls.OfType<HtmlFormatterViewer>().Single();
 			Assert.Equal("Disassembler", viewer.Parent.Text);
 			string text = Driver.Text(viewer);

@@ -16,7 +16,7 @@ using Reflector.UserInterface;
 /// The Disassembler: shows the IL instructions and exception clauses of the selected method or
 /// constructor, and follows the selection while its window is open.
 /// </summary>
-internal class DefaultNodeCommand : Command
+internal class DisassemblerCommand : Command
 {
 	HtmlFormatterViewer disassemblerView = null;
 	ISite activeSite = null;
