@@ -9,7 +9,7 @@ namespace HostInterop
 {
     /// <summary>IOleClientSite.</summary>
     [ComImport, Guid("00000118-0000-0000-C000-000000000046"), InterfaceType(ComInterfaceType.InterfaceIsIUnknown)]
-    public interface IClientSite
+    public interface IOleClientSite
     {
         [PreserveSig] int SaveObject();
         [PreserveSig] int GetMoniker(int assign, int whichMoniker, [MarshalAs(UnmanagedType.Interface)] out object moniker);
@@ -21,7 +21,7 @@ namespace HostInterop
 
     /// <summary>IOleWindow.</summary>
     [ComImport, Guid("00000114-0000-0000-C000-000000000046"), InterfaceType(ComInterfaceType.InterfaceIsIUnknown)]
-    public interface IHostWindowSite
+    public interface IOleWindow
     {
         [PreserveSig] int GetWindow(out IntPtr windowHandle);
         [PreserveSig] int ContextSensitiveHelp(int enterMode);
@@ -29,54 +29,54 @@ namespace HostInterop
 
     /// <summary>IOleInPlaceSite, which repeats the IOleWindow members it derives from.</summary>
     [ComImport, Guid("00000119-0000-0000-C000-000000000046"), InterfaceType(ComInterfaceType.InterfaceIsIUnknown)]
-    public interface IInPlaceSiteHost
+    public interface IOleInPlaceSite
     {
         [PreserveSig] int GetWindow(out IntPtr windowHandle);
         [PreserveSig] int ContextSensitiveHelp(int enterMode);
         [PreserveSig] int CanInPlaceActivate();
         [PreserveSig] int OnInPlaceActivate();
         [PreserveSig] int OnUIActivate();
-        [PreserveSig] int GetWindowContext([MarshalAs(UnmanagedType.Interface)] out IHostFrame frame, [MarshalAs(UnmanagedType.Interface)] out object doc, [Out] NativeRect rect, [Out] NativeRect clipRect, [In, Out] FrameInfo frameInfo);
+        [PreserveSig] int GetWindowContext([MarshalAs(UnmanagedType.Interface)] out IOleInPlaceFrame frame, [MarshalAs(UnmanagedType.Interface)] out object doc, [Out] RECT rect, [Out] RECT clipRect, [In, Out] OLEINPLACEFRAMEINFO frameInfo);
         [PreserveSig] int Scroll(object scrollExtant);
         [PreserveSig] int OnUIDeactivate(int undoable);
         [PreserveSig] int OnInPlaceDeactivate();
         [PreserveSig] int DiscardUndoState();
         [PreserveSig] int DeactivateAndUndo();
-        [PreserveSig] int OnPosRectChange(NativeRect rect);
+        [PreserveSig] int OnPosRectChange(RECT rect);
     }
 
     /// <summary>IOleInPlaceFrame, which repeats the IOleWindow and IOleInPlaceUIWindow members.</summary>
     [ComImport, Guid("00000116-0000-0000-C000-000000000046"), InterfaceType(ComInterfaceType.InterfaceIsIUnknown)]
-    public interface IHostFrame
+    public interface IOleInPlaceFrame
     {
         [PreserveSig] int GetWindow(out IntPtr windowHandle);
         [PreserveSig] int ContextSensitiveHelp(int enterMode);
-        [PreserveSig] int GetBorder(NativeRect border);
-        [PreserveSig] int RequestBorderSpace(NativeRect borderWidths);
-        [PreserveSig] int SetBorderSpace(NativeRect borderWidths);
-        [PreserveSig] int SetActiveObject(IKeyboardTranslator activeObject, [MarshalAs(UnmanagedType.LPWStr)] string name);
+        [PreserveSig] int GetBorder(RECT border);
+        [PreserveSig] int RequestBorderSpace(RECT borderWidths);
+        [PreserveSig] int SetBorderSpace(RECT borderWidths);
+        [PreserveSig] int SetActiveObject(IOleInPlaceActiveObject activeObject, [MarshalAs(UnmanagedType.LPWStr)] string name);
         [PreserveSig] int InsertMenus(IntPtr menuShared, object menuWidths);
         [PreserveSig] int SetMenu(IntPtr menu, IntPtr holeMenu, IntPtr activeObjectWindowHandle);
         [PreserveSig] int RemoveMenus(IntPtr menu);
         [PreserveSig] int SetStatusText([MarshalAs(UnmanagedType.LPWStr)] string text);
         [PreserveSig] int EnableModeless(bool fEnable);
-        [PreserveSig] int TranslateAccelerator(ref KeyMessage message, short id);
+        [PreserveSig] int TranslateAccelerator(ref MSG message, short id);
     }
 
     /// <summary>IDocHostUIHandler.</summary>
     [ComImport, Guid("BD3F23C0-D43E-11CF-893B-00AA00BDCE1A"), InterfaceType(ComInterfaceType.InterfaceIsIUnknown)]
-    public interface IHostCommandHandler
+    public interface IDocHostUIHandler
     {
-        [PreserveSig] int ShowContextMenu(int id, NativePoint point, [MarshalAs(UnmanagedType.Interface)] object commandTarget, [MarshalAs(UnmanagedType.Interface)] object dipatch);
-        [PreserveSig] int GetHostInfo([In, Out] HostInfo info);
-        [PreserveSig] int ShowUI(int dwID, IKeyboardTranslator activeObject, [MarshalAs(UnmanagedType.Interface)] object commandTarget, IHostFrame frame, [MarshalAs(UnmanagedType.Interface)] object doc);
+        [PreserveSig] int ShowContextMenu(int id, POINT point, [MarshalAs(UnmanagedType.Interface)] object commandTarget, [MarshalAs(UnmanagedType.Interface)] object dipatch);
+        [PreserveSig] int GetHostInfo([In, Out] DOCHOSTUIINFO info);
+        [PreserveSig] int ShowUI(int dwID, IOleInPlaceActiveObject activeObject, [MarshalAs(UnmanagedType.Interface)] object commandTarget, IOleInPlaceFrame frame, [MarshalAs(UnmanagedType.Interface)] object doc);
         [PreserveSig] int HideUI();
         [PreserveSig] int UpdateUI();
         [PreserveSig] int EnableModeless(bool fEnable);
         [PreserveSig] int OnDocWindowActivate(bool activate);
         [PreserveSig] int OnFrameWindowActivate(bool activate);
-        [PreserveSig] int ResizeBorder(NativeRect rect, [MarshalAs(UnmanagedType.Interface)] object doc, bool frameWindow);
-        [PreserveSig] int TranslateAccelerator(KeyMessage message, ref Guid group, int commandName);
+        [PreserveSig] int ResizeBorder(RECT rect, [MarshalAs(UnmanagedType.Interface)] object doc, bool frameWindow);
+        [PreserveSig] int TranslateAccelerator(MSG message, ref Guid group, int commandName);
         [PreserveSig] int GetOptionKeyPath([Out, MarshalAs(UnmanagedType.LPArray, ArraySubType = UnmanagedType.LPWStr, SizeConst = 1)] string[] path, int flags);
         [PreserveSig] int GetDropTarget([MarshalAs(UnmanagedType.Interface)] object dropSource, [MarshalAs(UnmanagedType.Interface)] out object dropTarget);
         [PreserveSig] int GetExternal([MarshalAs(UnmanagedType.IDispatch)] out object dispatch);
@@ -86,37 +86,37 @@ namespace HostInterop
 
     /// <summary>The browser object's IUnknown.</summary>
     [ComImport, Guid("00000000-0000-0000-C000-000000000046"), InterfaceType(ComInterfaceType.InterfaceIsIUnknown)]
-    public interface IEmbeddedObject
+    public interface IUnknown
     {
     }
 
     /// <summary>IOleObject.</summary>
     [ComImport, Guid("00000112-0000-0000-C000-000000000046"), InterfaceType(ComInterfaceType.InterfaceIsIUnknown)]
-    public interface IEmbeddedControl
+    public interface IOleObject
     {
-        void SetClientSite(IClientSite site);
+        void SetClientSite(IOleClientSite site);
         void Close(int saveOption);
-        void DoVerb(int verb, IntPtr message, IClientSite activeSite, int index, IntPtr hwndParent, NativeRect posRect);
+        void DoVerb(int verb, IntPtr message, IOleClientSite activeSite, int index, IntPtr hwndParent, RECT posRect);
     }
 
     /// <summary>IOleInPlaceObject.</summary>
     [ComImport, Guid("00000113-0000-0000-C000-000000000046"), InterfaceType(ComInterfaceType.InterfaceIsIUnknown)]
-    public interface IInPlaceObjectRects
+    public interface IOleInPlaceObject
     {
         void UIDeactivate();
-        void SetObjectRects(NativeRect pos, NativeRect clip);
+        void SetObjectRects(RECT pos, RECT clip);
     }
 
     /// <summary>IOleInPlaceActiveObject.</summary>
     [ComImport, Guid("00000117-0000-0000-C000-000000000046"), InterfaceType(ComInterfaceType.InterfaceIsIUnknown)]
-    public interface IKeyboardTranslator
+    public interface IOleInPlaceActiveObject
     {
-        [PreserveSig] int TranslateAccelerator(KeyMessage message);
+        [PreserveSig] int TranslateAccelerator(MSG message);
     }
 
     /// <summary>IWebBrowser2, called through dispatch.</summary>
     [ComImport, Guid("D30C1661-CDAF-11D0-8A3E-00C04FC9E26E"), InterfaceType(ComInterfaceType.InterfaceIsIDispatch)]
-    public interface IWebBrowser
+    public interface IWebBrowser2
     {
         [DispId(104)]
         void Navigate(string url, ref object flags, ref object targetFrameName, ref object postData, ref object headers);
@@ -127,15 +127,15 @@ namespace HostInterop
 
     /// <summary>IHTMLDocument2, called through dispatch; null until a page has loaded.</summary>
     [ComImport, Guid("332C4425-26CB-11D0-B483-00C04FD90119"), InterfaceType(ComInterfaceType.InterfaceIsIDispatch)]
-    public interface IHtmlDocument
+    public interface IHTMLDocument2
     {
         [DispId(1004)]
-        IHtmlElement Body { get; }
+        IHTMLElement Body { get; }
     }
 
     /// <summary>IHTMLElement, called through dispatch.</summary>
     [ComImport, Guid("3050F1FF-98B5-11CF-BB82-00AA00BDCE0B"), InterfaceType(ComInterfaceType.InterfaceIsIDispatch)]
-    public interface IHtmlElement
+    public interface IHTMLElement
     {
         [DispId(-2147417086)]
         string InnerHtml { set; }
@@ -158,7 +158,7 @@ namespace HostInterop
 
     /// <summary>MSG.</summary>
     [StructLayout(LayoutKind.Sequential)]
-    public class KeyMessage
+    public class MSG
     {
         public IntPtr Handle;
         public int Message;
@@ -171,7 +171,7 @@ namespace HostInterop
 
     /// <summary>POINT, passed by pointer as a class.</summary>
     [StructLayout(LayoutKind.Sequential)]
-    public class NativePoint
+    public class POINT
     {
         public int X;
         public int Y;
@@ -179,7 +179,7 @@ namespace HostInterop
 
     /// <summary>RECT.</summary>
     [StructLayout(LayoutKind.Sequential)]
-    public class NativeRect
+    public class RECT
     {
         public int Left;
         public int Top;
@@ -189,7 +189,7 @@ namespace HostInterop
 
     /// <summary>OLEINPLACEFRAMEINFO.</summary>
     [StructLayout(LayoutKind.Sequential)]
-    public class FrameInfo
+    public class OLEINPLACEFRAMEINFO
     {
         public int Size;
         public int IsMdiApp;
@@ -200,7 +200,7 @@ namespace HostInterop
 
     /// <summary>DOCHOSTUIINFO.</summary>
     [StructLayout(LayoutKind.Sequential)]
-    public class HostInfo
+    public class DOCHOSTUIINFO
     {
         public int Size;
         public int Flags;

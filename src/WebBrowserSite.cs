@@ -9,20 +9,20 @@ using Reflector.Html;
 /// container callbacks from that object, most of which return a fixed code without doing any work.
 /// </summary>
 [ClassInterface(ClassInterfaceType.None)]
-internal class WebBrowserSite : HostInterop.IClientSite, HostInterop.IHostWindowSite, HostInterop.IInPlaceSiteHost, HostInterop.IHostFrame, HostInterop.IHostCommandHandler
+internal class WebBrowserSite : HostInterop.IOleClientSite, HostInterop.IOleWindow, HostInterop.IOleInPlaceSite, HostInterop.IOleInPlaceFrame, HostInterop.IDocHostUIHandler
 {
     private HtmlBrowser browser;
-    private HostInterop.IEmbeddedObject embeddedObject;
-    private HostInterop.IEmbeddedControl embeddedControl;
-    private HostInterop.IInPlaceObjectRects inPlaceObject;
-    private HostInterop.IKeyboardTranslator keyboardTranslator;
+    private HostInterop.IUnknown embeddedObject;
+    private HostInterop.IOleObject embeddedControl;
+    private HostInterop.IOleInPlaceObject inPlaceObject;
+    private HostInterop.IOleInPlaceActiveObject keyboardTranslator;
 
     public WebBrowserSite(HtmlBrowser host)
     {
         this.browser = host;
     }
 
-    public HostInterop.IEmbeddedObject GetOleObject()
+    public HostInterop.IUnknown GetOleObject()
     {
         return this.embeddedObject;
     }
@@ -32,14 +32,14 @@ internal class WebBrowserSite : HostInterop.IClientSite, HostInterop.IHostWindow
         // Order matters: embeddedControl must be assigned and the site set before DoObjectVerb
         // runs, because DoObjectVerb dereferences embeddedControl and passes this class as the
         // site.
-        this.embeddedObject = (HostInterop.IEmbeddedObject) new HostInterop.EmbeddedObjectClass();
-        this.embeddedControl = (HostInterop.IEmbeddedControl) this.embeddedObject;
+        this.embeddedObject = (HostInterop.IUnknown) new HostInterop.WebBrowserClass();
+        this.embeddedControl = (HostInterop.IOleObject) this.embeddedObject;
         this.embeddedControl.SetClientSite(this);
         // inPlaceObject is set before the two verbs run, so the resize on activation takes effect.
-        this.inPlaceObject = (HostInterop.IInPlaceObjectRects) this.embeddedControl;
+        this.inPlaceObject = (HostInterop.IOleInPlaceObject) this.embeddedControl;
         this.DoObjectVerb(-5);
         this.DoObjectVerb(-1);
-        this.keyboardTranslator = (HostInterop.IKeyboardTranslator) this.embeddedControl;
+        this.keyboardTranslator = (HostInterop.IOleInPlaceActiveObject) this.embeddedControl;
     }
 
     /// <summary>
@@ -83,13 +83,13 @@ internal class WebBrowserSite : HostInterop.IClientSite, HostInterop.IHostWindow
         if (this.inPlaceObject != null)
         {
             this.inPlaceObject.UIDeactivate();
-            HostInterop.NativeRect rect = new HostInterop.NativeRect();
+            HostInterop.RECT rect = new HostInterop.RECT();
             rect.Left = a;
             rect.Top = b;
             rect.Bottom = e;
             rect.Right = d;
             // The clip rectangle is set equal to the position rectangle.
-            HostInterop.NativeRect rect2 = new HostInterop.NativeRect();
+            HostInterop.RECT rect2 = new HostInterop.RECT();
             rect2.Left = a;
             rect2.Top = b;
             rect2.Bottom = e;
@@ -100,7 +100,7 @@ internal class WebBrowserSite : HostInterop.IClientSite, HostInterop.IHostWindow
 
     public void DoObjectVerb(int a)
     {
-        HostInterop.NativeRect rect = new HostInterop.NativeRect();
+        HostInterop.RECT rect = new HostInterop.RECT();
         // The object sits in the browser's own window, so like the other callbacks this uses
         // ClientRectangle.
         rect.Left = this.browser.ClientRectangle.Left;
@@ -112,7 +112,7 @@ internal class WebBrowserSite : HostInterop.IClientSite, HostInterop.IHostWindow
         this.embeddedControl.DoVerb(a, IntPtr.Zero, this, 0, this.browser.Handle, rect);
     }
 
-    public bool PreTranslateMessage(HostInterop.KeyMessage a)
+    public bool PreTranslateMessage(HostInterop.MSG a)
     {
         // A result of 1 counts as not handled, the same code the command-handler
         // TranslateAccelerator returns. With no translator the message is never treated as
@@ -196,7 +196,7 @@ internal class WebBrowserSite : HostInterop.IClientSite, HostInterop.IHostWindow
         return -2147467263;
     }
 
-    public int GetWindowContext([MarshalAs(UnmanagedType.Interface)] out HostInterop.IHostFrame frame, [MarshalAs(UnmanagedType.Interface)] out object doc, [Out] HostInterop.NativeRect rect, [Out] HostInterop.NativeRect clipRect, [Out, In] HostInterop.FrameInfo frameInfo)
+    public int GetWindowContext([MarshalAs(UnmanagedType.Interface)] out HostInterop.IOleInPlaceFrame frame, [MarshalAs(UnmanagedType.Interface)] out object doc, [Out] HostInterop.RECT rect, [Out] HostInterop.RECT clipRect, [Out, In] HostInterop.OLEINPLACEFRAMEINFO frameInfo)
     {
         // Returning this as the frame routes the frame callbacks back to this class.
         frame = this;
@@ -212,7 +212,7 @@ internal class WebBrowserSite : HostInterop.IClientSite, HostInterop.IHostWindow
         clipRect.Right = 0x7d00;
         clipRect.Bottom = 0x7d00;
         // Size must match the marshaled struct size.
-        frameInfo.Size = Marshal.SizeOf(typeof(HostInterop.FrameInfo));
+        frameInfo.Size = Marshal.SizeOf(typeof(HostInterop.OLEINPLACEFRAMEINFO));
         frameInfo.IsMdiApp = 0;
         frameInfo.FrameWindow = this.browser.Handle;
         // No accelerator table is supplied, so the count stays 0.
@@ -240,28 +240,28 @@ internal class WebBrowserSite : HostInterop.IClientSite, HostInterop.IHostWindow
     /// A position change requested by the object is applied directly, which also UI-deactivates it
     /// first.
     /// </summary>
-    public int OnPosRectChange(HostInterop.NativeRect rect)
+    public int OnPosRectChange(HostInterop.RECT rect)
     {
         this.SetObjectBounds(rect.Left, rect.Top, rect.Right, rect.Bottom);
         return 0;
     }
 
-    public int GetBorder(HostInterop.NativeRect border)
+    public int GetBorder(HostInterop.RECT border)
     {
         return -2147467263;
     }
 
-    public int RequestBorderSpace(HostInterop.NativeRect borderWidths)
+    public int RequestBorderSpace(HostInterop.RECT borderWidths)
     {
         return -2147467263;
     }
 
-    public int SetBorderSpace(HostInterop.NativeRect borderWidths)
+    public int SetBorderSpace(HostInterop.RECT borderWidths)
     {
         return -2147467263;
     }
 
-    public int SetActiveObject(HostInterop.IKeyboardTranslator activeObject, string name)
+    public int SetActiveObject(HostInterop.IOleInPlaceActiveObject activeObject, string name)
     {
         return -2147467263;
     }
@@ -291,7 +291,7 @@ internal class WebBrowserSite : HostInterop.IClientSite, HostInterop.IHostWindow
         return -2147467263;
     }
 
-    public int TranslateAccelerator(ref HostInterop.KeyMessage message, short id)
+    public int TranslateAccelerator(ref HostInterop.MSG message, short id)
     {
         return 0;
     }
@@ -300,7 +300,7 @@ internal class WebBrowserSite : HostInterop.IClientSite, HostInterop.IHostWindow
     /// The incoming point is in screen coordinates and is converted to browser client coordinates.
     /// It returns 0 even when browser is null and no menu is shown.
     /// </summary>
-    public int ShowContextMenu(int id, HostInterop.NativePoint point, object commandTarget, object dipatch)
+    public int ShowContextMenu(int id, HostInterop.POINT point, object commandTarget, object dipatch)
     {
         if (this.browser != null)
         {
@@ -310,10 +310,10 @@ internal class WebBrowserSite : HostInterop.IClientSite, HostInterop.IHostWindow
         return 0;
     }
 
-    public int GetHostInfo(HostInterop.HostInfo info)
+    public int GetHostInfo(HostInterop.DOCHOSTUIINFO info)
     {
         // Size must match the marshaled struct size.
-        info.Size = Marshal.SizeOf(typeof(HostInterop.HostInfo));
+        info.Size = Marshal.SizeOf(typeof(HostInterop.DOCHOSTUIINFO));
         info.DoubleClick = 0;
         info.Flags = 20;
         info.HostCss = 0;
@@ -326,7 +326,7 @@ internal class WebBrowserSite : HostInterop.IClientSite, HostInterop.IHostWindow
         return 0;
     }
 
-    public int ShowUI(int dwID, HostInterop.IKeyboardTranslator activeObject, object commandTarget, HostInterop.IHostFrame frame, object doc)
+    public int ShowUI(int dwID, HostInterop.IOleInPlaceActiveObject activeObject, object commandTarget, HostInterop.IOleInPlaceFrame frame, object doc)
     {
         return 0;
     }
@@ -351,7 +351,7 @@ internal class WebBrowserSite : HostInterop.IClientSite, HostInterop.IHostWindow
         return -2147467263;
     }
 
-    public int ResizeBorder(HostInterop.NativeRect rect, object doc, bool frameWindow)
+    public int ResizeBorder(HostInterop.RECT rect, object doc, bool frameWindow)
     {
         return -2147467263;
     }
@@ -375,7 +375,7 @@ internal class WebBrowserSite : HostInterop.IClientSite, HostInterop.IHostWindow
         return -2147467263;
     }
 
-    public int TranslateAccelerator(HostInterop.KeyMessage message, ref Guid group, int commandName)
+    public int TranslateAccelerator(HostInterop.MSG message, ref Guid group, int commandName)
     {
         return 1;
     }

@@ -50,12 +50,12 @@ namespace Reflector.Html
 			}
 		}
 
-		public HostInterop.IHtmlDocument Document
+		public HostInterop.IHTMLDocument2 Document
 		{
 			get
 			{
-				HostInterop.IWebBrowser browser = this.webBrowserSite.GetOleObject() as HostInterop.IWebBrowser;
-				return (browser != null) ? browser.Document as HostInterop.IHtmlDocument : null;
+				HostInterop.IWebBrowser2 browser = this.webBrowserSite.GetOleObject() as HostInterop.IWebBrowser2;
+				return (browser != null) ? browser.Document as HostInterop.IHTMLDocument2 : null;
 			}
 		}
 
@@ -71,7 +71,7 @@ namespace Reflector.Html
 		public void Navigate(string url)
 		{
 			this.url = url;
-			HostInterop.IWebBrowser browser = this.webBrowserSite.GetOleObject() as HostInterop.IWebBrowser;
+			HostInterop.IWebBrowser2 browser = this.webBrowserSite.GetOleObject() as HostInterop.IWebBrowser2;
 			if (browser != null)
 			{
 				object empty = null;
@@ -114,7 +114,7 @@ namespace Reflector.Html
 		{
 			if (this.allowCopy || (keyData != (Keys.Control | Keys.C)))
 			{
-				HostInterop.KeyMessage message = new HostInterop.KeyMessage();
+				HostInterop.MSG message = new HostInterop.MSG();
 				message.Handle = msg.HWnd;
 				message.Message = msg.Msg;
 				message.WParam = msg.WParam;

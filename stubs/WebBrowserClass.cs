@@ -13,7 +13,7 @@ using Reflector.Html;
 
 namespace HostInterop
 {
-	public class EmbeddedObjectClass : IEmbeddedObject, IEmbeddedControl, IInPlaceObjectRects, IKeyboardTranslator, IWebBrowser, IHtmlDocument, IHtmlElement, IConnectionPointContainer
+	public class WebBrowserClass : IUnknown, IOleObject, IOleInPlaceObject, IOleInPlaceActiveObject, IWebBrowser2, IHTMLDocument2, IHTMLElement, IConnectionPointContainer
 	{
 		private ConnectionPoint events = new ConnectionPoint();
 		private ConnectionPoint events2 = new ConnectionPoint();
@@ -22,7 +22,7 @@ namespace HostInterop
 		private string body = null;
 		private string text = string.Empty;
 
-		public void SetClientSite(IClientSite site)
+		public void SetClientSite(IOleClientSite site)
 		{
 		}
 
@@ -38,7 +38,7 @@ namespace HostInterop
 		/// <summary>
 		/// The show verb (-1) puts the view into the parent window; other verbs do nothing.
 		/// </summary>
-		public void DoVerb(int verb, IntPtr message, IClientSite activeSite, int index, IntPtr hwndParent, NativeRect posRect)
+		public void DoVerb(int verb, IntPtr message, IOleClientSite activeSite, int index, IntPtr hwndParent, RECT posRect)
 		{
 			if ((verb == -1) && (this.view == null))
 			{
@@ -57,7 +57,7 @@ namespace HostInterop
 		{
 		}
 
-		public void SetObjectRects(NativeRect pos, NativeRect clip)
+		public void SetObjectRects(RECT pos, RECT clip)
 		{
 			if (this.view != null)
 			{
@@ -68,7 +68,7 @@ namespace HostInterop
 		/// <summary>
 		/// Ctrl+C copies the page's text; every other key is left to the host (1).
 		/// </summary>
-		public int TranslateAccelerator(KeyMessage message)
+		public int TranslateAccelerator(MSG message)
 		{
 			if ((message.Message == 0x100) && ((Keys) message.WParam.ToInt32() == Keys.C) && (Control.ModifierKeys == Keys.Control))
 			{
@@ -114,7 +114,7 @@ namespace HostInterop
 			get { return (this.body != null) ? this : null; }
 		}
 
-		public IHtmlElement Body
+		public IHTMLElement Body
 		{
 			get { return this; }
 		}
