@@ -75,30 +75,29 @@ internal class WebBrowserSite : HostInterop.IOleClientSite, HostInterop.IOleWind
     }
 
     /// <summary>
-    /// The parameters are left, top, right and bottom in that order, as both callers pass them. The
-    /// call does nothing before creation or after release.
+    /// The call does nothing before creation or after release.
     /// </summary>
-    public void SetObjectBounds(int a, int b, int d, int e)
+    public void SetObjectBounds(int left, int top, int right, int bottom)
     {
         if (this.inPlaceObject != null)
         {
             this.inPlaceObject.UIDeactivate();
             HostInterop.RECT rect = new HostInterop.RECT();
-            rect.Left = a;
-            rect.Top = b;
-            rect.Bottom = e;
-            rect.Right = d;
+            rect.Left = left;
+            rect.Top = top;
+            rect.Bottom = bottom;
+            rect.Right = right;
             // The clip rectangle is set equal to the position rectangle.
-            HostInterop.RECT rect2 = new HostInterop.RECT();
-            rect2.Left = a;
-            rect2.Top = b;
-            rect2.Bottom = e;
-            rect2.Right = d;
-            this.inPlaceObject.SetObjectRects(rect, rect2);
+            HostInterop.RECT clipRect = new HostInterop.RECT();
+            clipRect.Left = left;
+            clipRect.Top = top;
+            clipRect.Bottom = bottom;
+            clipRect.Right = right;
+            this.inPlaceObject.SetObjectRects(rect, clipRect);
         }
     }
 
-    public void DoObjectVerb(int a)
+    public void DoObjectVerb(int verb)
     {
         HostInterop.RECT rect = new HostInterop.RECT();
         // The object sits in the browser's own window, so like the other callbacks this uses
@@ -109,15 +108,15 @@ internal class WebBrowserSite : HostInterop.IOleClientSite, HostInterop.IOleWind
         rect.Right = this.browser.ClientRectangle.Right;
         // Requires CreateEmbeddedObject to have set embeddedControl, and the browser's handle
         // becomes the parent window.
-        this.embeddedControl.DoVerb(a, IntPtr.Zero, this, 0, this.browser.Handle, rect);
+        this.embeddedControl.DoVerb(verb, IntPtr.Zero, this, 0, this.browser.Handle, rect);
     }
 
-    public bool PreTranslateMessage(HostInterop.MSG a)
+    public bool PreTranslateMessage(HostInterop.MSG message)
     {
         // A result of 1 counts as not handled, the same code the command-handler
         // TranslateAccelerator returns. With no translator the message is never treated as
         // handled.
-        if ((this.keyboardTranslator != null) && (this.keyboardTranslator.TranslateAccelerator(a) != 1))
+        if ((this.keyboardTranslator != null) && (this.keyboardTranslator.TranslateAccelerator(message) != 1))
         {
             return true;
         }
@@ -286,7 +285,7 @@ internal class WebBrowserSite : HostInterop.IOleClientSite, HostInterop.IOleWind
         return 0;
     }
 
-    public int OnRequestedStateChange(int a)
+    public int OnRequestedStateChange(int state)
     {
         return -2147467263;
     }
