@@ -13,7 +13,7 @@ internal sealed class DocumentationFileSelectorForm : BaseForm
 {
     private string filePath = null;
 
-    private TextBox documentationFileBrowseText = new TextBox();
+    private TextBox documentPathText = new TextBox();
     private TextBox documentationFileText = new TextBox();
 
 	public DocumentationFileSelectorForm()
@@ -28,18 +28,15 @@ internal sealed class DocumentationFileSelectorForm : BaseForm
         documentationFileLabel.Size = new Size(384, 16);
 		this.Controls.Add(documentationFileLabel);
 
-        // Replaces the instance created by the field initializer; the earlier TextBox is never
-        // added to the form.
-        this.documentationFileBrowseText = new TextBox();
-        this.documentationFileBrowseText.Font = new Font(this.Font, FontStyle.Bold);
-        this.documentationFileBrowseText.BorderStyle = BorderStyle.None;
+        this.documentPathText.Font = new Font(this.Font, FontStyle.Bold);
+        this.documentPathText.BorderStyle = BorderStyle.None;
         // A borderless, read-only, multiline text box looks like a label but still lets the user
         // select and copy a long path, which wraps across its 32-pixel height.
-        this.documentationFileBrowseText.ReadOnly = this.documentationFileBrowseText.Multiline = true;
-		this.documentationFileBrowseText.TabStop = false;
-        this.documentationFileBrowseText.Location = new Point(12, 28);
-        this.documentationFileBrowseText.Size = new Size(384, 32);
-		this.Controls.Add(this.documentationFileBrowseText);
+        this.documentPathText.ReadOnly = this.documentPathText.Multiline = true;
+		this.documentPathText.TabStop = false;
+        this.documentPathText.Location = new Point(12, 28);
+        this.documentPathText.Size = new Size(384, 32);
+		this.Controls.Add(this.documentPathText);
 
 		Label documentationFileSelectorlabel = new Label();
         documentationFileSelectorlabel.Text = "Please select the XML documentation file manually:";
@@ -61,7 +58,7 @@ internal sealed class DocumentationFileSelectorForm : BaseForm
 		// to it.
 		documentationFileBrowseButton.Size = new Size(40, this.documentationFileText.Height);
 		documentationFileBrowseButton.TabIndex = 2;
-		documentationFileBrowseButton.Click += new EventHandler(this.OnAssemblyNotFoundBrowseButtonClicked);
+		documentationFileBrowseButton.Click += new EventHandler(this.OnBrowseButtonClicked);
 		this.Controls.Add(documentationFileBrowseButton);
 
         Button okButton = new Button();
@@ -93,7 +90,7 @@ internal sealed class DocumentationFileSelectorForm : BaseForm
         set 
         { 
             this.filePath = value;
-            this.documentationFileBrowseText.Text = value;
+            this.documentPathText.Text = value;
         }
     }
 
@@ -103,7 +100,7 @@ internal sealed class DocumentationFileSelectorForm : BaseForm
         set { this.documentationFileText.Text = value; }
     }
 
-	private void OnAssemblyNotFoundBrowseButtonClicked(object sender, EventArgs e)
+	private void OnBrowseButtonClicked(object sender, EventArgs e)
 	{
 		OpenFileDialog dialog = new OpenFileDialog();
         try
