@@ -44,7 +44,7 @@ internal sealed class GlobalAssemblyCacheForm : BaseForm
         listView.SmallImageList.Images.AddStrip(ImageResources.GetBrowserImage());
         listView.SmallImageList.ColorDepth = ColorDepth.Depth32Bit;
         listView.SmallImageList.TransparentColor = Color.FromArgb(255, 0, 128, 0);
-        listView.KeyDown +=new KeyEventHandler(this.OnTreeViewKeyDown);
+        listView.KeyDown +=new KeyEventHandler(this.OnListViewKeyDown);
         listView.ColumnClick += new ColumnClickEventHandler(this.OnListViewColumnClick);
         listView.TabIndex = 2;
 		this.Controls.Add(this.listView);
@@ -81,7 +81,7 @@ internal sealed class GlobalAssemblyCacheForm : BaseForm
 
     /// <summary>
     /// Returns the selected assemblies in selection order. Each item is found by reference in
-    /// listViewItems, so Update must not rebuild that array between filtering and this call.
+    /// listViewItems, so UpdateItems must not rebuild that array between filtering and this call.
     /// </summary>
     public AssemblyName[] GetSelectedAssemblies()
     {
@@ -99,7 +99,7 @@ internal sealed class GlobalAssemblyCacheForm : BaseForm
     
     private void OnRefreshButtonClick(object sender, EventArgs e)
     {
-        this.Update();
+        this.UpdateItems();
         this.Filter(this.filterTextBox.Text);
     }
 
@@ -107,7 +107,7 @@ internal sealed class GlobalAssemblyCacheForm : BaseForm
     /// Replaces both parallel arrays with new items each time. The list view still holds the old
     /// items until Filter clears it.
     /// </summary>
-    private void Update()
+    private void UpdateItems()
     {
         AssemblyName[] assemblyNames = this.gac.GetAssemblyNames();
         this.assemblyNames = new AssemblyName[assemblyNames.Length];
@@ -203,7 +203,7 @@ internal sealed class GlobalAssemblyCacheForm : BaseForm
     /// The Up key on the first item sends focus back to the filter box. On any other item it does
     /// nothing and the list keeps its normal handling.
     /// </summary>
-    private void OnTreeViewKeyDown(object sender, KeyEventArgs e)
+    private void OnListViewKeyDown(object sender, KeyEventArgs e)
     {
         if (e.KeyCode != Keys.Up)
             return;
