@@ -5,7 +5,7 @@ using System.Reflection;
 
 internal sealed class HelpDialog : BaseForm
 {
-	private Label _version = new Label();
+	private Label _message = new Label();
 	
 	public HelpDialog()
 	{
@@ -18,20 +18,20 @@ internal sealed class HelpDialog : BaseForm
 		logo.Image = ImageResources.GetApplicationImage();
 		this.Controls.Add(logo);
 
-		Label versionCompatibility = new Label();
-		versionCompatibility.FlatStyle = FlatStyle.System;
+		Label version = new Label();
+		version.FlatStyle = FlatStyle.System;
 		// Requires an AssemblyTitleAttribute on this assembly; indexing [0] throws when it is
 		// absent.
-		versionCompatibility.Text = ((AssemblyTitleAttribute) this.GetType().Assembly.GetCustomAttributes(typeof(AssemblyTitleAttribute), false)[0]).Title + ", Version " + this.GetType().Assembly.GetName().Version;
-		versionCompatibility.Location = new Point(20, 100);
-		versionCompatibility.Size = new Size(270, 16);
-		this.Controls.Add(versionCompatibility);
+		version.Text = ((AssemblyTitleAttribute) this.GetType().Assembly.GetCustomAttributes(typeof(AssemblyTitleAttribute), false)[0]).Title + ", Version " + this.GetType().Assembly.GetName().Version;
+		version.Location = new Point(20, 100);
+		version.Size = new Size(270, 16);
+		this.Controls.Add(version);
 
-		_version.FlatStyle = FlatStyle.System;
-		_version.Text = (((AssemblyCopyrightAttribute)this.GetType().Assembly.GetCustomAttributes(typeof(AssemblyCopyrightAttribute), false)[0]).Copyright);
-		_version.Location = new Point(20, 118);
-		_version.Size = new Size(270, 32);
-		this.Controls.Add(_version);
+		_message.FlatStyle = FlatStyle.System;
+		_message.Text = (((AssemblyCopyrightAttribute)this.GetType().Assembly.GetCustomAttributes(typeof(AssemblyCopyrightAttribute), false)[0]).Copyright);
+		_message.Location = new Point(20, 118);
+		_message.Size = new Size(270, 32);
+		this.Controls.Add(_message);
 
 		WebLinkLabel homepage = new WebLinkLabel();
 		homepage.FlatStyle = FlatStyle.System;
@@ -57,14 +57,14 @@ internal sealed class HelpDialog : BaseForm
 	{
 		set 
 		{
-			_version.Text = value;
+			_message.Text = value;
 			// Builds a new font from the current one, so repeated sets stay bold.
-			_version.Font = new Font(_version.Font, FontStyle.Bold);
+			_message.Font = new Font(_message.Font, FontStyle.Bold);
 		}
 
 		get
 		{
-			return _version.Text;
+			return _message.Text;
 		}
 	}
 }
