@@ -14,8 +14,8 @@ internal class OptionsForm : BaseForm
 	private CheckBox protectedCheck;
 	private CheckBox privateCheck;
 	private CheckBox internalCheck;
-	private CheckBox privateProtectedCheck;
 	private CheckBox protectedInternalCheck;
+	private CheckBox privateProtectedCheck;
 	private CheckBox customAttributesCheck;
 	private CheckBox sortCheck;
 	private CheckBox flattenNamespacesCheck;
@@ -89,23 +89,21 @@ internal class OptionsForm : BaseForm
 		this.privateCheck.Text = "Pri&vate";
         visibilityGroup.Controls.Add(this.privateCheck);
 
-		// Check - ProtectedInternal
-		this.protectedInternalCheck = new CheckBox();
-		this.protectedInternalCheck.FlatStyle = FlatStyle.Flat;
-		this.protectedInternalCheck.Location = new System.Drawing.Point(164, 16);
-		this.protectedInternalCheck.Size = new System.Drawing.Size(128, 24);
-		// The captions and field names do not line up. This check is saved as FamilyAndAssembly.
-		this.protectedInternalCheck.Text = "Family a&nd Assembly";
-        visibilityGroup.Controls.Add(this.protectedInternalCheck);
-
 		// Check - PrivateProtected
 		this.privateProtectedCheck = new CheckBox();
 		this.privateProtectedCheck.FlatStyle = FlatStyle.Flat;
-		this.privateProtectedCheck.Location = new System.Drawing.Point(164, 40);
+		this.privateProtectedCheck.Location = new System.Drawing.Point(164, 16);
 		this.privateProtectedCheck.Size = new System.Drawing.Size(128, 24);
-		// This check is saved as FamilyOrAssembly.
-		this.privateProtectedCheck.Text = "Family &or Assembly";
+		this.privateProtectedCheck.Text = "Family a&nd Assembly";
         visibilityGroup.Controls.Add(this.privateProtectedCheck);
+
+		// Check - ProtectedInternal
+		this.protectedInternalCheck = new CheckBox();
+		this.protectedInternalCheck.FlatStyle = FlatStyle.Flat;
+		this.protectedInternalCheck.Location = new System.Drawing.Point(164, 40);
+		this.protectedInternalCheck.Size = new System.Drawing.Size(128, 24);
+		this.protectedInternalCheck.Text = "Family &or Assembly";
+        visibilityGroup.Controls.Add(this.protectedInternalCheck);
 
 		// Button - Default
 		Button defaultButton = new Button();
@@ -182,8 +180,8 @@ internal class OptionsForm : BaseForm
 		this.protectedCheck.Checked = true;
 		this.privateCheck.Checked = true;
 		this.internalCheck.Checked = true;
-		this.privateProtectedCheck.Checked = true;
 		this.protectedInternalCheck.Checked = true;
+		this.privateProtectedCheck.Checked = true;
 	}
 
 	private void OnDefaultButtonClick(object sender, EventArgs e)
@@ -192,8 +190,8 @@ internal class OptionsForm : BaseForm
 		this.protectedCheck.Checked = true;
 		this.privateCheck.Checked = false;
 		this.internalCheck.Checked = false;
-		this.privateProtectedCheck.Checked = false;
 		this.protectedInternalCheck.Checked = false;
+		this.privateProtectedCheck.Checked = false;
 	}
 
 	/// <summary>
@@ -209,8 +207,8 @@ internal class OptionsForm : BaseForm
 			this.privateCheck.Checked = (configuration.GetProperty(@"Private") == @"true");
 			this.protectedCheck.Checked = (configuration.GetProperty(@"Family") == @"true");
 			this.internalCheck.Checked = (configuration.GetProperty(@"Assembly") == @"true");
-			this.protectedInternalCheck.Checked = (configuration.GetProperty(@"FamilyAndAssembly") == @"true");
-			this.privateProtectedCheck.Checked = (configuration.GetProperty(@"FamilyOrAssembly") == @"true");
+			this.privateProtectedCheck.Checked = (configuration.GetProperty(@"FamilyAndAssembly") == @"true");
+			this.protectedInternalCheck.Checked = (configuration.GetProperty(@"FamilyOrAssembly") == @"true");
 		}
 
 		configuration = this.configurationManager.Open(@"Settings");
@@ -247,11 +245,11 @@ internal class OptionsForm : BaseForm
 		{
 			configuration.SetProperty(@"Assembly", @"true");
 		}
-		if (this.protectedInternalCheck.Checked)
+		if (this.privateProtectedCheck.Checked)
 		{
 			configuration.SetProperty(@"FamilyAndAssembly", @"true");
 		}
-		if (this.privateProtectedCheck.Checked)
+		if (this.protectedInternalCheck.Checked)
 		{
 			configuration.SetProperty(@"FamilyOrAssembly", @"true");
 		}
