@@ -12,8 +12,8 @@ internal class AddInsDialog : BaseForm
 {
 	private IAddInManager _addInManager;
 	private TreeView treeView = new TreeView();
-	private Button addAssemblyButton = new Button();
-	private Button removeAssemblyButton = new Button();
+	private Button addButton = new Button();
+	private Button removeButton = new Button();
 
 	public AddInsDialog(IAddInManager addInManager)
 	{
@@ -34,21 +34,21 @@ internal class AddInsDialog : BaseForm
 		// Close is both accept and cancel, so Execute always returns true here.
 		this.CancelButton = closeButton;
 
-		this.addAssemblyButton.FlatStyle = FlatStyle.System;
-		this.addAssemblyButton.Location = new Point(302, 56);
-		this.addAssemblyButton.Text = "&Add...";
-		this.addAssemblyButton.Size = new Size(75, 23);
-		this.addAssemblyButton.TabIndex = 1;
-		this.addAssemblyButton.Click += new EventHandler(this.OnAddButtonClick);
-		this.Controls.Add(addAssemblyButton);
+		this.addButton.FlatStyle = FlatStyle.System;
+		this.addButton.Location = new Point(302, 56);
+		this.addButton.Text = "&Add...";
+		this.addButton.Size = new Size(75, 23);
+		this.addButton.TabIndex = 1;
+		this.addButton.Click += new EventHandler(this.OnAddButtonClick);
+		this.Controls.Add(addButton);
 
-		this.removeAssemblyButton.FlatStyle = FlatStyle.System;
-		this.removeAssemblyButton.Location = new Point(302, 88);
-		this.removeAssemblyButton.Text = "&Remove";
-		this.removeAssemblyButton.Size = new Size(75, 23);
-		this.removeAssemblyButton.TabIndex = 2;
-		this.removeAssemblyButton.Click += new EventHandler(this.OnRemoveButtonClick);
-		this.Controls.Add(removeAssemblyButton);
+		this.removeButton.FlatStyle = FlatStyle.System;
+		this.removeButton.Location = new Point(302, 88);
+		this.removeButton.Text = "&Remove";
+		this.removeButton.Size = new Size(75, 23);
+		this.removeButton.TabIndex = 2;
+		this.removeButton.Click += new EventHandler(this.OnRemoveButtonClick);
+		this.Controls.Add(removeButton);
 
 		Label libraryLabel = new Label();
 		libraryLabel.FlatStyle = FlatStyle.System;
@@ -126,7 +126,7 @@ internal class AddInsDialog : BaseForm
 		AddInNode addInTreeNode = e.Node as AddInNode;
 		// Enabled only for add-in nodes. Before any selection the button keeps its default enabled
 		// state, and a click with nothing selected does nothing.
-		this.removeAssemblyButton.Enabled = (addInTreeNode != null);
+		this.removeButton.Enabled = (addInTreeNode != null);
 	}
 	
 	private class AddInNode : TreeNode
@@ -135,7 +135,6 @@ internal class AddInsDialog : BaseForm
 
 		public AddInNode(IAddIn addIn)
 		{
-			_addIn = null;
 			_addIn = addIn;
 
 			this.ImageIndex = this.SelectedImageIndex = 0;
