@@ -7,7 +7,7 @@ internal sealed class ImageResources
 {
 	private static Image applicationIcon = null;
 	private static Image browserIcon = null;
-	private static Image assemblyIcon = null;
+	private static Image addInIcon = null;
 
 	private ImageResources()
 	{
@@ -40,11 +40,11 @@ internal sealed class ImageResources
 
 	public static Image GetAddInImage()
 	{	
-		if (assemblyIcon == null)
+		if (addInIcon == null)
 		{
 			Stream stream = typeof(ImageResources).Assembly.GetManifestResourceStream("Reflector.Resources.AddIn.png");
-			assemblyIcon = new Bitmap(stream);
+			addInIcon = new Bitmap(stream);
 		}
-		return assemblyIcon;
+		return addInIcon;
 	}
 }
