@@ -87,7 +87,7 @@ internal class CallTreeCommand
 		control.Focus();
 	}
 
-	#region CallTreeControl
+	#region CallTreeView
 
 	private sealed class CallTreeView
 		:	TreeView
@@ -99,7 +99,7 @@ internal class CallTreeCommand
 
 		#endregion
 
-		#region Constructors and Finalizer
+		#region Constructors
 
 		public CallTreeView(IServiceProvider application)
 		{
@@ -205,7 +205,7 @@ internal class CallTreeCommand
 					{
 						// Tracks call targets already added, so a method called several times
 						// appears once, in order of first call.
-						ArrayList						description		= new ArrayList();
+						ArrayList						calledMethods	= new ArrayList();
 						Reflector.Disassembler.Instruction[]		instructions	= body.GetInstructions();
 						for (int index = 0; index < instructions.Length; index++)
 						{
@@ -213,13 +213,13 @@ internal class CallTreeCommand
 							// instructions are still scanned.
 							try
 							{
-								MethodBase	methodImpl = instructions[index].Operand as MethodBase;
-								if (methodImpl != null && description.Contains(methodImpl) == false)
+								MethodBase	callee = instructions[index].Operand as MethodBase;
+								if (callee != null && calledMethods.Contains(callee) == false)
 								{
-									MethodNodeBase	methodNode = new MethodNodeBase(methodImpl);
+									MethodNodeBase	methodNode = new MethodNodeBase(callee);
 									methodNode.UpdateText();
 									node.Nodes.Add(methodNode);
-									description.Add(methodImpl);
+									calledMethods.Add(callee);
 								}
 							}
 							catch (Reflector.Disassembler.ModuleReaderException exception)
@@ -357,14 +357,14 @@ internal class CallTreeCommand
 						MethodBase	memberInfo		= info as MethodBase;
 						if (memberInfo != null)
 						{
-							bool	flag				= memberInfo.Name == method.Name;
+							bool	nameMatches			= memberInfo.Name == method.Name;
 							// An explicit interface implementation is named with the interface's
 							// full name as a prefix, so a plain name match would miss it.
-							if (flag == false && method.DeclaringType.IsInterface == true)
+							if (nameMatches == false && method.DeclaringType.IsInterface == true)
 							{
-								flag					= memberInfo.Name == method.DeclaringType.FullName + "." + method.Name;
+								nameMatches				= memberInfo.Name == method.DeclaringType.FullName + "." + method.Name;
 							}
-							if (flag == true)
+							if (nameMatches == true)
 							{
 								// Parameter lists are compared as formatted strings, including the
 								// varargs flag; the return type is not compared.
@@ -482,7 +482,7 @@ The view pane is shown and refreshed when the command's Execute() method is call
 internal class DecompilerCommand
 	:	Command
 {
-	#region IMPLEMENT Command
+	#region Command
 
 	public override ISite Site
 	{
@@ -519,7 +519,7 @@ internal class DecompilerCommand
 
 	#endregion
 
-	#region DecompilerControl
+	#region DecompilerController
 
 	internal class DecompilerController
 	{
@@ -707,7 +707,7 @@ internal class DecompilerCommand
 
 		#endregion
 
-		#region Descriptor
+		#region Fields
 
 		HtmlFormatterViewer				decompilerView					= null;
 		ISite							site							= null;
