@@ -97,9 +97,9 @@ internal class CommandManager : Container, ICommandManager
 
 	public void UpdateCommandItems()
 	{
-		foreach(CommandBarCommandItem command in this.list)
+		foreach(CommandBarCommandItem button in this.list)
 		{
-			command.UpdateEnabled();
+			button.UpdateEnabled();
 		}
 	}
 
