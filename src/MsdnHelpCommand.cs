@@ -144,12 +144,12 @@ internal class MsdnHelpCommand : Command
 			return this.GetShortTypeName(memberInfo.DeclaringType);
 		}
 
-		string namePart1 = this.GetShortTypeName(memberInfo.DeclaringType);
+		string typeName = this.GetShortTypeName(memberInfo.DeclaringType);
 		// Dots are removed from member names such as explicit interface implementations; the case
 		// is kept.
-		string namePart2 = memberInfo.Name.Replace(".", "");
+		string memberName = memberInfo.Name.Replace(".", "");
 		
-		return namePart1 + namePart2;
+		return typeName + memberName;
 	}
 
 	class RegistryHelpLocator
