@@ -67,7 +67,7 @@ internal class MemberReferencesCommand : Command
 	private void OnNavigating(object sender, Reflector.UserInterface.MemberEventArgs e)
 	{
 		IBrowser viewManager = (IBrowser) this.Site.GetService(typeof(IBrowser));
-		viewManager.GoToMember( (MemberInfo) e.Member);
+		viewManager.GoToMember(e.Member);
 
 		IToolWindow toolWindow = (IToolWindow) this.Site.GetService(typeof(IToolWindow));
 		toolWindow.Close();

@@ -56,7 +56,7 @@ internal class TypeReferencesCommand : Command
 	private void OnNavigating(object sender, Reflector.UserInterface.MemberEventArgs e)
 	{
 		IBrowser viewManager = (IBrowser) this.Site.GetService(typeof(IBrowser));
-		viewManager.GoToMember( (MemberInfo) e.Member);
+		viewManager.GoToMember(e.Member);
 
 		IToolWindow toolWindow = (IToolWindow) this.Site.GetService(typeof(IToolWindow));
 		toolWindow.Close();
