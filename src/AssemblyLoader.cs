@@ -214,11 +214,11 @@ internal class AssemblyLoader : IAssemblyLoader, IAssemblyProvider
 		{
 			if (this._Assembly == null && this._Exception == null)
 			{
-				this._BuildInformation();
+				this._Load();
 			}
 		}
 
-		private void _BuildInformation()
+		private void _Load()
 		{
 			// Busy-waits on a plain flag with no memory barrier, spinning the CPU until the other
 			// load finishes.
@@ -271,7 +271,7 @@ internal class AssemblyLoader : IAssemblyLoader, IAssemblyProvider
 			get
 			{
 				// Reading Assembly or Exception triggers the load on first access.
-				this._BuildInformation();
+				this._Load();
 				return this._Assembly;
 			}
 		}
@@ -280,7 +280,7 @@ internal class AssemblyLoader : IAssemblyLoader, IAssemblyProvider
 		{
 			get
 			{
-				this._BuildInformation();
+				this._Load();
 				return this._Exception;
 			}
 		}

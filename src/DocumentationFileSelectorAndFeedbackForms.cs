@@ -11,9 +11,9 @@ using System.Text;
 /// </summary>
 internal sealed class DocumentationFileSelectorForm : BaseForm
 {
-    private string filePath = null;
+    private string assemblyName = null;
 
-    private TextBox documentPathText = new TextBox();
+    private TextBox assemblyNameText = new TextBox();
     private TextBox documentationFileText = new TextBox();
 
 	public DocumentationFileSelectorForm()
@@ -28,15 +28,15 @@ internal sealed class DocumentationFileSelectorForm : BaseForm
         documentationFileLabel.Size = new Size(384, 16);
 		this.Controls.Add(documentationFileLabel);
 
-        this.documentPathText.Font = new Font(this.Font, FontStyle.Bold);
-        this.documentPathText.BorderStyle = BorderStyle.None;
+        this.assemblyNameText.Font = new Font(this.Font, FontStyle.Bold);
+        this.assemblyNameText.BorderStyle = BorderStyle.None;
         // A borderless, read-only, multiline text box looks like a label but still lets the user
-        // select and copy a long path, which wraps across its 32-pixel height.
-        this.documentPathText.ReadOnly = this.documentPathText.Multiline = true;
-		this.documentPathText.TabStop = false;
-        this.documentPathText.Location = new Point(12, 28);
-        this.documentPathText.Size = new Size(384, 32);
-		this.Controls.Add(this.documentPathText);
+        // select and copy a long name, which wraps across its 32-pixel height.
+        this.assemblyNameText.ReadOnly = this.assemblyNameText.Multiline = true;
+		this.assemblyNameText.TabStop = false;
+        this.assemblyNameText.Location = new Point(12, 28);
+        this.assemblyNameText.Size = new Size(384, 32);
+		this.Controls.Add(this.assemblyNameText);
 
 		Label documentationFileSelectorlabel = new Label();
         documentationFileSelectorlabel.Text = "Please select the XML documentation file manually:";
@@ -81,16 +81,16 @@ internal sealed class DocumentationFileSelectorForm : BaseForm
     }
 
     /// <summary>
-    /// The path that could not be found; it is shown only for reference and is separate from
-    /// FilePath, which holds what the user entered.
+    /// The name of the assembly whose documentation could not be found; it is shown only for
+    /// reference and is separate from FilePath, which holds what the user entered.
     /// </summary>
-    public string DocumentPath
+    public string AssemblyName
     {
-        get { return this.filePath; }
+        get { return this.assemblyName; }
         set 
         { 
-            this.filePath = value;
-            this.documentPathText.Text = value;
+            this.assemblyName = value;
+            this.assemblyNameText.Text = value;
         }
     }
 

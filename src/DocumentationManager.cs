@@ -184,7 +184,7 @@ internal sealed class DocumentationManager : IDocumentationManager
 				xmlDocFile = xmlDocFile.Replace(@"/", @"\");
 			}
 			DocumentationFileSelectorForm fileSelector = new DocumentationFileSelectorForm();
-			fileSelector.DocumentPath = assembly.FullName;
+			fileSelector.AssemblyName = assembly.FullName;
 			fileSelector.FilePath = xmlDocFile;
 			if (fileSelector.Execute())
 			{

@@ -1078,7 +1078,7 @@ internal class MethodBodyTranslator {
                     // brfalse.s
                     // 
                     this.m_stack.Push(new PrimitiveExpression(this.DefaultValue(this.m_stack.Peek())));
-                    // The third and fourth arguments record the short form and the unsigned form
+                    // The fourth and fifth arguments record the short form and the unsigned form
                     // of the branch. TranslateBinaryOperator takes them but does not use them, so
                     // all branch variants produce the same statement shape.
                     return this.TranslateBinaryOperator(BinaryOperatorType.IdentityEquality, 2, ((int)(instruction.Operand)), true, false);

@@ -114,7 +114,7 @@ public class ViewCommandTests
 
 			string asked = null;
 			new Driver()
-				.Then("Documentation File Selector", form => { asked = ((DocumentationFileSelectorForm) form).DocumentPath; form.DialogResult = DialogResult.Cancel; return true; })
+				.Then("Documentation File Selector", form => { asked = ((DocumentationFileSelectorForm) form).AssemblyName; form.DialogResult = DialogResult.Cancel; return true; })
 				.Run(() => Press(program, Keys.F1));
 			Assert.Equal(typeof(ApplicationHost).Assembly.FullName, asked);
 			Assert.Equal("<member><summary>XML documentation file &quot;&quot; not found.</summary></member>", Driver.Find<DocumentationControl>(program.Window).Documentation);
